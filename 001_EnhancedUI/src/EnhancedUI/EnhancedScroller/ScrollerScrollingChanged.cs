@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace EnhancedUI.EnhancedScroller
+{
+    public delegate void ScrollerScrollingChangedDelegate(EnhancedScroller scroller, bool scrolling);
+}
