@@ -57,7 +57,7 @@ public class AccountScreen : AbstractShopScreen
 
     const int MAX_EMAIL_CHAR_LENGTH = 30;
     const int MAX_PASSWORD_CHAR_LENGTH = 24;
-    const int MAX_RESET_CODE_CHAR_LENGTH = 24;
+    public const int MAX_RESET_CODE_CHAR_LENGTH = 24;
 
     [SerializeField] SubMenuType currentSubMenu;
     [SerializeField] SubMenuType lastSubMenu;

@@ -1107,7 +1107,7 @@ public class BookCell : MonoBehaviour
 
 		BookDownloadManager.Instance.OnBookDownloaded -= OnBookDownloaded;
 
-		if(status == DownloadedStatusType.Error)
+		if(status == DownloadedStatusType.failed)
 		{
 			if(Debug.isDebugBuild && debugEnable) { Debug.LogError (gameObject.name + " : OnBookDownloaded: CellButtonState.Error"); }
 			

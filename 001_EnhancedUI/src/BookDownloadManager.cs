@@ -1216,7 +1216,7 @@ public class BookDownloadManager : MonoBehaviour
         BookTitleLookup.instance.AddBookTitle(id, bookData.title);
         if (updateRegisteredPurchases && AmazonRDSManager.Instance.IsProductFree(id))
         {
-            AmazonRDSManager.Instance.RegisterPurchase(id);
+            AmazonRDSManager.Instance.RegisterPurchase(id, string.Empty);
         }
 
         if (debugEnable && bookData != null && bookData.zipURL != null)

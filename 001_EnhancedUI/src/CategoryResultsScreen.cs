@@ -604,7 +604,7 @@ public class CategoryResultsScreen : AbstractShopScreen, IEnhancedScrollerDelega
         // Check if this is the all books category and select the correct DataQueryType
         screenTitle = AmazonRDSManager.Instance.categoryResultsTitle;
         isAllBooks = screenTitle.Equals(TranslationManager.GetTranslation("Menu/MenuAllBooks", false));
-        currentDataQueryType = isAllBooks ? DataQueryType.AllBooks : DataQueryType.CategorySearch;
+        currentDataQueryType = isAllBooks ? DataQueryType.allBooks : DataQueryType.category;
     }
 
     void OnProductTap(string appStoreID)

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class DownloadedBookEntityExtension
 {
-    public static void Copy (this DownloadedBookEntity target, DownloadedBookEntity source, bool updateAppStoreID)
+    public static void Copy (this DownloadedBookEntity target, DownloadedBookEntity source, bool updateAppStoreID = false)
     {
         target.productID = source.productID;
         target.title = source.title;

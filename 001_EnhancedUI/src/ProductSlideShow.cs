@@ -36,7 +36,7 @@ public class ProductSlideShow : MonoBehaviour
     private float slideMinHeight = 300f;
     private float slideMaxHeight = 800f;
     [SerializeField]
-    private DeviceUtils.ScreenRatioTypes currentScreenRatio = DeviceUtils.ScreenRatioTypes.Unknown;
+    private DeviceUtils.ScreenRatioTypes currentScreenRatio = DeviceUtils.ScreenRatioTypes.unknown;
     private float slideWidth;
     private Color semiTransparentColor = new Color(1f, 1f, 1f, 0.5f);
     private const float MAX_WAIT_TIME = 60f;

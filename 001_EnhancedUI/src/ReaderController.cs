@@ -240,7 +240,7 @@ public class ReaderController : MonoBehaviour
 		
 		if (IsLoaded && IsVisible && ReaderUIController.instance != null && DataManager.Instance != null)
 		{
-			LoadingActivityController.Instance.ShowLoadingScreen();
+			LoadingActivityController.Instance.ShowLoadingScreen(true);
 
 			resumeShowOptions = ReaderUIController.instance.IsVisible;
 			Reset();

@@ -240,7 +240,7 @@ public class ReaderInteractionController : MonoBehaviour, IBeginDragHandler, IDr
 					onDraggingDirectionChanged(DraggingDirection.Left);
 				}
 
-                    if (ReaderController.Instance.BookViewMode == ReaderController.ViewMode.Page) {
+                    if (ReaderController.Instance.BookViewMode == ReaderController.ViewMode.FullPages) {
                         ReaderController.Instance.NextPage.MoveTo(0, onPageMoveCompleted);
                 }
                     else if (ReaderController.Instance.BookViewMode == ReaderController.ViewMode.ComicPanels) {
@@ -253,7 +253,7 @@ public class ReaderInteractionController : MonoBehaviour, IBeginDragHandler, IDr
 					onDraggingDirectionChanged(DraggingDirection.Right);
 				}
 
-                    if (ReaderController.Instance.BookViewMode == ReaderController.ViewMode.Page) {
+                    if (ReaderController.Instance.BookViewMode == ReaderController.ViewMode.FullPages) {
                     ReaderController.Instance.PrevPage.MoveTo(0, onPageMoveCompleted);
                     }
                     else if (ReaderController.Instance.BookViewMode == ReaderController.ViewMode.ComicPanels) {

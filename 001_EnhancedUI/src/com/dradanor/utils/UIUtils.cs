@@ -100,7 +100,7 @@ namespace com.dradanor.utils{
 				((viewPortPosition.y*canvasRect.sizeDelta.y)-(canvasRect.sizeDelta.y*0.5f)));
 		}
 		
-		public static void SetupCanvasReferences(bool forceUpdate, GameObject refCanvasGO = null){
+		public static void SetupCanvasReferences(bool forceUpdate = true, GameObject refCanvasGO = null){
 			
 			if(forceUpdate || (canvas == null)){
 				if(refCanvasGO == null){

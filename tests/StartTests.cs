@@ -1,0 +1,54 @@
+// The start: the app boots through Start's own scene builders against the back end stand-in.
+using System;
+using AppStart;
+using com.dradanor.utils;
+using UnityEngine;
+using Xunit;
+
+public class StartTests : EngineTest
+{
+	public StartTests()
+	{
+		Environment.SetEnvironmentVariable("APP_SERVER", StubServer.Start());
+		Program.RegisterScenes();
+	}
+
+	[Fact]
+	public void NewUserStartsOnTheAccountScreenWhileTheCatalogueLoads()
+	{
+		bool initialised = false;
+		AmazonRDSManager.AmazonRDS_EventInitialised handler = () => initialised = true;
+		AmazonRDSManager.Event_Initialised += handler;
+		try
+		{
+			Boot("Main");
+
+			Until(() => initialised, 30f, "AmazonRDSManager.Event_Initialised");
+			Assert.True(AmazonRDSManager.Instance.GetSizeOfDataList(DataQueryType.popular) > 0, "no popular books came from the back end");
+			Assert.Equal(ShopScreenType.Account, ShopController.instance.CurrentShopScreenType);
+			string screen = Command("screen");
+			Assert.Contains(TranslationManager.GetTranslation("Text/TitleAccount").ToUpper(), screen);
+			Assert.Contains(TranslationManager.GetTranslation("Button/ButtonCreate"), screen);
+			Assert.Contains(TranslationManager.GetTranslation("Text/MsgAccountWelcome"), screen);
+		}
+		finally
+		{
+			AmazonRDSManager.Event_Initialised -= handler;
+		}
+	}
+
+	[Fact]
+	public void RegisteredUserStartsOnMyBooks()
+	{
+		// The user record as UserEntityManager keeps it, holding a registered e-mail.
+		UserEntity user = new UserEntity();
+		user.emailAddress = "reader@example.com";
+		user.hasRegisteredEmailAddress = true;
+		Assert.True(FileUtils.SaveEntity<UserEntity>(user, "MeBooksUEdat", "UserEntity.dat"));
+
+		Boot("Main");
+
+		Until(() => ShopController.instance != null && ShopController.instance.CurrentShopScreenType == ShopScreenType.DownloadedBooks, 10f, "My Books");
+		Assert.Contains(TranslationManager.GetTranslation("Menu/MenuMyBooks").ToUpper(), Command("screen"));
+	}
+}

@@ -1,0 +1,53 @@
+// Shared test helpers (owned by ENGINE-CORE): every engine test gets a fresh engine and its own data folder,
+// and engine tests run one at a time (the engine stand-in is static, as Unity's is).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Tests in this collection never run in parallel with each other or with other collections.</summary>
+[CollectionDefinition("Player", DisableParallelization = true)]
+public class PlayerCollection { }
+
+/// <summary>Base of tests that use the engine: APP_DATA_PATH points at a fresh temp folder, the player is reset before and after,
+/// and every error or exception the engine logs is kept in <see cref="Errors"/>.</summary>
+[Collection("Player")]
+public abstract class EngineTest : IDisposable
+{
+	protected readonly string DataPath;
+	protected readonly List<string> Errors = new List<string>();
+	readonly Application.LogCallback onLog;
+
+	protected EngineTest()
+	{
+		DataPath = Path.Combine(Path.GetTempPath(), "app-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataPath);
+		Environment.SetEnvironmentVariable("APP_DATA_PATH", DataPath);
+		Environment.SetEnvironmentVariable("APP_SCREEN", null);
+		onLog = (message, stack, type) => { if (type == LogType.Error || type == LogType.Exception) lock (Errors) Errors.Add(message); };
+		Application.logMessageReceived += onLog;
+		Player.Reset();
+	}
+
+	/// <summary>Reset, load the scene (its builder registered with Player.RegisterScene), run the first frame.</summary>
+	protected void Boot(string scene) => Player.Boot(scene);
+
+	/// <summary>Runs frames until the condition holds; fails the test after the time-out.</summary>
+	protected void Until(Func<bool> condition, float timeoutSeconds = 10f, string what = "condition")
+	{
+		if (!Player.RunUntil(condition, timeoutSeconds))
+			throw new Xunit.Sdk.XunitException("Timed out after " + timeoutSeconds + " s waiting for " + what + ". Logged errors: " + string.Join(" | ", Errors));
+	}
+
+	/// <summary>One console command, as a person would type it; returns what it prints.</summary>
+	protected string Command(string line) => Player.Command(line);
+
+	public virtual void Dispose()
+	{
+		Application.logMessageReceived -= onLog;
+		Player.Reset();
+		Environment.SetEnvironmentVariable("APP_DATA_PATH", null);
+		try { Directory.Delete(DataPath, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+	}
+}
