@@ -17,9 +17,19 @@ public class MakerTests : EngineTest
 	[Fact]
 	public void UserEntityManagerKeepsTheEmailAcrossARestart()
 	{
-		new GameObject("UserEntityManager").AddComponent<UserEntityManager>();
+		bool initialised = false;
+		UserEntityManager.UserEntityManager_Initialised handler = () => initialised = true;
+		UserEntityManager.Event_Initialised += handler;
+		try
+		{
+			new GameObject("UserEntityManager").AddComponent<UserEntityManager>();
+			Until(() => initialised, 5f, "UserEntityManager.Event_Initialised");
+		}
+		finally
+		{
+			UserEntityManager.Event_Initialised -= handler;
+		}
 		UserEntityManager.Instance.EmailAddress = "reader.one@example.com";
-		Player.Frame();
 		Command("pause");
 
 		Player.Reset();

@@ -27,9 +27,10 @@ public class StartTests : EngineTest
 			Assert.True(AmazonRDSManager.Instance.GetSizeOfDataList(DataQueryType.popular) > 0, "no popular books came from the back end");
 			Assert.Equal(ShopScreenType.Account, ShopController.instance.CurrentShopScreenType);
 			string screen = Command("screen");
-			Assert.Contains(TranslationManager.GetTranslation("Text/TitleAccount").ToUpper(), screen);
-			Assert.Contains(TranslationManager.GetTranslation("Button/ButtonCreate"), screen);
-			Assert.Contains(TranslationManager.GetTranslation("Text/MsgAccountWelcome"), screen);
+			Assert.Contains("MenuBar/TextMenuTitle: Text " + Quoted("Text/TitleAccount").ToUpper(), screen);
+			Assert.Contains(Quoted("Button/ButtonCreate"), screen);
+			Assert.Contains(Quoted("Text/MsgAccountWelcome"), screen);
+			Assert.Contains("LoginButton/Text: Text " + Quoted("Button/ButtonLogin"), screen);
 		}
 		finally
 		{
@@ -49,6 +50,14 @@ public class StartTests : EngineTest
 		Boot("Main");
 
 		Until(() => ShopController.instance != null && ShopController.instance.CurrentShopScreenType == ShopScreenType.DownloadedBooks, 10f, "My Books");
-		Assert.Contains(TranslationManager.GetTranslation("Menu/MenuMyBooks").ToUpper(), Command("screen"));
+		Assert.Contains("MenuBar/TextMenuTitle: Text " + Quoted("Menu/MenuMyBooks").ToUpper(), Command("screen"));
+	}
+
+	/// <summary>A term's text as `screen` quotes it; a missing term fails.</summary>
+	static string Quoted(string term)
+	{
+		string text = TranslationManager.GetTranslation(term);
+		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
+		return "\"" + text + "\"";
 	}
 }

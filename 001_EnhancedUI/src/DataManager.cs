@@ -237,7 +237,7 @@ public class DataManager : MonoBehaviour
 
 		if (Directory.Exists(contentFolder))
 		{
-			
+			foreach (string file in Directory.GetFiles(contentFolder, RECORDED_SOUND_PREFIX + "*")) File.Delete(file);
 		}
 		isDirty = false;
 

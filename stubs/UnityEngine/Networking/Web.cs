@@ -47,7 +47,8 @@ namespace UnityEngine.Networking
 
 		public void Start(string url, string method, byte[] body, IDictionary<string, string> requestHeaders)
 		{
-			Task.Run(() => RunAsync(url, method, body, requestHeaders));
+			var headersCopy = requestHeaders == null ? null : new Dictionary<string, string>(requestHeaders);
+			Task.Run(() => RunAsync(url, method, body, headersCopy));
 		}
 
 		async Task RunAsync(string url, string method, byte[] body, IDictionary<string, string> requestHeaders)
