@@ -59,20 +59,8 @@ namespace AppStart
 			// Awake takes the first AudioSource for hotspots and the second for effects.
 			go.AddComponent<AudioSource>();
 			go.AddComponent<AudioSource>();
-			SoundManager sound = go.AddComponent<SoundManager>();
-			sound.pageTurnSounds = new AudioClip[] { Clip("PageTurn") };
-			foreach (SoundManager.SoundEffect sfx in System.Enum.GetValues(typeof(SoundManager.SoundEffect)))
-			{
-				SoundManager.EnumSound entry = new SoundManager.EnumSound();
-				entry.sfx = sfx;
-				entry.clip = Clip(sfx.ToString());
-				sound.soundEffectsList.Add(entry);
-			}
-		}
-
-		static AudioClip Clip(string name)
-		{
-			return AudioClip.Create(name, 4410, 1, 44100, false);
+			// PlayPageTurnSound indexes the page-turn clips.
+			go.AddComponent<SoundManager>().pageTurnSounds = new AudioClip[] { AudioClip.Create("PageTurn", 4410, 1, 44100, false) };
 		}
 
 		static void BuildLoadingScreen()
@@ -82,9 +70,10 @@ namespace AppStart
 			LoadingActivityController loading = go.AddComponent<LoadingActivityController>();
 			GameObject background = Obj("Loading", go);
 			loading.backgroundImage = background.AddComponent<Image>();
+			// Awake would find these two as Loading and Loading/Spinner.
 			GameObject spinner = Obj("Spinner", background);
-			SpinUIImage spin = spinner.AddComponent<Image>().gameObject.AddComponent<SpinUIImage>();
-			spin.overlayImage = spinner.GetComponent<Image>();
+			Image spinnerImage = spinner.AddComponent<Image>();
+			spinner.AddComponent<SpinUIImage>().overlayImage = spinnerImage;
 			loading.spinner = spinner;
 		}
 
@@ -173,12 +162,12 @@ namespace AppStart
 			MenuBar bar = go.AddComponent<MenuBar>();
 			Text label;
 			bar.textMenuTitle = Label("TextMenuTitle", go);
-			bar.buttonMyBooks = MakeButton("MyBooksButton", go, out label);
+			bar.buttonMyBooks = MakeButton("MyBooksButton", go);
 			bar.buttonLogin = MakeButton("LoginButton", go, out label);
 			bar.textLogInLabel = label;
 			bar.buttonLogout = MakeButton("LogoutButton", go, out label);
 			bar.textLogOutLabel = label;
-			shop.editBooksButton = MakeButton("EditButton", go, out label);
+			shop.editBooksButton = MakeButton("EditButton", go);
 			shop.menuBar = bar;
 		}
 
@@ -205,10 +194,10 @@ namespace AppStart
 			Inactive("LoggedInScreenIAP", go).AddComponent<LoggedInScreen>();
 			GameObject legal = Inactive("PanelT&Cs", go);
 			ScrollRect legalScroll = legal.AddComponent<ScrollRect>();
-			legal.AddComponent<LegalScreen>().scrollRect = legalScroll;
+			LegalScreen legalScreen = legal.AddComponent<LegalScreen>();
+			legalScreen.scrollRect = legalScroll;
 			// LegalScreen finds its agree button and the button's label.
-			Text label;
-			MakeButton("ButtonAgree", Obj("PanelBottom", legal), out label);
+			legalScreen.buttonAgreeToTermsAndConditions = MakeButton("ButtonAgree", Obj("PanelBottom", legal), out legalScreen.textLabelAgree);
 			Inactive("ResetPasswordScreen", go).AddComponent<ResetPasswordScreen>();
 		}
 
@@ -275,7 +264,7 @@ namespace AppStart
 			cell.topLeftMarker = Obj("TopLeftMarker", go);
 			cell.bottomRightMarker = Obj("BottomRightMarker", go);
 			Text label;
-			cell.buttonDelete = MakeButton("ButtonDelete", go, out label);
+			cell.buttonDelete = MakeButton("ButtonDelete", go);
 			Button button = MakeButton("BookButton", go, out label);
 			BookCellButtonControl control = button.gameObject.AddComponent<BookCellButtonControl>();
 			control.buttonText = cell.buttonText = label;

@@ -95,13 +95,19 @@ namespace AppStart
 			return Obj(name, parent).AddComponent<Text>();
 		}
 
-		/// <summary>A button with its label child "Text".</summary>
-		public static Button MakeButton(string name, GameObject parent, out Text label)
+		/// <summary>A button (an image that takes taps).</summary>
+		public static Button MakeButton(string name, GameObject parent)
 		{
 			GameObject go = Obj(name, parent);
 			go.AddComponent<Image>();
-			Button button = go.AddComponent<Button>();
-			label = Label("Text", go);
+			return go.AddComponent<Button>();
+		}
+
+		/// <summary>A button with its label child "Text".</summary>
+		public static Button MakeButton(string name, GameObject parent, out Text label)
+		{
+			Button button = MakeButton(name, parent);
+			label = Label("Text", button.gameObject);
 			return button;
 		}
 	}

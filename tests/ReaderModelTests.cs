@@ -1,7 +1,11 @@
 // The reader's book model: DataManager opens a book's plist as ReaderController asks it to, maps comic
-// panels to pages, saves drawn hotspots back into the plist and resets the book to its original.
+// panels to pages, saves drawn hotspots back into the plist and resets the book to its original;
+// HotspotsManager lays out the hotspots of the pages on screen, finds the one tapped and takes in
+// a newly drawn one, in the app booted from Main as a person opens a book.
+using System;
 using System.Collections.Generic;
 using System.IO;
+using AppStart;
 using Claunia.PropertyList;
 using UnityEngine;
 using Xunit;
@@ -42,11 +46,15 @@ public class ReaderModelTests : EngineTest
 	/// <summary>Writes products/book/content/book.plist: one page dict per entry of panelCounts (panel i of a page at x = 0.1 * i).</summary>
 	void WriteBook(string book, string type, string language, int[] panelCounts, NSDictionary hotspotOnPage1 = null)
 	{
+		Directory.CreateDirectory(ContentFolder(book));
+		byte[] png = new Texture2D(40, 30).EncodeToPNG();
 		NSArray pages = new NSArray();
 		for (int i = 0; i < panelCounts.Length; i++)
 		{
 			NSDictionary page = new NSDictionary();
-			page.Add("image", type == "Comic" ? "spread" + (i / 2) + ".jpg" : "page" + i + ".jpg");
+			string image = type == "Comic" ? "spread" + (i / 2) + ".png" : "page" + i + ".png";
+			File.WriteAllBytes(Path.Combine(ContentFolder(book), image), png);
+			page.Add("image", image);
 			page.Add("side", i % 2 == 0 ? "Left" : "Right");
 			page.Add("pageNumber", (long)i);
 			NSArray panels = new NSArray();
@@ -67,7 +75,6 @@ public class ReaderModelTests : EngineTest
 		root.Add("bookType", type);
 		root.Add("language", language);
 		root.Add("pages", pages);
-		Directory.CreateDirectory(ContentFolder(book));
 		PropertyListParser.SaveAsXml(root, new FileInfo(Path.Combine(ContentFolder(book), book + ".plist")));
 	}
 
@@ -91,7 +98,7 @@ public class ReaderModelTests : EngineTest
 		Assert.Equal(3, dataManager.NumPages);
 		Assert.Equal(0, dataManager.NumPanels);
 		Assert.Equal("pb_book", dataManager.BookName);
-		Assert.Equal(Path.Combine(ContentFolder("pb_book"), "page2.jpg"), Path.GetFullPath(book.GetPageData(2).assetFilename));
+		Assert.Equal(Path.Combine(ContentFolder("pb_book"), "page2.png"), Path.GetFullPath(book.GetPageData(2).assetFilename));
 		Assert.Equal(new[] { PageSide.Left, PageSide.Right, PageSide.Left }, book.pages.ConvertAll(p => p.side).ToArray());
 		Assert.Equal(new[] { 0, 1, 2 }, book.pages.ConvertAll(p => p.pageNumber).ToArray());
 		SoundHotspotData hotspot = Assert.Single(book.GetPageData(1).SoundHotspotList);
@@ -176,5 +183,61 @@ public class ReaderModelTests : EngineTest
 		Assert.False(loaded);
 		Assert.Equal(0, dataManager.NumPages);
 		Assert.NotNull(dataManager.GetBookData());
+	}
+
+	/// <summary>Boots the app from Main and opens the book as My Books does; waits until the reader has laid out its hotspots.</summary>
+	void ReadBook(string book, int hotspotsOnScreen)
+	{
+		Environment.SetEnvironmentVariable("APP_SERVER", StubServer.Start());
+		Program.RegisterScenes();
+		Boot("Main");
+		Until(() => ShopController.instance != null && AppManager.instance != null, 10f, "the shop");
+		AppManager.instance.GotoBook(book);
+		Until(() => ReaderController.Instance != null && ReaderController.Instance.IsLoaded, 15f, "the reader to open " + book);
+		Until(() => HotspotsManager.instance.NextFreeSoundHotspot.SoundHotspotIndex == hotspotsOnScreen, 5f, hotspotsOnScreen + " hotspots laid out");
+	}
+
+	[Fact]
+	public void TapOnAHotspotPlaysItsRecording()
+	{
+		WriteBook("pb_book", "PictureBook", "en", new[] { 0, 0 });
+		NSDictionary root = (NSDictionary)PropertyListParser.Parse(Path.Combine(ContentFolder("pb_book"), "pb_book.plist"));
+		((NSArray)((NSDictionary)((NSArray)root["pages"])[0])["hotspots"]).Add(Hotspot("voice.3gp", 0.3, 0.3, 0.5, 0.3, 0.5, 0.5, 0.3, 0.5));
+		PropertyListParser.SaveAsXml(root, new FileInfo(Path.Combine(ContentFolder("pb_book"), "pb_book.plist")));
+		File.WriteAllBytes(Path.Combine(ContentFolder("pb_book"), "voice.3gp"), new byte[64]);
+		ReadBook("pb_book", 1);
+		Vector2 screenPos = Camera.main.WorldToScreenPoint(ReaderController.Instance.ConvertHotspotPoint(new Vector2(0.4f, 0.4f), PageSide.Left));
+		SoundHotspot hotspot = HotspotsManager.instance.FindSoundHotspot(screenPos);
+		Assert.NotNull(hotspot);
+
+		Command("press InteractionImage " + screenPos.x + " " + screenPos.y + " 0.1");
+
+		Until(() => SoundManager.instance.IsCurrentlyPlaying(hotspot), 3f, "the hotspot's recording to play");
+		Assert.Null(HotspotsManager.instance.FindSoundHotspot(Camera.main.WorldToScreenPoint(ReaderController.Instance.ConvertHotspotPoint(new Vector2(0.8f, 0.8f), PageSide.Left))));
+	}
+
+	[Fact]
+	public void OutlineDrawnOnTheRightPageOfASpreadIsSavedOnThatPage()
+	{
+		Environment.SetEnvironmentVariable("APP_SCREEN", "1920x1080");
+		WriteBook("pb_book", "PictureBook", "en", new[] { 0, 0 });
+		ReadBook("pb_book", 0);
+		SoundHotspot pen = HotspotsManager.instance.NextFreeSoundHotspot;
+
+		// As ReaderInteractionController draws: every point as the left page's, x past 1 on the right page.
+		pen.StartDrawing(new Vector2(1.2f, 0.2f), PageSide.Left);
+		foreach (Vector2 p in new[] { new Vector2(1.4f, 0.2f), new Vector2(1.6f, 0.2f), new Vector2(1.6f, 0.6f), new Vector2(1.4f, 0.6f), new Vector2(1.2f, 0.6f) })
+			pen.AddPoint(p, PageSide.Left);
+		pen.FinishDrawing();
+		ReaderUIController.instance.SaveBook();
+
+		Assert.Empty(DataManager.Instance.GetBookData().GetPageData(0).SoundHotspotList);
+		Assert.Equal(1, HotspotsManager.instance.NextFreeSoundHotspot.SoundHotspotIndex);
+		NSDictionary root = (NSDictionary)PropertyListParser.Parse(Path.Combine(ContentFolder("pb_book"), "pb_book.plist"));
+		NSDictionary hotspot = (NSDictionary)((NSArray)((NSDictionary)((NSArray)root["pages"])[1])["hotspots"])[0];
+		NSDictionary center = (NSDictionary)hotspot["center"];
+		Assert.Equal(0.4, ((NSNumber)center["x"]).ToDouble(), 5);
+		Assert.Equal(0.4, ((NSNumber)center["y"]).ToDouble(), 5);
+		Assert.Equal(6, ((NSArray)hotspot["points"]).Count);
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for SimpleJSON (the old version the app was built with): a JSON tree whose values are kept as
 // text. A JSON null or a bare word (number, true, false) reads as its text. A missing key or index gives
-// a node that equals null; assigning through it creates it; [-1] = x appends to an array.
+// a node that equals null; assigning through it, or asking it AsArray, creates it; [-1] = x appends.
+// AsArray of a node that is there but is not an array is null.
 // ToString() writes JSON text with every value quoted, as that version did.
 using System;
 using System.Collections.Generic;
@@ -382,6 +383,17 @@ namespace SimpleJSON
 				var arr = new JSONArray();
 				arr.Add(value);
 				Set(arr);
+			}
+		}
+
+		// asked for as an array, a missing node becomes an empty array at its place (so its Count is 0)
+		public override JSONArray AsArray
+		{
+			get
+			{
+				var arr = new JSONArray();
+				Set(arr);
+				return arr;
 			}
 		}
 	}

@@ -1,0 +1,357 @@
+// Accounts: register, log in, log out, forgot/reset password, restore purchases, the session
+// keep-alive and the subscribe/support pages, driven through the account screens against the
+// in-process back end stand-in; then the rules they rest on (error codes to messages, session expiry).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using AppStart;
+using com.dradanor.utils;
+using SimpleJSON;
+using UnityEngine;
+using Xunit;
+
+public class AccountTests : EngineTest
+{
+	readonly string server;
+
+	public AccountTests()
+	{
+		server = StubServer.Start();
+		Environment.SetEnvironmentVariable("APP_SERVER", server);
+		Program.RegisterScenes();
+	}
+
+	// ---- the jobs, as a person does them ----
+
+	[Fact]
+	public void RegisterPassesTheTermsGateAndLogsTheNewUserIn()
+	{
+		string email = NewEmail("join");
+		BootOnAccountScreen();
+
+		Do("call AccountScreen.GotoCreateAccountScreen");
+		Do("type CreateAccountScreen/inputEmail " + email);
+		Do("type CreateAccountScreen/inputPassword secret-1");
+		Do("call CreateAccountScreen.ButtonCreateAccount");
+		// not agreed yet: the legal panel opens and nothing is sent
+		Until(() => Player.FindForCommand("PanelT&Cs").activeInHierarchy, 5f, "the legal panel");
+		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
+		Do("call LegalScreen.ButtonAgreedToTermsAndConditions");
+
+		Shows("[message] " + T("Text/MsgCreateAccountSuccessful"));
+		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");
+		Assert.Contains("MenuBar/LogoutButton/Text: Text \"" + T("Button/ButtonLogout") + "\"", Command("screen"));
+		// the newsletter service took the e-mail: its list holds it already
+		Until(() => !string.IsNullOrEmpty(UserEntityManager.Instance.MailingListMemberID), 10f, "the newsletter contact");
+		Assert.Equal(HttpStatusCode.Conflict, Post("/api/1.1/lists/YOUR_LIST_ID/contacts", new FormUrlEncodedContent(new Dictionary<string, string> { { "api_key", "k" }, { "email_address", email } })).StatusCode);
+		// the session and the user record are kept
+		string token = UserEntityManager.Instance.SessionToken;
+		Assert.Equal(HttpStatusCode.OK, Purchases(token).StatusCode);
+		Command("pause");
+		UserEntity saved = null;
+		Assert.True(FileUtils.LoadEntity<UserEntity>(ref saved, "MeBooksUEdat", "UserEntity.dat"));
+		Assert.Equal(email, saved.emailAddress);
+		Assert.Equal(token, saved.sessionToken);
+		Assert.True(saved.hasRegisteredEmailAddress && saved.isActivated && saved.agreedToTermsAndConditions);
+	}
+
+	[Fact]
+	public void RegisterShowsItsMessageForEachRefusedEntry()
+	{
+		string taken = NewEmail("taken");
+		RegisterAtServer(taken, "secret-1");
+		BootOnAccountScreen(Agreed());
+		Do("call AccountScreen.GotoCreateAccountScreen");
+
+		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Shows("[message] " + T("Text/MsgEmailAddressRequired"));
+		Do("type CreateAccountScreen/inputEmail not-an-address");
+		Shows("[message] " + T("Text/MsgInvalidEmailAddressFormat"));
+		Do("type CreateAccountScreen/inputEmail " + taken);
+		Do("type CreateAccountScreen/inputPassword ab");
+		Shows("[message] " + T("Text/MsgPasswordMinLength"));
+		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Shows("[message] " + T("Text/MsgMissingPassword"));
+		Do("type CreateAccountScreen/inputPassword secret-2");
+		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Shows("[message] " + T("Text/MsgEmailAddressTaken"));
+		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
+	}
+
+	[Fact]
+	public void LogInPassesTheTermsGateAndShowsTheRefusals()
+	{
+		string email = NewEmail("login");
+		RegisterAtServer(email, "secret-1");
+		BootOnAccountScreen();
+		Do("call AccountScreen.GotoLoginScreen");
+		Do("type LogInScreen/inputEmail nobody." + email);
+		Do("type LogInScreen/inputPassword secret-1");
+		Do("call AccountScreen.ButtonLogin");
+		Until(() => Player.FindForCommand("PanelT&Cs").activeInHierarchy, 5f, "the legal panel");
+		// agreeing returns to the log-in, which goes on
+		Do("call LegalScreen.ButtonAgreedToTermsAndConditions");
+		Shows("[message] " + T("Text/MsgEmailAddressNotRecognised"));
+
+		Do("type LogInScreen/inputEmail " + email);
+		Do("type LogInScreen/inputPassword wrong-1");
+		Do("call AccountScreen.ButtonLogin");
+		Shows("[message] " + T("Text/MsgPasswordNotRecognised"));
+		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
+
+		Do("type LogInScreen/inputPassword secret-1");
+		Do("call AccountScreen.ButtonLogin");
+		Shows("[message] " + T("Text/MsgLoginAccountSuccessful"));
+		Assert.Contains("textLoggedInEmailAddress: Text \"" + email + "\"", Command("screen"));
+		Assert.Equal(HttpStatusCode.OK, Purchases(UserEntityManager.Instance.SessionToken).StatusCode);
+	}
+
+	[Fact]
+	public void LogOutEndsTheSessionOnTheBackEndAndInTheApp()
+	{
+		string email = NewEmail("logout");
+		string token = RegisterAtServer(email, "secret-1");
+		BootOnAccountScreen(LoggedIn(email, "secret-1", token));
+		Assert.True(Player.FindForCommand("LoggedInScreenIAP").activeInHierarchy);
+
+		Do("call ShopController.GotoAccountLogout");
+
+		Until(() => !UserEntityManager.Instance.IsUserLoggedIn() && Player.FindForCommand("AccountSignUpScreen").activeInHierarchy, 10f, "the sign-up panel");
+		Assert.Equal(HttpStatusCode.Unauthorized, Purchases(token).StatusCode);
+		Assert.Contains("MenuBar/LoginButton/Text: Text \"" + T("Button/ButtonLogin") + "\"", Command("screen"));
+		// logged out, restoring asks for the log-in
+		Do("call AccountScreen.ButtonRestore");
+		Shows("[message] " + T("Text/MsgLoginRequired"));
+	}
+
+	[Fact]
+	public void ForgotPasswordSendsACodeThatSetsTheNewPassword()
+	{
+		string email = NewEmail("forgot");
+		RegisterAtServer(email, "old-pass-1");
+		UserEntity user = Agreed();
+		user.emailAddress = email;
+		BootOnAccountScreen(user);
+		Do("call AccountScreen.GotoLoginScreen");
+		Do("call AccountScreen.ButtonForgot");
+		Shows("[dialog] " + T("Text/TitleRequestResetCode") + ": " + T("Text/MsgRequestResetPassword"));
+
+		// the back end prints the code that it would e-mail
+		StringWriter printed = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(TextWriter.Synchronized(printed));
+		try
+		{
+			Do("dialog ok");
+			Shows("[dialog] " + T("Text/TitleResetCode") + ": " + T("Text/MsgResetCodeSent"));
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		string prefix = "[server] password reset code for " + email + ": ";
+		string line = Array.Find(printed.ToString().Split('\n'), l => l.StartsWith(prefix));
+		Assert.NotNull(line);
+		Do("dialog ok");
+		Until(() => Player.FindForCommand("ResetPasswordScreen").activeInHierarchy, 5f, "the reset password panel");
+
+		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
+		Do("type ResetPasswordScreen/inputPassword new-pass-1");
+		Do("type ResetPasswordScreen/inputConfirmedPassword new-pass-1");
+		Do("call ResetPasswordScreen.ButtonResetPassword");
+
+		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");
+		Assert.Equal(HttpStatusCode.OK, Post("/api/user/login", Json("{\"email\":\"" + email + "\",\"password\":\"new-pass-1\"}")).StatusCode);
+	}
+
+	[Fact]
+	public void RestorePurchasesBringsTheAccountsBooksToMyBooks()
+	{
+		string email = NewEmail("restore");
+		string token = RegisterAtServer(email, "secret-1");
+		foreach (string book in new[] { "lost_kite", "fox_forest" })
+		{
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, server + "/api/purchases/free");
+			request.Headers.Add("token", token);
+			request.Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "item", book }, { "store", "google" } });
+			Assert.True(new HttpClient().Send(request).IsSuccessStatusCode);
+		}
+		BootOnAccountScreen(LoggedIn(email, "secret-1", token));
+		Until(() => AmazonRDSManager.Instance.IsInitialised, 30f, "the catalogue and the app store");
+
+		Do("call AccountScreen.ButtonRestore");
+
+		Shows("[dialog] " + T("Button/ButtonRestore") + ": " + T("Text/MsgRestoredXProducts").Replace("X", "2"));
+		List<string> myBooks = BookDownloadManager.Instance.GetDownloadedBookEntitiesList().ConvertAll(b => b.id);
+		Assert.Contains("lost_kite", myBooks);
+		Assert.Contains("fox_forest", myBooks);
+	}
+
+	[Fact]
+	public void AnExpiredSessionIsRenewedByALogInInTheBackground()
+	{
+		string email = NewEmail("keep");
+		string token = RegisterAtServer(email, "secret-1");
+		UserEntity user = LoggedIn(email, "secret-1", token);
+		user.lastLoginDateTime = DateTime.UtcNow.AddHours(-2).ToString("yyyy/MM/dd HH:mm:ss");
+		Assert.True(FileUtils.SaveEntity<UserEntity>(user, "MeBooksUEdat", "UserEntity.dat"));
+
+		Boot("Main");
+
+		Until(() => UserEntityManager.Instance != null && UserEntityManager.Instance.SessionToken != token, 15f, "a new session token");
+		Assert.Equal(HttpStatusCode.OK, Purchases(UserEntityManager.Instance.SessionToken).StatusCode);
+		Assert.False(UserEntityManager.Instance.HasLoginSessionTimeExpired());
+	}
+
+	[Fact]
+	public void SubscribeAndSupportOpenTheirPages()
+	{
+		BootOnAccountScreen(LoggedIn(NewEmail("pages"), "secret-1", "session-token-1"));
+
+		Do("call AccountScreen.ButtonSubscribe");
+		Do("call AccountScreen.ButtonSupport");
+		Do("call LoggedInScreen.OpenSubscribeInfoURL");
+
+		string screen = Command("screen");
+		Assert.Contains("[opened URL] https://app.storyshelf.example/subscription/session-token-1", screen);
+		Assert.Contains("[opened URL] http://www.storyshelf.example/blogs/support", screen);
+		Assert.Contains("[opened URL] http://subscribe-info.example", screen);
+	}
+
+	// ---- the rules ----
+
+	[Fact]
+	public void BackEndErrorCodesBecomeTheirFieldsMessages()
+	{
+		new GameObject("AmazonRDSManager").AddComponent<AmazonRDSManager>();
+		AmazonRDSManager rds = AmazonRDSManager.Instance;
+		Func<string, string, JSONArray> errors = (field, reply) => JSON.Parse(reply)["error"][field].AsArray;
+
+		Assert.True(rds.ParseErrorResponseJSON("email", errors("email", "{\"error\":{\"email\":[{\"rule\":\"unique\",\"code\":103}]}}")));
+		Assert.Equal(T("Text/MsgEmailAddressTaken"), rds.GetLastLocalisedEmailErrorMsg());
+		Assert.True(rds.ParseErrorResponseJSON("email", errors("email", "{\"error\":{\"email\":[{\"rule\":\"email\",\"code\":101}]}}")));
+		Assert.Equal(T("Text/MsgInvalidEmailAddressFormat"), rds.GetLastLocalisedEmailErrorMsg());
+		Assert.True(rds.ParseErrorResponseJSON("password", errors("password", "{\"error\":{\"password\":[{\"rule\":\"min\",\"code\":104}]}}")));
+		Assert.Equal(T("Text/MsgPasswordMinLength"), rds.GetLastLocalisedPasswordErrorMsg());
+		Assert.True(rds.ParseErrorResponseJSON("password", errors("password", "{\"error\":{\"password\":[{\"rule\":\"confirmed\",\"code\":105}]}}")));
+		Assert.Equal(T("Text/MsgPasswordsDoNotMatch"), rds.GetLastLocalisedPasswordErrorMsg());
+		Assert.True(rds.ParseErrorResponseJSON("general", errors("general", "{\"error\":{\"general\":[{\"rule\":\"exists\",\"code\":102}]}}")));
+		Assert.Equal(T("Text/MsgFieldDoesNotExist"), rds.GetLastLocalisedGeneralErrorMsg());
+		// an unknown code or no error list falls back to the server error
+		Assert.True(rds.ParseErrorResponseJSON("general", errors("general", "{\"error\":{\"general\":[{\"rule\":\"x\",\"code\":999}]}}")));
+		Assert.Equal(T("Text/MsgServerError500"), rds.GetLastLocalisedGeneralErrorMsg());
+		Assert.False(rds.ParseErrorResponseJSON("general", null));
+		Assert.Equal(T("Text/MsgServerError500"), rds.GetLastLocalisedGeneralErrorMsg());
+	}
+
+	[Fact]
+	public void ASessionExpiresAnHourAfterTheLastLogIn()
+	{
+		new GameObject("UserEntityManager").AddComponent<UserEntityManager>();
+		UserEntityManager users = UserEntityManager.Instance;
+
+		users.LastLoginDateTime = DateTime.UtcNow.AddMinutes(-59).ToString("yyyy/MM/dd HH:mm:ss");
+		Assert.False(users.HasLoginSessionTimeExpired());
+		users.LastLoginDateTime = DateTime.UtcNow.AddMinutes(-61).ToString("yyyy/MM/dd HH:mm:ss");
+		Assert.True(users.HasLoginSessionTimeExpired());
+		// never logged in
+		users.LastLoginDateTime = string.Empty;
+		Assert.True(users.HasLoginSessionTimeExpired());
+	}
+
+	// ---- helpers ----
+
+	/// <summary>Saves the user record (if any), boots, and opens the account screen.</summary>
+	void BootOnAccountScreen(UserEntity user = null)
+	{
+		if (user != null)
+		{
+			Assert.True(FileUtils.SaveEntity<UserEntity>(user, "MeBooksUEdat", "UserEntity.dat"));
+		}
+		Boot("Main");
+		Until(() => ShopController.instance != null && AccountManager.Instance != null && UserEntityManager.Instance != null
+			&& (ShopController.instance.CurrentShopScreenType == ShopScreenType.Account || ShopController.instance.CurrentShopScreenType == ShopScreenType.DownloadedBooks), 10f, "the first screen");
+		if (ShopController.instance.CurrentShopScreenType != ShopScreenType.Account)
+		{
+			ShopController.instance.GotoAccount();
+		}
+		string panel = (user != null && !string.IsNullOrEmpty(user.sessionToken)) ? "LoggedInScreenIAP" : "AccountSignUpScreen";
+		Until(() => AccountScreen.Instance != null && Player.FindForCommand(panel).activeInHierarchy, 10f, "the account screen");
+	}
+
+	static UserEntity Agreed()
+	{
+		UserEntity user = new UserEntity();
+		user.agreedToTermsAndConditions = true;
+		return user;
+	}
+
+	static UserEntity LoggedIn(string email, string password, string token)
+	{
+		UserEntity user = Agreed();
+		user.emailAddress = email;
+		user.password = password;
+		user.hasRegisteredEmailAddress = true;
+		user.isActivated = true;
+		user.sessionToken = token;
+		user.lastLoginDateTime = DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss");
+		return user;
+	}
+
+	/// <summary>A console command that must not fail.</summary>
+	void Do(string line)
+	{
+		string answer = Command(line);
+		Assert.False(answer.StartsWith("Error"), line + ": " + answer);
+	}
+
+	void Shows(string text)
+	{
+		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
+	}
+
+	static string T(string term)
+	{
+		string text = TranslationManager.GetTranslation(term, false);
+		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
+		return text;
+	}
+
+	static string NewEmail(string who)
+	{
+		return who + "." + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
+	}
+
+	static StringContent Json(string body)
+	{
+		return new StringContent(body, Encoding.UTF8, "application/json");
+	}
+
+	HttpResponseMessage Post(string path, HttpContent content)
+	{
+		using (HttpClient client = new HttpClient())
+		{
+			return client.PostAsync(server + path, content).Result;
+		}
+	}
+
+	string RegisterAtServer(string email, string password)
+	{
+		HttpResponseMessage reply = Post("/api/user/register", Json("{\"email\":\"" + email + "\",\"password\":\"" + password + "\",\"password_confirmation\":\"" + password + "\",\"device\":{\"os\":2,\"uuid\":\"other-device\",\"token\":\"\"}}"));
+		Assert.True(reply.IsSuccessStatusCode, reply.Content.ReadAsStringAsync().Result);
+		return string.Join("", reply.Headers.GetValues("token"));
+	}
+
+	HttpResponseMessage Purchases(string token)
+	{
+		using (HttpClient client = new HttpClient())
+		{
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, server + "/api/purchases");
+			request.Headers.Add("token", token);
+			return client.Send(request);
+		}
+	}
+}
