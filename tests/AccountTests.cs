@@ -181,6 +181,7 @@ public class AccountTests : EngineTest
 		}
 		BootOnAccountScreen(LoggedIn(email, "secret-1", token));
 		Until(() => AmazonRDSManager.Instance.IsInitialised, 30f, "the catalogue and the app store");
+		Assert.DoesNotContain(BookDownloadManager.Instance.GetDownloadedBookEntitiesList(), b => b.id == "lost_kite" || b.id == "fox_forest");
 
 		Do("call AccountScreen.ButtonRestore");
 
@@ -224,14 +225,32 @@ public class AccountTests : EngineTest
 	// ---- the rules ----
 
 	[Fact]
+	public void BackFromTheLegalPanelReturnsToWhereItWasOpened()
+	{
+		BootOnAccountScreen();
+		Do("call AccountScreen.GotoCreateAccountScreen");
+		Do("call AccountScreen.ButtonTermsAndConditions");
+		Assert.True(Player.FindForCommand("PanelT&Cs").activeInHierarchy);
+		Do("call ShopController.MenuButtonTapped");
+		Assert.True(Player.FindForCommand("CreateAccountScreen").activeInHierarchy);
+
+		Do("call ShopController.MenuButtonTapped");
+		Do("call AccountScreen.GotoLoginScreen");
+		Do("call AccountScreen.ButtonTermsAndConditions");
+		Do("call ShopController.MenuButtonTapped");
+		Assert.True(Player.FindForCommand("LogInScreen").activeInHierarchy);
+		Assert.False(Player.FindForCommand("PanelT&Cs").activeInHierarchy);
+		Assert.False(UserEntityManager.Instance.HasAgreedToTermsAndConditions());
+	}
+
+	[Fact]
 	public void BackEndErrorCodesBecomeTheirFieldsMessages()
 	{
 		new GameObject("AmazonRDSManager").AddComponent<AmazonRDSManager>();
 		AmazonRDSManager rds = AmazonRDSManager.Instance;
 		Func<string, string, JSONArray> errors = (field, reply) => JSON.Parse(reply)["error"][field].AsArray;
 
-		Assert.True(rds.ParseErrorResponseJSON("email", errors("email", "{\"error\":{\"email\":[{\"rule\":\"unique\",\"code\":103}]}}")));
-		Assert.Equal(T("Text/MsgEmailAddressTaken"), rds.GetLastLocalisedEmailErrorMsg());
+		// (103, e-mail taken, is shown through the screens above)
 		Assert.True(rds.ParseErrorResponseJSON("email", errors("email", "{\"error\":{\"email\":[{\"rule\":\"email\",\"code\":101}]}}")));
 		Assert.Equal(T("Text/MsgInvalidEmailAddressFormat"), rds.GetLastLocalisedEmailErrorMsg());
 		Assert.True(rds.ParseErrorResponseJSON("password", errors("password", "{\"error\":{\"password\":[{\"rule\":\"min\",\"code\":104}]}}")));

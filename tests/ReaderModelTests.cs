@@ -32,6 +32,7 @@ public class ReaderModelTests : EngineTest
 		return p;
 	}
 
+	/// <summary>A plist hotspot dict with the outline xy (pairs); its centre is the first point.</summary>
 	static NSDictionary Hotspot(string recording, params double[] xy)
 	{
 		NSArray points = new NSArray();

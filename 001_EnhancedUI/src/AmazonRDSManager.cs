@@ -546,7 +546,7 @@ public class AmazonRDSManager : MonoBehaviour {
 	/// <param name="callBackOnError">Call back on error.</param>
 	public bool GetCollectionsDataUsingPredefinedCategoryList(DataQueryType dataQueryType, int pageNumber, Action<ProductsPageData> callBackOnComplete = null, Action callBackOnError = null){
 		if(UnityEngine.Debug.isDebugBuild){ Debug.Log (name + ": GetCollectionsDataUsingPredefinedCategoryList: " + this.categoryList.Count + " , " + dataQueryType.ToString()); }
-		return GetCollectionsData(dataQueryType, pageNumber, INITIAL_MAX_COLLECTION_REQUEST, this.categoryList, this.categorySearchText, callBackOnComplete, callBackOnError);
+		return GetCollectionsData(dataQueryType, pageNumber, INITIAL_MAX_COLLECTION_REQUEST, null, this.requestedCategoryFilter.age, null, null, null, this.categoryList, this.categorySearchText, callBackOnComplete, callBackOnError);
 	}
 
 	/// <summary>

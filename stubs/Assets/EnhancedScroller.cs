@@ -278,7 +278,10 @@ namespace EnhancedUI.EnhancedScroller
 			_activeCellViews.Clear();
 			foreach (var view in _shown.Values)
 			{
-				if (view != null) _activeCellViews.Add(view);
+				if (view == null) continue;
+				_activeCellViews.Add(view);
+				// sibling order follows the list's order, top to bottom
+				view.transform.SetAsLastSibling();
 			}
 		}
 	}

@@ -47,7 +47,15 @@ namespace UnityEngine
 		}
 
 		// ---- lifecycle ----
-		internal static bool Running(Component c) => !c.m_destroyed && c.m_onFired;
+		internal static bool Running(Component c) => !c.m_destroyed && c.m_onFired && !Doomed(c);
+
+		/// <summary>Queued for destruction (itself, its object or a parent): Unity runs no Start/Update/LateUpdate on it any more.</summary>
+		static bool Doomed(Component c)
+		{
+			if (c.m_destroyQueued) return true;
+			for (Transform t = c.m_go.m_transform; t != null; t = t.m_parent) if (t.m_go.m_destroyQueued) return true;
+			return false;
+		}
 
 		/// <summary>Brings a component's messages in line with its state: Awake on first activation, OnEnable/OnDisable on change.</summary>
 		internal static void Refresh(Component c)

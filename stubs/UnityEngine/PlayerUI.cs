@@ -87,7 +87,7 @@ namespace UnityEngine
 		static string Target(string path, out GameObject go)
 		{
 			go = FindForCommand(path);
-			if (go == null) return "Error: no object (or more than one) at " + path;
+			if (go == null) return "Error: no object (or more than one: pick one with PATH#N) at " + path;
 			if (!go.activeInHierarchy) return "Error: " + path + " is not active";
 			return null;
 		}
@@ -174,8 +174,9 @@ namespace UnityEngine
 		static string Screen_()
 		{
 			var lines = new List<string>();
+			var paths = CommandPaths();
 			foreach (GameObject root in Engine.SceneObjects().Where(g => g.transform.parent == null))
-				Describe(root, lines);
+				Describe(root, lines, paths);
 			var device = new List<string>();
 			DescribeDevice(device);
 			lines.AddRange(device);
@@ -183,7 +184,7 @@ namespace UnityEngine
 			return lines.Count == 0 ? "(nothing on screen)" : string.Join(Environment.NewLine, lines);
 		}
 
-		static void Describe(GameObject go, List<string> lines)
+		static void Describe(GameObject go, List<string> lines, Dictionary<GameObject, string> paths)
 		{
 			if (!go.activeInHierarchy) return;
 			var parts = new List<string>();
@@ -197,8 +198,8 @@ namespace UnityEngine
 				else if (c is Image image && image.sprite != null)
 					parts.Add("Image " + (image.sprite.texture != null ? image.sprite.rect.width + "x" + image.sprite.rect.height : "(" + image.sprite.name + ")"));
 			}
-			if (parts.Count > 0) lines.Add(PathOf(go) + ": " + string.Join(" | ", parts));
-			for (int i = 0; i < go.transform.childCount; i++) Describe(go.transform.GetChild(i).gameObject, lines);
+			if (parts.Count > 0) lines.Add(paths[go] + ": " + string.Join(" | ", parts));
+			for (int i = 0; i < go.transform.childCount; i++) Describe(go.transform.GetChild(i).gameObject, lines, paths);
 		}
 
 		static string Quote(string s) { return "\"" + (s ?? "").Replace("\r", "").Replace("\n", "\\n") + "\""; }
