@@ -91,6 +91,8 @@ namespace AppStart
 			RectTransform top = Obj("PanelTop", canvasGO).GetComponent<RectTransform>();
 			top.anchorMin = new Vector2(0f, 1f);
 			top.anchorMax = Vector2.one;
+			// A thin strip at the top edge (a zero height would stretch it over the screen).
+			top.sizeDelta = new Vector2(0f, 1f);
 			top.gameObject.AddComponent<PanelTop>();
 			RectTransform bottom = Obj("PanelBottom", canvasGO).GetComponent<RectTransform>();
 			bottom.anchorMin = Vector2.zero;
@@ -162,6 +164,8 @@ namespace AppStart
 			MenuBar bar = go.AddComponent<MenuBar>();
 			Text label;
 			bar.textMenuTitle = Label("TextMenuTitle", go);
+			// The title's Localize component sets the screen's title again in the new language.
+			LocalizeCall.On(bar.textMenuTitle.gameObject, shop, "OnLocalisationEvent");
 			bar.buttonMyBooks = MakeButton("MyBooksButton", go);
 			bar.buttonLogin = MakeButton("LoginButton", go, out label);
 			bar.textLogInLabel = label;

@@ -29,7 +29,8 @@ namespace AppStart
 		/// <summary>
 		/// Ends a scene: a scene file holds a value for every serialized field of the app's
 		/// components, so a string the inspector left alone is "" and a list or array is empty,
-		/// never null. Gives the fields of the objects made since the last call those values.
+		/// never null, and a field of a [Serializable] class holds an instance (its own fields
+		/// filled the same way). Gives the fields of the objects made since the last call those values.
 		/// </summary>
 		public static void Finish()
 		{
@@ -47,9 +48,9 @@ namespace AppStart
 			made.Clear();
 		}
 
-		static void FillSerialized(MonoBehaviour c)
+		static void FillSerialized(object c, int depth = 0)
 		{
-			for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+			for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
@@ -70,6 +71,13 @@ namespace AppStart
 					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
 					{
 						f.SetValue(c, (IList)Activator.CreateInstance(ft));
+					}
+					else if (depth < 7 && ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && ft.Assembly != typeof(object).Assembly
+						&& !typeof(UnityEngine.Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object value = Activator.CreateInstance(ft);
+						FillSerialized(value, depth + 1);
+						f.SetValue(c, value);
 					}
 				}
 			}

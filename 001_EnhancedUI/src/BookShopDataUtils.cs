@@ -19,6 +19,12 @@ public static class BookShopDataExtensions
     /// </summary>
     public static void Copy(this BookShopData target, BookShopData source)
     {
+        // A record merged into itself stays as it is (the arrays below would be emptied).
+        if(ReferenceEquals(target, source))
+        {
+            return;
+        }
+
         // A negative source id counts as unset, so a source carrying -1 leaves the target's id as
         // it was.
         if(source.bookID >= 0)

@@ -545,6 +545,7 @@ public class DownloadedBooksScreen : AbstractShopScreen, EnhancedUI.EnhancedScro
 
 			BookShopData bookShopData = new BookShopData();
 			bookShopData.appStoreID = appStoreID;
+			bookShopData.title = downloadedBookEntities[i].title;
 
 			bookShopData.zipURL = AppBranding.GetBookZipPath(appStoreID);
 			bookShopData.isDownloaded = downloadedBookEntities[i].isDownloaded;

@@ -889,7 +889,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	
 	private void NextProductsPageLoaded(ProductsPageData productsPageData)
 	{
-		int previousCount = _data.Count;
+		int previousCount = _data.Count - 2;	//remove the banner and button stubbs
 		int newCount = 0;
 
         newCount = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);

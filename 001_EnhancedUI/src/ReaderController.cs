@@ -1216,7 +1216,7 @@ timeDelay = 3.0f;
 	public int ClampPage(int num)
 	{
 		if (num > NumPages) { return num - NumPages - 1; }
-		if (num < 0) { return NumPages + num; }
+		if (num < 0) { return NumPages + num + 1; }
 		return num;
 	}
 

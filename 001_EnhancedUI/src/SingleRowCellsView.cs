@@ -225,6 +225,7 @@ public class SingleRowCellsView : BaseCellView
 	{
 		cell.SetData(bookData);
 		cell.SetAppStoreID(bookData.appStoreID);
+		cell.SetTitle(bookData.title);
 		string thumbnailPathAndFilename = string.Empty;
 		bool bookThumbnailPathAndFilename = BookDownloadManager.Instance.GetBookThumbnailPathAndFilename(bookData.appStoreID, out thumbnailPathAndFilename);
 		if (bookThumbnailPathAndFilename)

@@ -50,22 +50,28 @@ namespace UnityEngine
 			Commands["drag"] = a =>
 			{
 				float[] n;
-				if (a.Length != 5 || !Numbers(a.Skip(1), out n)) return "usage: drag PATH X1 Y1 X2 Y2";
+				// Through more points (X3 Y3 ...) the finger draws a line from point to point, e.g. an outline.
+				if (a.Length < 5 || a.Length % 2 == 0 || !Numbers(a.Skip(1), out n)) return "usage: drag PATH X1 Y1 X2 Y2 [X3 Y3 ...]";
 				GameObject go;
 				string error = Target(a[0], out go);
 				if (error != null) return error;
-				Vector2 from = new Vector2(n[0], n[1]), to = new Vector2(n[2], n[3]);
+				Vector2 from = new Vector2(n[0], n[1]), to = from;
 				var pointer = new Pointer(go, from);
 				Step();
 				const int steps = 10;
-				for (int i = 1; i <= steps; i++)
+				for (int p = 2; p < n.Length; p += 2)
 				{
-					pointer.Move(Vector2.Lerp(from, to, (float)i / steps));
-					Step();
+					from = to;
+					to = new Vector2(n[p], n[p + 1]);
+					for (int i = 1; i <= steps; i++)
+					{
+						pointer.Move(Vector2.Lerp(from, to, (float)i / steps));
+						Step();
+					}
 				}
 				pointer.Up();
 				Step();
-				return "Dragged " + PathOf(go) + " from " + n[0] + "," + n[1] + " to " + n[2] + "," + n[3];
+				return "Dragged " + PathOf(go) + " from " + n[0] + "," + n[1] + " to " + string.Join(" to ", Enumerable.Range(1, n.Length / 2 - 1).Select(i => n[2 * i] + "," + n[2 * i + 1]));
 			};
 			Commands["press"] = a =>
 			{
@@ -196,10 +202,18 @@ namespace UnityEngine
 				else if (c is InputField f) parts.Add("InputField " + Quote(f.text) + (f.isFocused ? " (focused)" : ""));
 				else if (c is Button button) parts.Add("Button" + (button.IsInteractable() ? "" : " (not interactable)"));
 				else if (c is Image image && image.sprite != null)
-					parts.Add("Image " + (image.sprite.texture != null ? image.sprite.rect.width + "x" + image.sprite.rect.height : "(" + image.sprite.name + ")"));
+					parts.Add("Image " + (image.sprite.texture != null ? image.sprite.rect.width + "x" + image.sprite.rect.height + Shown(image.sprite) : "(" + image.sprite.name + ")"));
 			}
 			if (parts.Count > 0) lines.Add(paths[go] + ": " + string.Join(" | ", parts));
 			for (int i = 0; i < go.transform.childCount; i++) Describe(go.transform.GetChild(i).gameObject, lines, paths);
+		}
+
+		// The image file a sprite shows, and the part of it when it shows only a part (a comic's half spread, a panel).
+		static string Shown(Sprite sprite)
+		{
+			Texture2D t = sprite.texture;
+			string part = sprite.rect.width == t.width && sprite.rect.height == t.height ? "" : " at " + sprite.rect.x + "," + sprite.rect.y;
+			return (t.name.Length > 0 ? " " + t.name : "") + part;
 		}
 
 		static string Quote(string s) { return "\"" + (s ?? "").Replace("\r", "").Replace("\n", "\\n") + "\""; }

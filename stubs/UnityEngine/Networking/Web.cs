@@ -278,6 +278,7 @@ namespace UnityEngine
 				{
 					decoded = new Texture2D(8, 8);
 					decoded.LoadImage(transfer.data);
+					decoded.name = url.Substring(url.LastIndexOf('/') + 1);	// the file, so that `screen` can name it
 				}
 				return decoded;
 			}

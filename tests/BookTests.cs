@@ -1,0 +1,271 @@
+// Books: a free download to Read (registered for the user, kept after a restart), My Books with its
+// edit mode and delete, a paid book the store stand-in declines, a zip without its plist, and the old
+// library copied in on the first start; then the rules these rest on (button states, the download queue).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using AppStart;
+using com.dradanor.utils;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class BookTests : EngineTest
+{
+	readonly string server;
+
+	public BookTests()
+	{
+		server = StubServer.Start();
+		Environment.SetEnvironmentVariable("APP_SERVER", server);
+		Program.RegisterScenes();
+	}
+
+	[Fact]
+	public void FreeBookDownloadsToReadIsRegisteredAndStaysAfterARestart()
+	{
+		string token = LogInAsNewUser();
+		BootToMyBooks();
+		Cell fox = CellPath("The Fox in the Forest");
+
+		Command("click " + fox.At("BookButton"));
+		Assert.Equal(T("Button/ButtonWaiting"), Label(fox));
+		Until(() => Label(fox) == T("Button/ButtonRead"), 10f, "Read");
+		Assert.True(File.Exists(Path.Combine(DataPath, "products", "fox_forest", "content", "fox_forest.plist")));
+		Assert.True(File.Exists(Path.Combine(DataPath, "products", "fox_forest", "content", "original.plist")));
+		Until(() => Purchases(token).Contains("\"fox_forest\""), 10f, "the free book among the user's purchases");
+
+		Command("quit");
+		BootToMyBooks();
+		fox = CellPath("The Fox in the Forest");
+		Assert.Equal(T("Button/ButtonRead"), Label(fox));
+		Until(() => Command("screen").Contains(fox.At("Cover") + ": Image"), 5f, "the thumbnail");
+		Assert.True(File.Exists(Path.Combine(DataPath, "PermCache", "fox_forest.png")), "thumbnail not cached");
+	}
+
+	[Fact]
+	public void DeleteInEditModeAsksFirstCancelKeepsTheBookConfirmRemovesIt()
+	{
+		BootToMyBooks();
+		Cell sea = CellPath("Sea Friends");
+		Command("click " + sea.At("BookButton"));
+		Until(() => Label(sea) == T("Button/ButtonRead"), 10f, "Read");
+		string folder = Path.Combine(DataPath, "products", "sea_friends");
+
+		Command("call ShopController.ToggleEditMode");
+		Assert.Equal(T("Button/ButtonDelete"), Label(sea));
+		Command("click " + sea.At("BookButton"));
+		Assert.Contains("[dialog] " + T("Text/TitleDeleteItem"), Command("screen"));
+		Command("dialog cancel");
+		Assert.True(Directory.Exists(folder));
+		Assert.Equal(T("Button/ButtonDelete"), Label(sea));
+
+		Command("click " + sea.At("BookButton"));
+		Command("dialog ok");
+		Assert.False(Directory.Exists(folder));
+		Assert.False(BookDownloadManager.Instance.IsDownloadedOnDevice("sea_friends"));
+		Command("call ShopController.ToggleEditMode");
+		Assert.Equal(T("Button/ButtonDownload"), Label(sea));
+	}
+
+	[Fact]
+	public void PaidBookIsDeclinedByTheStoreAndRestoreUnlocksNothing()
+	{
+		string token = LogInAsNewUser();
+		BootToMyBooks();
+		Command("call ShopController.GotoSearch");
+		Command("type SearchScreen/inputField Moon");
+		Cell moon = null;
+		Until(() => (moon = CellPath("Moon Song", false)) != null, 10f, "Moon Song in the search results");
+		string price = Label(moon);
+		Assert.StartsWith("$", price);
+
+		Command("click " + moon.At("BookButton"));
+		Assert.Contains("[dialog] " + T("Text/TitlePurchaseFailed"), Command("screen"));
+		Command("dialog ok");
+		Assert.Equal(price, Label(moon));
+		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
+
+		Command("call AccountScreen.ButtonRestore");
+		Until(() => Command("screen").Contains("[dialog] " + T("Button/ButtonRestore")), 10f, "the restore message");
+		Command("dialog ok");
+		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
+		Assert.DoesNotContain("moon_song", Purchases(token));
+		Assert.False(Directory.Exists(Path.Combine(DataPath, "products", "moon_song")));
+	}
+
+	[Fact]
+	public void ZipWithoutItsPlistEndsAsFailedWithItsMessage()
+	{
+		BootToMyBooks();
+		Cell missing = CellPath("The Missing Pages");
+
+		Command("click " + missing.At("BookButton"));
+		Until(() => Label(missing) == T("Button/ButtonError"), 10f, "the error state");
+		Assert.Contains("[message] " + T("Text/MsgBookDownloadError"), Command("screen"));
+		Assert.False(Directory.Exists(Path.Combine(DataPath, "products", "missing_pages")));
+		Assert.False(BookDownloadManager.Instance.IsDownloadedOnDevice("missing_pages"));
+	}
+
+	[Fact]
+	public void FirstStartCopiesTheOldLibraryIntoProductsAndShowsIt()
+	{
+		string books = Path.Combine(AppContext.BaseDirectory, "ServerData", "books");
+		string old = Path.Combine(DataPath, "external", ".SolmeRix");
+		CopyFolder(Path.Combine(books, "lost_kite"), Path.Combine(old, "lost_kite", "content"));
+		CopyFolder(Path.Combine(books, "space_cats_mc"), Path.Combine(old, "comics", "space_cats_mc", "content"));
+		Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", old);
+		try
+		{
+			BootToMyBooks();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", null);
+		}
+
+		Assert.True(File.Exists(Path.Combine(DataPath, "products", "lost_kite", "content", "lost_kite.plist")));
+		Assert.True(File.Exists(Path.Combine(DataPath, "products", "space_cats_mc", "content", "space_cats_mc.plist")));
+		Until(() => CellPath("Space Cats", false) != null, 10f, "the comic's title");
+		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("The Lost Kite")));
+		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("Space Cats")));
+		Assert.False(Directory.Exists(old), "the old library is left behind");
+	}
+
+	// ---- the rules ----
+
+	[Fact]
+	public void ButtonStateFollowsWhatTheUserMayDoWithTheBook()
+	{
+		GameObject go = new GameObject("Button");
+		BookCellButtonControl control = go.AddComponent<BookCellButtonControl>();
+		control.buttonText = new GameObject("Text").AddComponent<Text>();
+		control.buttonBackground = go.AddComponent<Image>();
+
+		Assert.Equal(CellButtonState.Downloaded, control.UpdateState(ProductIDState.downloaded, "fox_forest", false));
+		Assert.Equal(T("Button/ButtonRead"), control.buttonText.text);
+		Assert.Equal(CellButtonState.AvailableToDownload, control.UpdateState(ProductIDState.availableToDownload, "fox_forest", false, true));
+		Assert.Equal(0.5f, control.buttonBackground.color.a);
+		Assert.Equal(CellButtonState.View, control.UpdateState(ProductIDState.availableToDownload, "starter_collection_free", true));
+		Assert.Equal(CellButtonState.Deleting, control.UpdateState(ProductIDState.editMode, "fox_forest", false));
+		Assert.Equal(T("Button/ButtonDelete"), control.buttonText.text);
+		Assert.Equal(CellButtonState.StoreUnavailable, control.UpdateState(ProductIDState.storeUnavailable, "moon_song", false));
+		Assert.Equal(CellButtonState.Error, control.UpdateState(ProductIDState.error, "moon_song", false));
+		Assert.Equal(T("Button/ButtonError"), control.buttonText.text);
+	}
+
+	[Fact]
+	public void DownloadQueueTakesOneBookAtATimeAndARequestedBookGoesFirst()
+	{
+		Boot("Main");
+		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "sea_friends"), 30f, "the free books");
+		var finished = new List<string>();
+		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
+		BookShopData Book(string id) => AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == id);
+
+		BookDownloadManager.Instance.DownloadBook(Book("fox_forest"));
+		BookDownloadManager.Instance.DownloadBook(Book("missing_pages"));
+		BookDownloadManager.Instance.DownloadBook(Book("sea_friends"));
+		Assert.True(BookDownloadManager.Instance.IsDownloadingBook(Book("missing_pages")));
+		// asked again: it moves ahead of the books still waiting
+		BookDownloadManager.Instance.DownloadBook(Book("sea_friends"));
+
+		Until(() => finished.Count == 3, 15f, "three downloads");
+		Assert.Equal(new[] { "success fox_forest", "success sea_friends", "failed missing_pages" }, finished);
+		Assert.False(BookDownloadManager.Instance.IsDownloadingBook(Book("missing_pages")));
+		Assert.True(BookDownloadManager.Instance.IsDownloadedOnDevice("sea_friends"));
+		Assert.False(BookDownloadManager.Instance.IsDownloadedOnDevice("missing_pages"));
+	}
+
+	// ---- helpers ----
+
+	void BootToMyBooks()
+	{
+		Boot("Main");
+		Until(() => AmazonRDSManager.Instance.IsInitialised && ShopController.instance != null, 30f, "the catalogue");
+		ShopController.instance.GotoMyBooks();
+		Until(() => CellPath("The Fox in the Forest", false) != null, 10f, "My Books");
+	}
+
+	/// <summary>A shown book cell: its path and, where several rows share that path, its #N.</summary>
+	class Cell
+	{
+		public string Prefix, Index;
+		public string At(string child) { return Prefix + child + Index; }
+	}
+
+	/// <summary>The shown book cell with this title.</summary>
+	Cell CellPath(string title, bool required = true)
+	{
+		string line = Command("screen").Split('\n').FirstOrDefault(l => l.Contains("/Title") && l.TrimEnd().EndsWith("Text \"" + title + "\""));
+		if (line == null)
+		{
+			Assert.False(required, "no cell titled " + title);
+			return null;
+		}
+		string path = line.Substring(0, line.IndexOf(": "));
+		int at = path.LastIndexOf("/Title");
+		return new Cell { Prefix = path.Substring(0, at + 1), Index = path.Substring(at + "/Title".Length) };
+	}
+
+	/// <summary>The text on the cell's action button.</summary>
+	string Label(Cell cell)
+	{
+		string button = cell.At("BookButton/Text");
+		string line = Command("screen").Split('\n').Select(l => l.TrimEnd()).FirstOrDefault(l => l.StartsWith(button + ": "));
+		Assert.True(line != null, "no button at " + button);
+		return line.Substring(line.IndexOf("Text \"") + 6).TrimEnd('"');
+	}
+
+	static string T(string term)
+	{
+		string text = TranslationManager.GetTranslation(term, false);
+		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
+		return text;
+	}
+
+	static void CopyFolder(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (string file in Directory.GetFiles(from))
+		{
+			File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+		}
+	}
+
+	/// <summary>A new account at the back end; the app starts logged in as that user.</summary>
+	string LogInAsNewUser()
+	{
+		string email = "books." + Guid.NewGuid().ToString("N") + "@example.com";
+		string token;
+		using (HttpClient client = new HttpClient())
+		{
+			string body = "{\"email\":\"" + email + "\",\"password\":\"secret-pass\",\"password_confirmation\":\"secret-pass\",\"device\":{\"os\":2,\"uuid\":\"\",\"token\":\"\"}}";
+			HttpResponseMessage reply = client.PostAsync(server + "/api/user/register", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+			Assert.True(reply.IsSuccessStatusCode, reply.Content.ReadAsStringAsync().Result);
+			token = string.Join("", reply.Headers.GetValues("token"));
+		}
+		UserEntity user = new UserEntity();
+		user.emailAddress = email;
+		user.password = "secret-pass";
+		user.hasRegisteredEmailAddress = true;
+		user.isActivated = true;
+		user.agreedToTermsAndConditions = true;
+		user.sessionToken = token;
+		Assert.True(FileUtils.SaveEntity<UserEntity>(user, "MeBooksUEdat", "UserEntity.dat"));
+		return token;
+	}
+
+	string Purchases(string token)
+	{
+		using (HttpClient client = new HttpClient())
+		{
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, server + "/api/purchases");
+			request.Headers.Add("token", token);
+			return client.Send(request).Content.ReadAsStringAsync().Result;
+		}
+	}
+}

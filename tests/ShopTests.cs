@@ -1,0 +1,387 @@
+// The shop: home with its featured banner, rows and paging, the side menu and its levels, category
+// results, search, the product page and the language toggle, driven from the app's start against
+// the in-process back end stand-in; then the rules they rest on (paging, filters, menu levels).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using AppStart;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests : EngineTest
+{
+	readonly string server;
+
+	public ShopTests()
+	{
+		server = StubServer.Start();
+		Environment.SetEnvironmentVariable("APP_SERVER", server);
+		Program.RegisterScenes();
+	}
+
+	// ---- the jobs, as a person does them ----
+
+	[Fact]
+	public void HomeShowsTheBannerAndRowsAndShowMeMoreOpensTheMenu()
+	{
+		BootShop();
+		Do("call ShopController.GotoHome");
+
+		Shows("[BOOKCELL ]fox_forest/BookCell0/Title: Text \"The Fox in the Forest\"");
+		string screen = Command("screen");
+		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"", screen);
+		// one slide a featured item, each with its image
+		Assert.Equal(3, Regex.Matches(screen, @"ShopBanner/Slides/BannerImage\(Clone\)#\d: Image \d+x\d+").Count);
+		// the collection first, then the popular books, priced by the store or free to download
+		Assert.Contains("[BOOKCELL ]animals_collection_1/BookCell0/Title: Text \"Animal Friends\"", screen);
+		Assert.Contains("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"", screen);
+		Assert.Contains("[BOOKCELL ]animals_collection_1/BookCell1/BookButton/Text: Text \"$0.99\"", screen);
+		Assert.Contains("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + T("Button/ButtonDownload") + "\"", screen);
+
+		ScrollToEnd("MainShopScreen/Scroller");
+		Assert.Contains("[BOOKCELL ]sea_friends/BookCell1/Title: Text \"Moon Song\"", Command("screen"));
+		Do("click \"Container/[BUTTON_SHOW ]\"");
+		Assert.True(DynamicSideMenu.Instance.IsVisible);
+		Assert.Contains("DynamicButton(Clone)/Text#1: Text \"" + T("Menu/MenuHome") + "\"", Command("screen"));
+	}
+
+	[Fact]
+	public void SideMenuAgeItemOpensTheBooksOfThatAge()
+	{
+		BootShop();
+		Do("call ShopController.ToggleSideMenu");
+		// the app's own items around the back end's menu
+		Assert.Equal(new[] { T("Menu/MenuHome"), T("Menu/MenuMyBooks"), T("Menu/MenuAllBooks"), "Age", "Categories", "More", T("Menu/MenuAccount"), T("Menu/MenuSupport") }, MenuLabels());
+
+		Tap("Age");
+		Assert.Equal(new[] { "0-3", "4-6", "7+" }, MenuLabels().Select(l => l.Substring(T("Text/TitleAge").Length).Trim()));
+		Tap(MenuLabels()[1]);
+
+		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"" + T("Text/TitleAge") + "4-6\"");
+		Assert.False(DynamicSideMenu.Instance.IsVisible);
+		Assert.Equal(new[] { "Animal Friends", "Lion's Big Day", "The Lost Kite", "Sea Friends" }, Titles("CategoryResultsScreen"));
+		// the covers of the rows in view come in
+		Shows("SingleRowCellsView(Clone)/BookCell0/Cover#1: Image");
+	}
+
+	[Fact]
+	public void CategoryResultsLoadTheNextPageAtTheEndOfTheList()
+	{
+		using (var relay = new SmallPages(server))
+		{
+			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
+			BootShop();
+			Do("call ShopController.ToggleSideMenu");
+			Tap(T("Menu/MenuAllBooks"));
+
+			Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuAllBooks").ToUpper() + "\"");
+			// the first page: both collections, two books, as rows of two
+			Shows("SingleRowCellsView(Clone)/BookCell1/Title#2: Text \"Moon Song\"");
+			Assert.StartsWith("Animal Friends|Starter Pack|The Fox in the Forest|Moon Song", string.Join("|", Titles("CategoryResultsScreen")));
+			// each time the end of the list comes into view, the next page comes in, up to the last
+			Until(() => { ScrollToEnd("CategoryResultsScreen/Scroller"); return AmazonRDSManager.Instance.GetSizeOfDataList(DataQueryType.allBooks) == 11; }, 15f, "every page of All Books");
+			ScrollToEnd("CategoryResultsScreen/Scroller");
+			Shows("Text \"The Missing Pages\"");
+			Assert.True(relay.Pages.Count(p => p.StartsWith("/api/products")) >= 5, string.Join(" ", relay.Pages));
+		}
+	}
+
+	[Fact]
+	public void HomeLoadsTheNextPageAtTheEndOfTheList()
+	{
+		using (var relay = new SmallPages(server))
+		{
+			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
+			BootShop();
+			Do("call ShopController.GotoHome");
+
+			Shows("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"");
+			Assert.DoesNotContain("Moon Song", Command("screen"));
+			ScrollToEnd("MainShopScreen/Scroller");
+			ScrollToEnd("MainShopScreen/Scroller");
+			// the last page of the popular books: a page of one more row
+			Shows("Title: Text \"Moon Song\"");
+			Assert.Contains(relay.Pages, p => p.StartsWith("/api/products?page=3&category=popular"));
+		}
+	}
+
+	[Fact]
+	public void SearchShowsTheMatchesOrSaysNothingWasFound()
+	{
+		BootShop();
+		Do("call ShopController.GotoSearch");
+		Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuSearch").ToUpper() + "\"");
+
+		Do("type SearchScreen/inputField fox");
+		Shows("SearchScreen/Scroller/Container/SingleRowCellsView(Clone)/BookCell0/Title: Text \"The Fox in the Forest\"");
+		Assert.Equal(new[] { "The Fox in the Forest" }, Titles("SearchScreen"));
+
+		// an empty word changes nothing
+		Do("type SearchScreen/inputField");
+		Player.Wait(1f);
+		Assert.Equal(new[] { "The Fox in the Forest" }, Titles("SearchScreen"));
+		Assert.DoesNotContain("[message]", Command("screen"));
+
+		Do("type SearchScreen/inputField zebra");
+		Shows("[message] " + T("Text/MsgNoProductsFound"));
+		Assert.Empty(Titles("SearchScreen"));
+	}
+
+	[Fact]
+	public void ProductPageShowsTheBookAndBackReturnsToTheList()
+	{
+		BootShop();
+		Do("call ShopController.GotoSearch");
+		Do("type SearchScreen/inputField fox");
+		Shows("BookCell0/Title: Text \"The Fox in the Forest\"");
+
+		Do("click SearchScreen/Scroller/Container/SingleRowCellsView(Clone)/BookCell0/Cover");
+
+		Shows("ProductScreen/titleText: Text \"The Fox in the Forest\"");
+		// the cover first, then the book's other image
+		Shows("ProductSlideShow/Slides/ProductSlide(Clone)#2: Image");
+		string screen = Command("screen");
+		Assert.Contains("ProductScreen/authorText: Text \"Ada Lane\"", screen);
+		Assert.Contains("NarrationText: Text \"" + T("Text/TitleNarration") + ": Mia Stone\"", screen);
+		Assert.Contains("PublisherText: Text \"" + T("Text/TitlePublisher") + ": Storyshelf Press\"", screen);
+		Assert.Contains("ProductScreen/bodyText: Text \"A little fox walks through the forest at night.\"", screen);
+		Assert.Contains("ActionButton/Text: Text \"" + T("Button/ButtonDownload") + "\"", screen);
+		Assert.Matches(@"ProductSlide\(Clone\)#1: Image 48x36", screen);
+
+		Do("call ShopController.MenuButtonTapped");
+		Until(() => !Player.FindForCommand("ProductScreen").activeInHierarchy, 5f, "the product page to close");
+		Assert.Equal(ShopScreenType.Search, ShopController.instance.CurrentShopScreenType);
+		Assert.Equal(new[] { "The Fox in the Forest" }, Titles("SearchScreen"));
+	}
+
+	[Fact]
+	public void LanguageToggleSwitchesLabelsAndTitlesToArabicAndBack()
+	{
+		BootShop();
+		Do("call ShopController.GotoHome");
+		Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"");
+		Do("call ShopController.ToggleSideMenu");
+
+		Do("call DynamicSideMenu.ToggleLanguage");
+		Assert.True(I2.Loc.LocalizationManager.IsRight2Left);
+		string screen = Command("screen");
+		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + Arabic("Menu/MenuHome") + "\"", screen);
+		Assert.Contains(Arabic("Menu/MenuAllBooks"), MenuLabels());
+		Assert.Contains("textToggleLanguage: Text \"English\"", screen);
+
+		Do("call DynamicSideMenu.ToggleLanguage");
+		Assert.False(I2.Loc.LocalizationManager.IsRight2Left);
+		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"", Command("screen"));
+		Assert.Equal(T("Menu/MenuAllBooks"), MenuLabels()[2]);
+	}
+
+	// ---- the rules they rest on ----
+
+	[Fact]
+	public void MenuLevelsOpenASubmenuGoBackAndFilterByCategory()
+	{
+		BootShop();
+		Do("call ShopController.ToggleSideMenu");
+		Tap("More");
+		Assert.Equal(new[] { "Stories" }, MenuLabels());
+		Tap("Stories");
+		Assert.Equal(new[] { "Adventure", "Funny" }, MenuLabels());
+		Do("call DynamicSideMenu.BackButton");
+		Assert.Equal(new[] { "Stories" }, MenuLabels());
+		Do("call DynamicSideMenu.BackButton");
+		Assert.Equal(8, MenuLabels().Length);
+
+		Tap("Categories");
+		Assert.Equal(new[] { "Animals", "Bedtime" }, MenuLabels());
+		Tap("Animals");
+		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"Animals\"");
+		Assert.Equal(new[] { "Animal Friends", "The Fox in the Forest", "Lion's Big Day", "Sea Friends" }, Titles("CategoryResultsScreen"));
+		// the menu opens again on the level it was left at
+		Do("call ShopController.ToggleSideMenu");
+		Assert.Equal(new[] { "Animals", "Bedtime" }, MenuLabels());
+	}
+
+	[Fact]
+	public void NextPagesFollowTheServerUntilItHasNoMore()
+	{
+		BootShop();
+		var manager = AmazonRDSManager.Instance;
+		var pages = new List<ProductsPageData>();
+		Action<ProductsPageData> onPage = page => pages.Add(page);
+
+		Assert.True(manager.GetProductsData(DataQueryType.category, 1, 2, new List<string> { "Adventure" }, string.Empty, onPage));
+		Until(() => pages.Count == 1, 10f, "the first page");
+		Assert.Equal(2, manager.GetSizeOfDataList(DataQueryType.category));
+		Assert.Equal(2, pages[0].lastPageIndex);
+
+		Assert.True(manager.GetNextPageProductsData(DataQueryType.category, onPage));
+		Until(() => pages.Count == 2, 10f, "the second page");
+		Assert.Equal(4, manager.GetSizeOfDataList(DataQueryType.category));
+		Assert.True(string.IsNullOrEmpty(pages[1].nextPageURL));
+
+		// the last page had no next one: nothing is asked, the caller hears so at once
+		Assert.False(manager.GetNextPageProductsData(DataQueryType.category, onPage));
+		Assert.Null(pages[2]);
+		Assert.Equal(4, manager.GetSizeOfDataList(DataQueryType.category));
+	}
+
+	[Fact]
+	public void ARecordMergedIntoItselfKeepsItsLists()
+	{
+		// the product page merges the book it shows into itself before it lists the slide images
+		var book = new BookShopData { appStoreID = "fox_forest", imageURLs = new[] { "cover.png", "page.png" }, categories = new[] { "Animals" } };
+		book.Copy(book);
+		Assert.Equal(new[] { "cover.png", "page.png" }, book.imageURLs);
+		Assert.Equal(new[] { "Animals" }, book.categories);
+	}
+
+	// ---- helpers ----
+
+	/// <summary>Starts the app as a new user and waits for the shop's data from the back end.</summary>
+	void BootShop()
+	{
+		Boot("Main");
+		Until(() => AmazonRDSManager.Instance != null && AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.IsReady
+			&& ShopController.instance != null && ShopController.instance.IsReady, 30f, "the shop's data");
+	}
+
+	void Do(string line)
+	{
+		string answer = Command(line);
+		Assert.False(answer.StartsWith("Error"), line + ": " + answer);
+		Player.Wait(0.2f);
+	}
+
+	void Shows(string text)
+	{
+		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
+	}
+
+	/// <summary>Drags the list up by screen heights until its last row is in view.</summary>
+	void ScrollToEnd(string scroller)
+	{
+		for (int i = 0; i < 3; i++)
+		{
+			Do("drag " + scroller + " 540 100 540 1800");
+		}
+		Player.Wait(0.5f);
+	}
+
+	/// <summary>The side menu's labels, top to bottom.</summary>
+	string[] MenuLabels()
+	{
+		return Regex.Matches(Command("screen"), @"DynamicButton\(Clone\)/Text(?:#\d+)?: Text ""(.*)""").Select(m => m.Groups[1].Value).ToArray();
+	}
+
+	/// <summary>Taps the side menu's item with this label.</summary>
+	void Tap(string label)
+	{
+		Match m = Regex.Match(Command("screen"), @"(\S*DynamicButton\(Clone\))/Text(#\d+)?: Text """ + Regex.Escape(label) + @"""");
+		Assert.True(m.Success, "no menu item " + label);
+		Do("click \"" + m.Groups[1].Value + m.Groups[2].Value + "\"");
+	}
+
+	/// <summary>The book titles the screen's list shows, top to bottom.</summary>
+	string[] Titles(string screen)
+	{
+		return Regex.Matches(Command("screen"), screen + @"/Scroller/Container/[^\n]*/BookCell\d/Title(?:#\d+)?: Text ""(.*)""").Select(m => m.Groups[1].Value).ToArray();
+	}
+
+	static string T(string term)
+	{
+		string text = TranslationManager.GetTranslation(term, false);
+		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
+		return text;
+	}
+
+	/// <summary>A term's Arabic text as the screen holds it (made ready for display right to left).</summary>
+	static string Arabic(string term)
+	{
+		string text = I2.Loc.LocalizationManager.Sources[0].GetTermData(term, false).Languages[1];
+		return I2.Loc.LocalizationManager.ApplyRTLfix(text);
+	}
+
+	/// <summary>A relay in front of the back end stand-in that asks it for pages of two, as a back end
+	/// with a small page size would answer, so the sample catalogue spans several pages.</summary>
+	sealed class SmallPages : IDisposable
+	{
+		readonly HttpListener listener = new HttpListener();
+		readonly HttpClient client = new HttpClient();
+		readonly string target;
+		public readonly string Url;
+		public readonly List<string> Pages = new List<string>();
+
+		public SmallPages(string target)
+		{
+			this.target = target;
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port;
+			listener.Prefixes.Add(Url + "/");
+			listener.Start();
+			Task.Run(Serve);
+		}
+
+		async Task Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try { context = await listener.GetContextAsync(); }
+				catch (Exception) { return; }
+				_ = Task.Run(() => Relay(context));
+			}
+		}
+
+		async Task Relay(HttpListenerContext context)
+		{
+			string path = context.Request.RawUrl;
+			string listing = context.Request.Url.AbsolutePath;
+			if (listing == "/api/products" || listing == "/api/collections")
+			{
+				string query = Regex.Replace(context.Request.Url.Query.TrimStart('?'), @"(^|&)items=[^&]*", string.Empty).TrimStart('&');
+				path = listing + "?" + (query.Length > 0 ? query + "&" : string.Empty) + "items=2";
+				lock (Pages) Pages.Add(path);
+			}
+			try
+			{
+				var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), target + path);
+				if (context.Request.HasEntityBody)
+				{
+					request.Content = new StreamContent(context.Request.InputStream);
+				}
+				foreach (string name in context.Request.Headers.AllKeys.Where(k => k == "token" || k == "Content-Type"))
+				{
+					if (!request.Headers.TryAddWithoutValidation(name, context.Request.Headers[name]) && request.Content != null)
+						request.Content.Headers.TryAddWithoutValidation(name, context.Request.Headers[name]);
+				}
+				using (HttpResponseMessage response = await client.SendAsync(request))
+				{
+					byte[] body = await response.Content.ReadAsByteArrayAsync();
+					context.Response.StatusCode = (int)response.StatusCode;
+					context.Response.ContentType = response.Content.Headers.ContentType?.ToString();
+					foreach (var header in response.Headers.Where(h => h.Key == "token"))
+						context.Response.Headers[header.Key] = header.Value.First();
+					await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
+				}
+			}
+			catch (Exception)
+			{
+				context.Response.StatusCode = 502;
+			}
+			context.Response.Close();
+		}
+
+		public void Dispose()
+		{
+			listener.Close();
+			client.Dispose();
+		}
+	}
+}
