@@ -89,8 +89,9 @@ public class BookTests : EngineTest
 		Assert.Equal(price, Label(moon));
 		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
 
+		ShopController.instance.GotoAccount();
 		Command("call AccountScreen.ButtonRestore");
-		Until(() => Command("screen").Contains("[dialog] " + T("Button/ButtonRestore")), 10f, "the restore message");
+		Until(() => Command("screen").Contains("[dialog] " + T("Button/ButtonRestore") + ": " + T("Text/MsgNoProductsFound")), 10f, "the restore message");
 		Command("dialog ok");
 		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
 		Assert.DoesNotContain("moon_song", Purchases(token));
@@ -105,7 +106,7 @@ public class BookTests : EngineTest
 
 		Command("click " + missing.At("BookButton"));
 		Until(() => Label(missing) == T("Button/ButtonError"), 10f, "the error state");
-		Assert.Contains("[message] " + T("Text/MsgBookDownloadError"), Command("screen"));
+		Until(() => Command("screen").Contains("[message] " + T("Text/MsgBookDownloadError")), 2f, "the download error message");
 		Assert.False(Directory.Exists(Path.Combine(DataPath, "products", "missing_pages")));
 		Assert.False(BookDownloadManager.Instance.IsDownloadedOnDevice("missing_pages"));
 	}
@@ -129,7 +130,11 @@ public class BookTests : EngineTest
 
 		Assert.True(File.Exists(Path.Combine(DataPath, "products", "lost_kite", "content", "lost_kite.plist")));
 		Assert.True(File.Exists(Path.Combine(DataPath, "products", "space_cats_mc", "content", "space_cats_mc.plist")));
-		Until(() => CellPath("Space Cats", false) != null, 10f, "the comic's title");
+		// the titles come from the back end: they show when My Books is opened again
+		Until(() => BookDownloadManager.Instance.GetBookTitle("space_cats_mc") == "Space Cats", 10f, "the comic's title");
+		ShopController.instance.GotoHome();
+		ShopController.instance.GotoMyBooks();
+		Until(() => CellPath("Space Cats", false) != null, 5f, "the comic in My Books");
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("The Lost Kite")));
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("Space Cats")));
 		Assert.False(Directory.Exists(old), "the old library is left behind");
@@ -186,8 +191,13 @@ public class BookTests : EngineTest
 	{
 		Boot("Main");
 		Until(() => AmazonRDSManager.Instance.IsInitialised && ShopController.instance != null, 30f, "the catalogue");
-		ShopController.instance.GotoMyBooks();
+		if (!ShopController.instance.IsDownloadedBookScreen())
+		{
+			ShopController.instance.GotoMyBooks();
+		}
 		Until(() => CellPath("The Fox in the Forest", false) != null, 10f, "My Books");
+		// the list is built again once the free books have come
+		Player.Wait(1f);
 	}
 
 	/// <summary>A shown book cell: its path and, where several rows share that path, its #N.</summary>

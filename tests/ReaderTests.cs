@@ -48,10 +48,12 @@ public class ReaderTests : EngineTest
 		Assert.StartsWith("Pressed", Command("press " + Surface + " " + N(p.x) + " " + N(p.y) + " 0.05"));
 	}
 
-	/// <summary>A finger drawn through the points (x, y pairs) on the reader.</summary>
+	/// <summary>A finger drawn through the points (x, y pairs) on the reader; then the page or panel turn it started settles.</summary>
 	void Drag(params float[] xy)
 	{
 		Assert.StartsWith("Dragged", Command("drag " + Surface + " " + string.Join(" ", xy.Select(N))));
+		ReaderController reader = ReaderController.Instance;
+		Until(() => !reader.landscapePanels.Concat(reader.comicPanels).Any(p => p.IsMoving()), 3f, "the turn");
 	}
 
 	/// <summary>The screen point of a point in hotspot coordinates on the pages now shown.</summary>
@@ -72,7 +74,6 @@ public class ReaderTests : EngineTest
 	/// <summary>The pages on screen once the turn has settled, left to right.</summary>
 	string Pages(int count)
 	{
-		Until(() => !ReaderController.Instance.CurrentPage.IsMoving() && !ReaderController.Instance.NextPage.IsMoving() && !ReaderController.Instance.PrevPage.IsMoving(), 3f, "the page turn");
 		Command("wait 0.1");
 		Transform page = ReaderController.Instance.CurrentPage.transform;
 		return string.Join(" | ", Enumerable.Range(0, page.childCount).Select(i => page.GetChild(i).GetComponent<Image>()).Where(i => i != null).Take(count).Select(Shows));

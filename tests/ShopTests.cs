@@ -63,9 +63,11 @@ public class ShopTests : EngineTest
 
 		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"" + T("Text/TitleAge") + "4-6\"");
 		Assert.False(DynamicSideMenu.Instance.IsVisible);
-		Assert.Equal(new[] { "Animal Friends", "Lion's Big Day", "The Lost Kite", "Sea Friends" }, Titles("CategoryResultsScreen"));
-		// the covers of the rows in view come in
+		ShowsTitles("CategoryResultsScreen", "Animal Friends", "Lion's Big Day", "The Lost Kite", "Sea Friends");
+		// the covers of the rows in view come in, and stay
 		Shows("SingleRowCellsView(Clone)/BookCell0/Cover#1: Image");
+		Player.Wait(2f);
+		Assert.Contains("SingleRowCellsView(Clone)/BookCell0/Cover#1: Image", Command("screen"));
 	}
 
 	[Fact]
@@ -199,7 +201,7 @@ public class ShopTests : EngineTest
 		Assert.Equal(new[] { "Animals", "Bedtime" }, MenuLabels());
 		Tap("Animals");
 		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"Animals\"");
-		Assert.Equal(new[] { "Animal Friends", "The Fox in the Forest", "Lion's Big Day", "Sea Friends" }, Titles("CategoryResultsScreen"));
+		ShowsTitles("CategoryResultsScreen", "Animal Friends", "The Fox in the Forest", "Lion's Big Day", "Sea Friends");
 		// the menu opens again on the level it was left at
 		Do("call ShopController.ToggleSideMenu");
 		Assert.Equal(new[] { "Animals", "Bedtime" }, MenuLabels());
@@ -259,6 +261,12 @@ public class ShopTests : EngineTest
 	void Shows(string text)
 	{
 		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
+	}
+
+	/// <summary>Waits for the screen's list to show these titles, top to bottom, and no others.</summary>
+	void ShowsTitles(string screen, params string[] titles)
+	{
+		Until(() => Titles(screen).SequenceEqual(titles), 10f, screen + " to list " + string.Join(", ", titles));
 	}
 
 	/// <summary>Drags the list up by screen heights until its last row is in view.</summary>

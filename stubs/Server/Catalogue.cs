@@ -156,7 +156,9 @@ class Catalogue
 		}
 
 		string free = Norm(q["free"]);
-		if (free == "true" || free == "1") books = books.Where(IsFreeForRegistered);
+		// Free for everyone only: the listing carries no session, so a book free for registered users
+		// stays on sale here; it reaches an account through redeem.
+		if (free == "true" || free == "1") books = books.Where(IsFree);
 
 		var all = books.ToList();
 		int perPage = Int(q["items"], 0);
