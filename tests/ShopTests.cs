@@ -32,14 +32,14 @@ public class ShopTests : EngineTest
 		Do("call ShopController.GotoHome");
 
 		Shows("[BOOKCELL ]fox_forest/BookCell0/Title: Text \"The Fox in the Forest\"");
+		// one slide a featured item, each with its image
+		Until(() => Regex.Matches(Command("screen"), @"ShopBanner/Slides/BannerImage\(Clone\)#\d: Image \d+x\d+").Count == 3, 10f, "three banner images");
+		Shows("[BOOKCELL ]animals_collection_1/BookCell1/BookButton/Text: Text \"$0.99\"");
 		string screen = Command("screen");
 		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"", screen);
-		// one slide a featured item, each with its image
-		Assert.Equal(3, Regex.Matches(screen, @"ShopBanner/Slides/BannerImage\(Clone\)#\d: Image \d+x\d+").Count);
 		// the collection first, then the popular books, priced by the store or free to download
 		Assert.Contains("[BOOKCELL ]animals_collection_1/BookCell0/Title: Text \"Animal Friends\"", screen);
 		Assert.Contains("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"", screen);
-		Assert.Contains("[BOOKCELL ]animals_collection_1/BookCell1/BookButton/Text: Text \"$0.99\"", screen);
 		Assert.Contains("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + T("Button/ButtonDownload") + "\"", screen);
 
 		ScrollToEnd("MainShopScreen/Scroller");
@@ -174,6 +174,9 @@ public class ShopTests : EngineTest
 		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + Arabic("Menu/MenuHome") + "\"", screen);
 		Assert.Contains(Arabic("Menu/MenuAllBooks"), MenuLabels());
 		Assert.Contains("textToggleLanguage: Text \"English\"", screen);
+		// the rows say it in Arabic once the list is shown again
+		Do("call ShopController.GotoHome");
+		Shows("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + Arabic("Button/ButtonDownload") + "\"");
 
 		Do("call DynamicSideMenu.ToggleLanguage");
 		Assert.False(I2.Loc.LocalizationManager.IsRight2Left);

@@ -177,7 +177,6 @@ namespace UnityEngine
 			Coroutines.Resume(Coroutines.Phase.EndOfFrame);
 			EndOfFrame();
 			SceneManagement.SceneManager.RunQueued();
-			Input.EndFrame();
 		}
 
 		internal static void EndOfFrame()

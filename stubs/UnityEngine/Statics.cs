@@ -142,20 +142,9 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 		public static DeviceOrientation deviceOrientation { get; internal set; } = DeviceOrientation.Portrait;
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static Vector3 mousePosition { get; internal set; }
-		public static int touchCount => 0;
-		/// <summary>True in the frame after a key was pressed (the player's stand-in keys, e.g. Escape for Android's back button).</summary>
-		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetKey(KeyCode key) => down.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => false;
-		public static bool GetMouseButtonDown(int button) => false;
-		public static bool GetMouseButton(int button) => false;
-		public static bool GetMouseButtonUp(int button) => false;
-		internal static void PressKey(KeyCode key) => down.Add(key);
-		internal static void EndFrame() => down.Clear();
+		/// <summary>The player presses no keys (the app asks only for Escape, Android's back button).</summary>
+		public static bool GetKeyDown(KeyCode key) => false;
 	}
 
 	public static class Debug
