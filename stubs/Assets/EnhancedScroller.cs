@@ -41,7 +41,6 @@ namespace EnhancedUI.EnhancedScroller
 
 		public IEnhancedScrollerDelegate Delegate
 		{
-			get { return _delegate; }
 			set { _delegate = value; }
 		}
 

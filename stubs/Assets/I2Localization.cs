@@ -66,28 +66,12 @@ namespace I2.Loc
 			return source;
 		}
 
-		/// <summary>The term's data, or null; with allowCategoryMistmatch a term may match by its name
-		/// without the category ("Text/MsgOk" is found as "MsgOk").</summary>
+		/// <summary>The term's data, or null (every caller asks without allowCategoryMistmatch: exact match).</summary>
 		public TermData GetTermData(string term, bool allowCategoryMistmatch = false)
 		{
 			if (string.IsNullOrEmpty(term)) return null;
 			TermData data;
-			if (terms.TryGetValue(term, out data)) return data;
-			if (allowCategoryMistmatch)
-			{
-				string name = TermName(term);
-				foreach (var pair in terms)
-				{
-					if (TermName(pair.Key) == name) return pair.Value;
-				}
-			}
-			return null;
-		}
-
-		static string TermName(string term)
-		{
-			int slash = term.LastIndexOf('/');
-			return (slash >= 0) ? term.Substring(slash + 1) : term;
+			return terms.TryGetValue(term, out data) ? data : null;
 		}
 
 		/// <summary>The index of the language, or -1; with AllowDiscartingRegion "Arabic (Egypt)" or

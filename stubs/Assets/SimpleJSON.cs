@@ -13,10 +13,13 @@ namespace SimpleJSON
 	{
 		public static JSONNode Parse(string aJSON)
 		{
-			return JSONNode.Parse(aJSON);
+			if (string.IsNullOrWhiteSpace(aJSON)) return null;
+			int pos = 0;
+			return new JSONNode.Parser(aJSON).ReadValue(ref pos);
 		}
 	}
 
+#pragma warning disable CS0660, CS0661	// Equals stays object's (by reference); == adds only that a missing node equals null
 	public class JSONNode
 	{
 		public virtual JSONNode this[string aKey]
@@ -34,11 +37,6 @@ namespace SimpleJSON
 		public virtual string Value
 		{
 			get { return string.Empty; }
-		}
-
-		public virtual int Count
-		{
-			get { return 0; }
 		}
 
 		public virtual int AsInt
@@ -98,48 +96,24 @@ namespace SimpleJSON
 			return !(a == b);
 		}
 
-		public override bool Equals(object obj)
-		{
-			return ReferenceEquals(this, obj);
-		}
-
-		public override int GetHashCode()
-		{
-			return base.GetHashCode();
-		}
+		// The characters JSON escapes, and the letter after the backslash for each (escaping and parsing).
+		const string Plain = "\"\\\n\r\t\b\f", Escaped = "\"\\nrtbf";
 
 		internal static string Escape(string text)
 		{
 			var sb = new StringBuilder(text.Length + 2);
 			foreach (char c in text)
 			{
-				switch (c)
-				{
-					case '"': sb.Append("\\\""); break;
-					case '\\': sb.Append("\\\\"); break;
-					case '\n': sb.Append("\\n"); break;
-					case '\r': sb.Append("\\r"); break;
-					case '\t': sb.Append("\\t"); break;
-					case '\b': sb.Append("\\b"); break;
-					case '\f': sb.Append("\\f"); break;
-					default:
-						if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
-						else sb.Append(c);
-						break;
-				}
+				int k = Plain.IndexOf(c);
+				if (k >= 0) sb.Append('\\').Append(Escaped[k]);
+				else if (c < ' ') sb.Append("\\u").Append(((int)c).ToString("x4"));
+				else sb.Append(c);
 			}
 			return sb.ToString();
 		}
 
-		public static JSONNode Parse(string aJSON)
-		{
-			if (string.IsNullOrWhiteSpace(aJSON)) return null;
-			int pos = 0;
-			return new Parser(aJSON).ReadValue(ref pos);
-		}
-
 		// A forgiving reader: strings are unescaped, anything else up to , ] } is kept as its text.
-		class Parser
+		internal class Parser
 		{
 			readonly string s;
 
@@ -158,40 +132,31 @@ namespace SimpleJSON
 				SkipSpace(ref pos);
 				if (pos >= s.Length) return new JSONData(string.Empty);
 				char c = s[pos];
-				if (c == '{') return ReadObject(ref pos);
-				if (c == '[') return ReadArray(ref pos);
+				if (c == '{' || c == '[') return ReadList(ref pos, (c == '{') ? '}' : ']');
 				if (c == '"') return new JSONData(ReadString(ref pos));
 				return new JSONData(ReadBare(ref pos));
 			}
 
-			JSONClass ReadObject(ref int pos)
+			// an object (close '}': key, colon, value) or an array (close ']': values)
+			JSONNode ReadList(ref int pos, char close)
 			{
-				var obj = new JSONClass();
+				JSONNode list = (close == '}') ? new JSONClass() : (JSONNode)new JSONArray();
 				pos++;
 				while (true)
 				{
 					SkipSpace(ref pos);
-					if (pos >= s.Length) return obj;
-					if (s[pos] == '}') { pos++; return obj; }
+					if (pos >= s.Length) return list;
+					if (s[pos] == close) { pos++; return list; }
 					if (s[pos] == ',') { pos++; continue; }
+					if (close == ']')
+					{
+						list[-1] = ReadValue(ref pos);
+						continue;
+					}
 					string key = s[pos] == '"' ? ReadString(ref pos) : ReadBare(ref pos, ':');
 					SkipSpace(ref pos);
 					if (pos < s.Length && s[pos] == ':') pos++;
-					obj[key] = ReadValue(ref pos);
-				}
-			}
-
-			JSONArray ReadArray(ref int pos)
-			{
-				var arr = new JSONArray();
-				pos++;
-				while (true)
-				{
-					SkipSpace(ref pos);
-					if (pos >= s.Length) return arr;
-					if (s[pos] == ']') { pos++; return arr; }
-					if (s[pos] == ',') { pos++; continue; }
-					arr.Add(ReadValue(ref pos));
+					list[key] = ReadValue(ref pos);
 				}
 			}
 
@@ -205,21 +170,13 @@ namespace SimpleJSON
 					if (c == '\\' && pos < s.Length)
 					{
 						char e = s[pos++];
-						switch (e)
+						int k = Escaped.IndexOf(e);
+						if (k >= 0) sb.Append(Plain[k]);
+						else if (e != 'u') sb.Append(e);
+						else if (pos + 4 <= s.Length)
 						{
-							case 'n': sb.Append('\n'); break;
-							case 'r': sb.Append('\r'); break;
-							case 't': sb.Append('\t'); break;
-							case 'b': sb.Append('\b'); break;
-							case 'f': sb.Append('\f'); break;
-							case 'u':
-								if (pos + 4 <= s.Length)
-								{
-									sb.Append((char)Convert.ToInt32(s.Substring(pos, 4), 16));
-									pos += 4;
-								}
-								break;
-							default: sb.Append(e); break;
+							sb.Append((char)Convert.ToInt32(s.Substring(pos, 4), 16));
+							pos += 4;
 						}
 					}
 					else
@@ -278,14 +235,9 @@ namespace SimpleJSON
 			}
 		}
 
-		public override int Count
+		public int Count
 		{
 			get { return m_List.Count; }
-		}
-
-		public void Add(JSONNode aItem)
-		{
-			m_List.Add(aItem);
 		}
 
 		public override string ToString()
@@ -316,11 +268,6 @@ namespace SimpleJSON
 			{
 				m_Dict[aKey] = value;
 			}
-		}
-
-		public override int Count
-		{
-			get { return m_Dict.Count; }
 		}
 
 		public override string ToString()
@@ -381,7 +328,7 @@ namespace SimpleJSON
 			set
 			{
 				var arr = new JSONArray();
-				arr.Add(value);
+				arr[-1] = value;
 				Set(arr);
 			}
 		}

@@ -40,8 +40,8 @@ namespace TriangleNet.Data
 			Y = y;
 		}
 
-		public double X { get; private set; }
-		public double Y { get; private set; }
+		public double X { get; }
+		public double Y { get; }
 	}
 
 	public class Triangle
@@ -53,9 +53,9 @@ namespace TriangleNet.Data
 			P2 = p2;
 		}
 
-		public int P0 { get; private set; }
-		public int P1 { get; private set; }
-		public int P2 { get; private set; }
+		public int P0 { get; }
+		public int P1 { get; }
+		public int P2 { get; }
 	}
 }
 

@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.WebUtilities;
 public static class StubServer
 {
 	static readonly object gate = new object();
-	static WebApplication running;
 	static string runningUrl;
 
 	/// <summary>Starts the stand-in in this process on 127.0.0.1 (0 = a free port); returns the base URL.</summary>
@@ -21,26 +20,12 @@ public static class StubServer
 	{
 		lock (gate)
 		{
-			if (running != null) return runningUrl;
+			if (runningUrl != null) return runningUrl;
 			WebApplication app = Build(new string[0], port);
 			app.StartAsync().GetAwaiter().GetResult();
-			running = app;
 			runningUrl = app.Services.GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>()
 				.Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/');
 			return runningUrl;
-		}
-	}
-
-	/// <summary>Stops the in-process stand-in; users, sessions and purchases go with it.</summary>
-	public static void Stop()
-	{
-		lock (gate)
-		{
-			if (running == null) return;
-			running.StopAsync().GetAwaiter().GetResult();
-			((IDisposable)running).Dispose();
-			running = null;
-			runningUrl = null;
 		}
 	}
 
@@ -64,22 +49,10 @@ public static class StubServer
 			builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 		}
 		var app = builder.Build();
-		var shop = new Catalogue(FindDataFolder());
+		var shop = new Catalogue(Path.Combine(AppContext.BaseDirectory, "ServerData"));
 		var accounts = new Accounts(shop);
 		Map(app, shop, accounts);
 		return app;
-	}
-
-	static string FindDataFolder()
-	{
-		string output = Path.Combine(AppContext.BaseDirectory, "ServerData");
-		if (File.Exists(Path.Combine(output, "catalogue.json"))) return output;
-		for (var dir = new DirectoryInfo(Directory.GetCurrentDirectory()); dir != null; dir = dir.Parent)
-		{
-			string source = Path.Combine(dir.FullName, "stubs", "Server", "data");
-			if (File.Exists(Path.Combine(source, "catalogue.json"))) return source;
-		}
-		throw new DirectoryNotFoundException("stubs/Server/data not found (looked in " + output + ")");
 	}
 
 	static void Map(WebApplication app, Catalogue shop, Accounts accounts)

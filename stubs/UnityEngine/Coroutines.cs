@@ -13,29 +13,8 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < until;
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => !predicate();
-	}
-
-	public class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting => predicate();
-	}
 
 	/// <summary>Yielded from a coroutine: it waits while keepWaiting is true.</summary>
 	public abstract class CustomYieldInstruction : IEnumerator
@@ -50,25 +29,12 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_done;
-		internal float m_progress;
-		Action<AsyncOperation> m_completed;
 		public virtual bool isDone => m_done;
-		public virtual float progress => m_done ? 1f : m_progress;
 		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value(this); else m_completed += value; }
-			remove { m_completed -= value; }
-		}
-		/// <summary>Marks the operation done and calls the completed handlers.</summary>
+		/// <summary>Marks the operation done.</summary>
 		protected internal void InvokeCompletionEvent()
 		{
-			m_done = true; m_progress = 1f;
-			var h = m_completed; m_completed = null;
-			if (h != null)
-				foreach (Action<AsyncOperation> one in h.GetInvocationList())
-					try { one(this); } catch (Exception e) { Debug.LogException(e); }
+			m_done = true;
 		}
 	}
 

@@ -236,15 +236,14 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Invoke / InvokeRepeating.</summary>
+	/// <summary>Invoke.</summary>
 	internal static class Invokes
 	{
-		class Entry { public MonoBehaviour target; public string name; public float at, rate; public bool gone; }
+		class Entry { public MonoBehaviour target; public string name; public float at; public bool gone; }
 		static readonly List<Entry> list = new List<Entry>();
 
-		internal static void Add(MonoBehaviour mb, string name, float time, float rate) => list.Add(new Entry { target = mb, name = name, at = Time.time + time, rate = rate });
+		internal static void Add(MonoBehaviour mb, string name, float time) => list.Add(new Entry { target = mb, name = name, at = Time.time + time });
 		internal static void Cancel(MonoBehaviour mb, string name) { foreach (var e in list) if (e.target == (object)mb && (name == null || e.name == name)) e.gone = true; list.RemoveAll(e => e.gone); }
-		internal static bool Has(MonoBehaviour mb, string name) => list.Any(e => !e.gone && e.target == (object)mb && (name == null || e.name == name));
 		internal static void Clear() => list.Clear();
 
 		internal static void Run()
@@ -253,7 +252,7 @@ namespace UnityEngine
 			{
 				if (e.gone || e.at > Time.time) continue;
 				if (e.target.m_destroyed) { e.gone = true; continue; }
-				if (e.rate > 0f) e.at += e.rate; else e.gone = true;
+				e.gone = true;
 				var m = Engine.FindMethod(e.target.GetType(), e.name, 0);
 				if (m == null) Debug.LogError("Trying to Invoke method: " + e.target.GetType().Name + "." + e.name + " couldn't be called.");
 				else Engine.Invoke(e.target, m, null);

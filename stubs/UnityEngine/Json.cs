@@ -83,11 +83,6 @@ namespace UnityEngine
 			object obj = Create(type);
 			return Fill(obj, Parse(json));
 		}
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-			Fill(objectToOverwrite, Parse(json));
-		}
 
 		static JsonElement Parse(string json)
 		{

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -16,13 +15,11 @@ namespace UnityEngine
 		internal string m_name = "";
 		internal int m_id = System.Threading.Interlocked.Increment(ref s_nextId);
 		internal static int NewId() => System.Threading.Interlocked.Increment(ref s_nextId);
-		public HideFlags hideFlags;
 
 		public string name { get => GetName(); set => SetName(value); }
 		internal virtual string GetName() => m_name;
 		internal virtual void SetName(string value) { m_name = value; }
 		public int GetInstanceID() => m_id;
-		internal bool Alive => !m_destroyed;
 		internal static bool IsAlive(Object o) => !ReferenceEquals(o, null) && !o.m_destroyed;
 
 		public static bool operator ==(Object x, Object y)
@@ -44,8 +41,6 @@ namespace UnityEngine
 			if (t > 0f) Engine.delayedDestroys.Add((obj, Time.time + t));
 			else if (!obj.m_destroyQueued) { obj.m_destroyQueued = true; Engine.destroyQueue.Add(obj); }
 		}
-		public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -56,13 +51,8 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 		public static Object FindObjectOfType(Type type) => Engine.FindObjects(type, false).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-		public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray();
 
 		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, null, false, (position, rotation));
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, (position, rotation));
 	}
 
 	public sealed class GameObject : Object
@@ -74,7 +64,6 @@ namespace UnityEngine
 		string m_tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, new Type[0]) { }
 		public GameObject(string name, params Type[] components)
 		{
@@ -85,13 +74,10 @@ namespace UnityEngine
 		}
 
 		public Transform transform => m_transform;
-		public GameObject gameObject => this;
 		public string tag { get => m_tag; set => m_tag = value ?? "Untagged"; }
 		public bool CompareTag(string t) => m_tag == t;
 		public bool activeSelf => m_activeSelf;
 		public bool activeInHierarchy => !m_destroyed && m_activeSelf && (m_transform.m_parent == null ? !m_asset : m_transform.m_parent.gameObject.activeInHierarchy);
-		public bool isStatic { get; set; }
-		public Scene scene => m_asset ? default : SceneManager.GetActiveScene();
 		internal GameObject Root() { Transform t = m_transform; while (t.m_parent != null) t = t.m_parent; return t.gameObject; }
 		internal bool IsAsset => Root().m_asset;
 		/// <summary>Active up the chain, asset or not (a prefab's contents answer GetComponentInChildren as in a scene).</summary>
@@ -118,10 +104,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) { foreach (var c in m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) return c; return null; }
-		public Component GetComponent(string type) { foreach (var c in m_components) if (c.GetType().Name == type && !c.m_destroyed) return c; return null; }
 		public T[] GetComponents<T>() => m_components.Where(c => c is T && !c.m_destroyed).Cast<T>().ToArray();
-		public Component[] GetComponents(Type type) => m_components.Where(c => type.IsInstanceOfType(c) && !c.m_destroyed).ToArray();
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
 		IEnumerable<GameObject> Below(bool includeInactive)
 		{
@@ -129,42 +112,17 @@ namespace UnityEngine
 			yield return this;
 			foreach (var ch in m_transform.m_children.ToArray()) foreach (var g in ch.gameObject.Below(includeInactive)) yield return g;
 		}
-		IEnumerable<GameObject> Above(bool includeInactive)
-		{
-			for (Transform t = m_transform; t != null; t = t.m_parent) if (includeInactive || t.gameObject.ActiveChain) yield return t.gameObject;
-		}
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 		public Component GetComponentInChildren(Type type, bool includeInactive) { foreach (var g in Below(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; } return null; }
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Below(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
-		public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-		public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-		public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-		public Component GetComponentInParent(Type type, bool includeInactive) { foreach (var g in Above(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; } return null; }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => Above(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool found = false;
 			foreach (var c in m_components.ToArray()) found |= Engine.SendMessageTo(c, methodName, value);
 			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool found = false;
-			foreach (var g in Below(false).ToArray()) foreach (var c in g.m_components.ToArray()) found |= Engine.SendMessageTo(c, methodName, parameter);
-			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool found = false;
-			foreach (var g in Above(false).ToArray()) foreach (var c in g.m_components.ToArray()) found |= Engine.SendMessageTo(c, methodName, value);
-			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
 		}
 
 		/// <summary>An active object by name, or by path ("A/B", "/Root/B") from a root.</summary>
@@ -191,8 +149,6 @@ namespace UnityEngine
 			return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
 		public static GameObject FindGameObjectWithTag(string tag) => Engine.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 	}
 
 	public class Component : Object
@@ -205,29 +161,11 @@ namespace UnityEngine
 		internal override void SetName(string value) { if (m_go != null) m_go.name = value; else m_name = value; }
 		public GameObject gameObject => m_go;
 		public Transform transform => m_go?.m_transform;
-		public string tag { get => m_go.tag; set => m_go.tag = value; }
 		public bool CompareTag(string t) => m_go.CompareTag(t);
 		public T GetComponent<T>() => m_go.GetComponent<T>();
-		public Component GetComponent(Type type) => m_go.GetComponent(type);
-		public Component GetComponent(string type) => m_go.GetComponent(type);
-		public T[] GetComponents<T>() => m_go.GetComponents<T>();
-		public Component[] GetComponents(Type type) => m_go.GetComponents(type);
-		public void GetComponents<T>(List<T> results) => m_go.GetComponents(results);
 		public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>();
 		public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_go.GetComponentInChildren(type, includeInactive);
-		public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>();
-		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_go.GetComponentsInChildren(includeInactive, results);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_go.GetComponentsInChildren(type, includeInactive);
-		public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
-		public T GetComponentInParent<T>(bool includeInactive) => m_go.GetComponentInParent<T>(includeInactive);
-		public Component GetComponentInParent(Type type) => m_go.GetComponentInParent(type);
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_go.GetComponentsInParent<T>(includeInactive);
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_go.SendMessage(methodName, value, options);
-		public void SendMessage(string methodName, SendMessageOptions options) => m_go.SendMessage(methodName, options);
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_go.BroadcastMessage(methodName, parameter, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_go.SendMessageUpwards(methodName, value, options);
 	}
 
 	public class Behaviour : Component
@@ -243,9 +181,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout = true;
-		public static void print(object message) => Debug.Log(message);
-
 		public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
 		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -256,15 +191,11 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, methodName);
 		}
 		public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, c => c.Holds(routine));
-		public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, c => c == routine);
 		public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.methodName == methodName);
 		public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
-		public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
+		public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
 		public void CancelInvoke() => Invokes.Cancel(this, null);
 		public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-		public bool IsInvoking() => Invokes.Has(this, null);
-		public bool IsInvoking(string methodName) => Invokes.Has(this, methodName);
 	}
 }

@@ -134,7 +134,6 @@ namespace UnityEngine
 				};
 				data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler)
 					?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
-				data.rawPointerPress = target;
 				data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
 			}
 
@@ -155,7 +154,6 @@ namespace UnityEngine
 					ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
 					data.eligibleForClick = false;
 					data.pointerPress = null;
-					data.rawPointerPress = null;
 				}
 				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
 			}
@@ -170,7 +168,6 @@ namespace UnityEngine
 				if (data.pointerDrag != null && data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
 				data.eligibleForClick = false;
 				data.pointerPress = null;
-				data.rawPointerPress = null;
 				data.dragging = false;
 				data.pointerDrag = null;
 			}

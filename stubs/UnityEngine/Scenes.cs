@@ -5,19 +5,12 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene
 	{
 		internal string m_name;
-		internal int m_index;
-		public string name => m_name;
-		public int buildIndex => m_index;
-		public string path => m_name == null ? null : "Assets/Scenes/" + m_name + ".unity";
-		public bool isLoaded => m_name != null;
 		public bool IsValid() => m_name != null;
-		public int rootCount => GetRootGameObjects().Length;
-		public GameObject[] GetRootGameObjects() => m_name == null ? new GameObject[0] : Engine.roots.Select(t => t.gameObject).Where(g => !g.m_destroyed && !g.m_asset && !g.m_keep).ToArray();
 		public static bool operator ==(Scene a, Scene b) => a.m_name == b.m_name;
 		public static bool operator !=(Scene a, Scene b) => a.m_name != b.m_name;
 		public override bool Equals(object o) => o is Scene s && s == this;
@@ -35,16 +28,10 @@ namespace UnityEngine.SceneManagement
 		static Scene active;
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static event Action<Scene> sceneUnloaded;
-		public static int sceneCount => active.IsValid() ? 1 : 0;
-		public static Scene GetActiveScene() => active;
-
-		/// <summary>As in Unity, the scene loads at the end of this frame.</summary>
-		public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 		public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
-		public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
 		{
-			var op = new SceneLoad { name = sceneName, mode = mode, m_progress = 0.9f };
+			var op = new SceneLoad { name = sceneName, mode = mode };
 			queued.Add(op);
 			return op;
 		}
@@ -78,8 +65,7 @@ namespace UnityEngine.SceneManagement
 					if (!t.m_destroyed && !t.gameObject.m_keep && !t.gameObject.m_asset) Engine.DestroyNow(t.gameObject);
 				try { if (old.IsValid()) sceneUnloaded?.Invoke(old); } catch (Exception e) { Debug.LogException(e); }
 			}
-			active = new Scene { m_name = sceneName, m_index = Player.scenes.Keys.ToList().IndexOf(sceneName) };
-			Time.levelLoadTime = Time.time;
+			active = new Scene { m_name = sceneName };
 			int before = Object.LastId;
 			Engine.holdAwake++;
 			try { build(); }

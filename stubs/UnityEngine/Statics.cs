@@ -18,15 +18,11 @@ namespace UnityEngine
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
-		public static float smoothDeltaTime => deltaTime;
-		public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-		public static float timeSinceLevelLoad => time - levelLoadTime;
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float fixedTime { get; internal set; }
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;
 		public static int frameCount { get; private set; }
-		internal static float levelLoadTime;
 
 		internal static void BeginFrame()
 		{
@@ -41,7 +37,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			clock.Restart(); lastReal = 0;
-			time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = levelLoadTime = 0f;
+			time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = 0f;
 			timeScale = 1f; frameCount = 0;
 		}
 	}
@@ -53,23 +49,15 @@ namespace UnityEngine
 		/// <summary>Every URL the app opened (the `screen` command lists them).</summary>
 		public static List<string> openedURLs = new List<string>();
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static bool isEditor => false;
-		public static bool isMobilePlatform => true;
-		public static bool isPlaying => true;
 		public static string version => "1.0";
 		public static string identifier => "com.dradanor.books";
 		public static string bundleIdentifier => identifier;
-		public static string productName => "Books";
-		public static string companyName => "dradanor";
-		public static string unityVersion => "5.6.0f3";
-		public static SystemLanguage systemLanguage => SystemLanguage.English;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		/// <summary>APP_DATA_PATH (default ./appdata), made if missing.</summary>
 		public static string persistentDataPath => Folder(Path.GetFullPath(Env("APP_DATA_PATH", "appdata")));
-		public static string temporaryCachePath => Folder(Path.Combine(persistentDataPath, "cache"));
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
@@ -77,7 +65,6 @@ namespace UnityEngine
 		static string Folder(string p) { Directory.CreateDirectory(p); return p; }
 
 		public static void OpenURL(string url) { openedURLs.Add(url); Console.WriteLine("OpenURL: " + url); }
-		public static void Quit() => Player.Quit();
 		internal static void Logged(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
 	}
 
@@ -91,11 +78,8 @@ namespace UnityEngine
 		public static bool autorotateToPortraitUpsideDown { get; set; } = true;
 		public static bool autorotateToLandscapeLeft { get; set; } = true;
 		public static bool autorotateToLandscapeRight { get; set; } = true;
-		public static bool fullScreen { get; set; } = true;
-		public static int sleepTimeout { get; set; }
 		public static int width { get { Read(); return w; } }
 		public static int height { get { Read(); return h; } }
-		public static Rect safeArea => new Rect(0, 0, width, height);
 
 		/// <summary>Setting a fixed orientation turns the screen when it is the other way.</summary>
 		public static ScreenOrientation orientation
@@ -153,19 +137,9 @@ namespace UnityEngine
 		/// <summary>APP_DEBUG=1 makes it true, so the app's own logs print.</summary>
 		public static bool isDebugBuild => Environment.GetEnvironmentVariable("APP_DEBUG") == "1";
 		public static void Log(object message) => Write(message, LogType.Log);
-		public static void Log(object message, Object context) => Write(message, LogType.Log);
-		public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Log);
 		public static void LogWarning(object message) => Write(message, LogType.Warning);
-		public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);
-		public static void LogWarningFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Warning);
 		public static void LogError(object message) => Write(message, LogType.Error);
-		public static void LogError(object message, Object context) => Write(message, LogType.Error);
-		public static void LogErrorFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Error);
 		public static void LogException(Exception e) => Write(e, LogType.Exception);
-		public static void LogException(Exception e, Object context) => Write(e, LogType.Exception);
-		public static void Assert(bool condition) { if (!condition) Write("Assertion failed", LogType.Assert); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(message, LogType.Assert); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 
 		static void Write(object message, LogType type)
 		{
@@ -209,16 +183,7 @@ namespace UnityEngine
 			}
 		}
 		static void Set(string key, char type, string value) { Prefs[key] = (type, value); Save(); }
-		static string Get(string key, char type) => Prefs.TryGetValue(key, out var v) && v.Item1 == type ? v.Item2 : null;
 		public static void SetInt(string key, int value) => Set(key, 'i', value.ToString(CultureInfo.InvariantCulture));
-		public static void SetFloat(string key, float value) => Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture));
-		public static void SetString(string key, string value) => Set(key, 's', value ?? "");
-		public static int GetInt(string key, int defaultValue = 0) => Get(key, 'i') is string s ? int.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0f) => Get(key, 'f') is string s ? float.Parse(s, CultureInfo.InvariantCulture) : defaultValue;
-		public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
-		public static bool HasKey(string key) => Prefs.ContainsKey(key);
-		public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-		public static void DeleteAll() { Prefs.Clear(); Save(); }
 		public static void Save() => File.WriteAllLines(FilePath, Prefs.Select(kv => Esc(kv.Key) + "\t" + kv.Value.Item1 + "\t" + Esc(kv.Value.Item2)));
 		internal static void Forget() => prefs = null;
 	}
@@ -226,8 +191,6 @@ namespace UnityEngine
 	/// <summary>Unity's Resources: a file in the app's Resources folder answers a blank asset of the asked type; anything else null.</summary>
 	public static class Resources
 	{
-		public static Object Load(string path) => Load(path, typeof(Object));
-		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (string.IsNullOrEmpty(path)) return null;
@@ -241,14 +204,11 @@ namespace UnityEngine
 			return o;
 		}
 		public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.m_done = true; return op; }
-		public static void UnloadAsset(Object assetToUnload) { }
 	}
 
 	public static class SystemInfo
 	{
 		public static string operatingSystem => "Android OS 9 / API-28";
-		public static string deviceModel => "Stand-in Phone";
-		public static string deviceName => Environment.MachineName;
 		/// <summary>Stable for this machine, like a device id.</summary>
 		public static string deviceUniqueIdentifier
 		{
@@ -258,7 +218,6 @@ namespace UnityEngine
 				return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes("device:" + Environment.MachineName)).Select(b => b.ToString("x2")));
 			}
 		}
-		public static int systemMemorySize => 2048;
 	}
 
 	public static class Handheld
@@ -268,23 +227,20 @@ namespace UnityEngine
 		public static void SetActivityIndicatorStyle(AndroidActivityIndicatorStyle style) => indicatorStyle = style;
 		public static void StartActivityIndicator() => activityIndicator = indicatorStyle != AndroidActivityIndicatorStyle.DontShow;
 		public static void StopActivityIndicator() => activityIndicator = false;
-		public static void Vibrate() { }
 		/// <summary>No video here: prints the file and returns at once.</summary>
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode)
 		{
 			Console.WriteLine("PlayFullScreenMovie: " + path);
 			return true;
 		}
-		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) => PlayFullScreenMovie(path, bgColor, controlMode);
 	}
 
 	/// <summary>The on-screen keyboard: Open shows it (visible) until the player types into it or cancels it (Finish).</summary>
 	public class TouchScreenKeyboard
 	{
-		public enum Status { Visible, Done, Canceled, LostFocus }
+		public enum Status { Visible, Done, Canceled }
 		internal static TouchScreenKeyboard current;
 		public static bool hideInput { get; set; }
-		public static bool isSupported => true;
 		public static bool visible => current != null && current.active;
 		public string text { get; set; }
 		public bool active { get; set; }
@@ -293,19 +249,11 @@ namespace UnityEngine
 		public Status status { get; private set; }
 		public TouchScreenKeyboardType type { get; private set; }
 		public string placeholder { get; private set; }
-		public int characterLimit { get; set; }
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "")
 		{
 			current = new TouchScreenKeyboard { text = text ?? "", active = true, status = Status.Visible, type = keyboardType, placeholder = textPlaceholder };
 			return current;
-		}
-		/// <summary>The person finishes typing (text) or cancels (null).</summary>
-		internal void Finish(string typed)
-		{
-			active = false;
-			if (typed == null) status = Status.Canceled;
-			else { text = typed; status = Status.Done; }
 		}
 	}
 }

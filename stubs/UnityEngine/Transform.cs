@@ -1,5 +1,4 @@
 // Stands in for Unity's engine: Transform and RectTransform (hierarchy, sibling order, plain positions without rotation, UI rects).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -12,10 +11,8 @@ namespace UnityEngine
 		internal Vector3 m_localPosition;
 		internal Vector3 m_localScale = Vector3.one;
 		internal Quaternion m_localRotation = Quaternion.identity;
-		public bool hasChanged { get; set; }
 
 		public Transform parent { get => m_parent; set => SetParent(value, true); }
-		public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
 		public int childCount => m_children.Count;
 		public Transform GetChild(int index) => m_children[index];
 		public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
@@ -34,12 +31,9 @@ namespace UnityEngine
 				m_localScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
 				position = wp;
 			}
-			hasChanged = true;
 			Engine.RefreshTree(gameObject);
 		}
 		static float Div(float a, float b) => b == 0f ? a : a / b;
-		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null); }
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
 		/// <summary>A descendant by path ("A/B/C"), inactive ones too.</summary>
 		public Transform Find(string path)
@@ -58,8 +52,6 @@ namespace UnityEngine
 			return cur;
 		}
 		public Transform FindChild(string path) => Find(path);
-
-		public int GetSiblingIndex() => Engine.Siblings(m_parent).IndexOf(this);
 		public void SetSiblingIndex(int index)
 		{
 			var list = Engine.Siblings(m_parent);
@@ -69,20 +61,15 @@ namespace UnityEngine
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-		public virtual Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; hasChanged = true; } }
-		public Vector3 localScale { get => m_localScale; set { m_localScale = value; hasChanged = true; } }
-		public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; hasChanged = true; } }
-		public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+		public virtual Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; } }
+		public Vector3 localScale { get => m_localScale; set { m_localScale = value; } }
+		public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; } }
 		public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
 		public Quaternion rotation
 		{
 			get => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
 			set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
-		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 position
 		{
 			get => m_parent == null ? localPosition : m_parent.TransformPoint(localPosition);
@@ -90,46 +77,35 @@ namespace UnityEngine
 		}
 		/// <summary>Plain: scale then offset by the position (rotation is left out).</summary>
 		public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			var s = lossyScale; var d = p - position;
 			return new Vector3(Div(d.x, s.x), Div(d.y, s.y), Div(d.z, s.z));
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 TransformVector(Vector3 v) => Vector3.Scale(lossyScale, v);
-		public void Translate(Vector3 t) => position += t;
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-		public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 	}
 
 	public sealed class RectTransform : Transform
 	{
-		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
 		Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f), m_pivot = new Vector2(0.5f, 0.5f);
 		Vector2 m_anchoredPosition, m_sizeDelta;
 		float m_z;
 
-		public Vector2 anchorMin { get => m_anchorMin; set { m_anchorMin = value; Changed(); } }
-		public Vector2 anchorMax { get => m_anchorMax; set { m_anchorMax = value; Changed(); } }
-		public Vector2 pivot { get => m_pivot; set { m_pivot = value; Changed(); } }
-		public Vector2 anchoredPosition { get => m_anchoredPosition; set { m_anchoredPosition = value; hasChanged = true; } }
-		public Vector3 anchoredPosition3D { get => new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_z); set { m_anchoredPosition = value; m_z = value.z; hasChanged = true; } }
-		public Vector2 sizeDelta { get => m_sizeDelta; set { m_sizeDelta = value; Changed(); } }
+		public Vector2 anchorMin { get => m_anchorMin; set { m_anchorMin = value; } }
+		public Vector2 anchorMax { get => m_anchorMax; set { m_anchorMax = value; } }
+		public Vector2 pivot { get => m_pivot; set { m_pivot = value; } }
+		public Vector2 anchoredPosition { get => m_anchoredPosition; set { m_anchoredPosition = value; } }
+		public Vector3 anchoredPosition3D { get => new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_z); set { m_anchoredPosition = value; m_z = value.z; } }
+		public Vector2 sizeDelta { get => m_sizeDelta; set { m_sizeDelta = value; } }
 		public Vector2 offsetMin
 		{
 			get => m_anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot);
-			set { Explicit(); var d = value - offsetMin; m_sizeDelta -= d; m_anchoredPosition += Vector2.Scale(d, Vector2.one - m_pivot); Changed(); }
+			set { Explicit(); var d = value - offsetMin; m_sizeDelta -= d; m_anchoredPosition += Vector2.Scale(d, Vector2.one - m_pivot); }
 		}
 		public Vector2 offsetMax
 		{
 			get => m_anchoredPosition + Vector2.Scale(m_sizeDelta, Vector2.one - m_pivot);
-			set { Explicit(); var d = value - offsetMax; m_sizeDelta += d; m_anchoredPosition += Vector2.Scale(d, m_pivot); Changed(); }
+			set { Explicit(); var d = value - offsetMax; m_sizeDelta += d; m_anchoredPosition += Vector2.Scale(d, m_pivot); }
 		}
-		void Changed() { hasChanged = true; }
 
 		Rect ParentRect => m_parent is RectTransform p ? p.rect : new Rect(0, 0, Screen.width, Screen.height);
 		/// <summary>The builders do no layout, so an axis with one anchor point and a zero sizeDelta stretches to the parent.</summary>
@@ -169,22 +145,7 @@ namespace UnityEngine
 		public override Vector3 localPosition
 		{
 			get { var a = AnchorReference + m_anchoredPosition; return new Vector3(a.x, a.y, m_z); }
-			set { m_anchoredPosition = (Vector2)value - AnchorReference; m_z = value.z; hasChanged = true; }
-		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			var ps = ParentRect.size; int i = (int)axis;
-			var sd = m_sizeDelta; sd[i] = size - ps[i] * (m_anchorMax[i] - m_anchorMin[i]);
-			sizeDelta = sd;
-		}
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int i = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
-			bool end = edge == Edge.Right || edge == Edge.Top;
-			var amin = m_anchorMin; var amax = m_anchorMax; amin[i] = amax[i] = end ? 1 : 0; m_anchorMin = amin; m_anchorMax = amax;
-			var sd = m_sizeDelta; sd[i] = size; m_sizeDelta = sd;
-			var ap = m_anchoredPosition; ap[i] = end ? -inset - size * (1 - m_pivot[i]) : inset + size * m_pivot[i]; m_anchoredPosition = ap;
-			Changed();
+			set { m_anchoredPosition = (Vector2)value - AnchorReference; m_z = value.z; }
 		}
 		/// <summary>Corners in world space: bottom-left, top-left, top-right, bottom-right.</summary>
 		public void GetWorldCorners(Vector3[] corners)
@@ -194,12 +155,6 @@ namespace UnityEngine
 			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
 			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
 			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-		}
-		public void GetLocalCorners(Vector3[] corners)
-		{
-			var r = rect;
-			corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
-			corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
 		}
 		internal void CopyLayoutFrom(RectTransform o)
 		{

@@ -46,10 +46,7 @@ namespace UnityEngine
 
 		public FieldType GetStatic<FieldType>(string fieldName)
 		{
-			const BindingFlags flags = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-			PropertyInfo property = javaClass.GetProperty(fieldName, flags);
-			if (property != null) return Convert<FieldType>(property.GetValue(null));
-			FieldInfo field = javaClass.GetField(fieldName, flags);
+			FieldInfo field = javaClass.GetField(fieldName, BindingFlags.Static | BindingFlags.NonPublic);
 			if (field != null) return Convert<FieldType>(field.GetValue(null));
 			throw new Exception("java.lang.NoSuchFieldError: no static field " + fieldName + " in " + JavaClasses.NameOf(javaClass));
 		}
@@ -60,10 +57,7 @@ namespace UnityEngine
 
 		private object Invoke(string methodName, bool isStatic, object[] args)
 		{
-			if (args == null) args = new object[0];
-			if (!isStatic && instance == null)
-				throw new Exception("java.lang.NoSuchMethodError: " + methodName + " called on a class, not an object");
-			BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | (isStatic ? BindingFlags.Static : BindingFlags.Instance);
+			BindingFlags flags = BindingFlags.NonPublic | (isStatic ? BindingFlags.Static | BindingFlags.FlattenHierarchy : BindingFlags.Instance);
 			MethodInfo method = javaClass.GetMethods(flags).FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
 			if (method == null)
 				throw new Exception("java.lang.NoSuchMethodError: no " + (isStatic ? "static " : "") + "method " + methodName + " with " + args.Length + " arguments in " + JavaClasses.NameOf(javaClass));
@@ -122,6 +116,33 @@ namespace UnityEngine.Android
 		internal static string NameOf(Type type)
 		{
 			return byName.FirstOrDefault(p => p.Value == type).Key ?? type.Name;
+		}
+	}
+
+	/// <summary>What the maker's plugin classes share: Init(activity), the getInstance() singleton,
+	/// setContext (nothing here needs the context) and ShowDebug (their Java logging, here Debug.Log).</summary>
+	internal class JavaPlugin<T> where T : new()
+	{
+		private static T instance;
+		protected static bool debug;
+
+		internal static void Init(object activity)
+		{
+		}
+
+		internal static T getInstance()
+		{
+			if (instance == null) instance = new T();
+			return instance;
+		}
+
+		internal static void ShowDebug(bool enable)
+		{
+			debug = enable;
+		}
+
+		internal void setContext(object context)
+		{
 		}
 	}
 }

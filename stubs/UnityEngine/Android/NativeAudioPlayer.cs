@@ -6,34 +6,10 @@ using System.IO;
 
 namespace UnityEngine.Android
 {
-	internal class NativeAudioPlayer
+	internal class NativeAudioPlayer : JavaPlugin<NativeAudioPlayer>
 	{
 		/// <summary>How long a file that is not WAV plays.</summary>
 		private const float OTHER_FILE_SECONDS = 1f;
-
-		private static NativeAudioPlayer instance;
-		private static bool debug;
-		private object context;
-
-		internal static void Init(object activity)
-		{
-		}
-
-		internal static NativeAudioPlayer getInstance()
-		{
-			if (instance == null) instance = new NativeAudioPlayer();
-			return instance;
-		}
-
-		internal static void ShowDebug(bool enable)
-		{
-			debug = enable;
-		}
-
-		internal void setContext(object context)
-		{
-			this.context = context;
-		}
 
 		internal static bool Play(string path)
 		{

@@ -5,27 +5,9 @@ using System.IO;
 
 namespace UnityEngine.Android
 {
-	internal class NativeAudioRecorder
+	internal class NativeAudioRecorder : JavaPlugin<NativeAudioRecorder>
 	{
 		private const int SAMPLE_RATE = 8000;
-
-		private static NativeAudioRecorder instance;
-		private object context;
-
-		internal static void Init(object activity)
-		{
-		}
-
-		internal static NativeAudioRecorder getInstance()
-		{
-			if (instance == null) instance = new NativeAudioRecorder();
-			return instance;
-		}
-
-		internal void setContext(object context)
-		{
-			this.context = context;
-		}
 
 		internal static bool StartRecording3GP(string path)
 		{

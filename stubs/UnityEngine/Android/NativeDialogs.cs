@@ -2,39 +2,13 @@
 // a toast message, and one-button or confirm/cancel alert dialogs. A dialog stays on show (for the
 // player's `screen`) until `dialog ok|cancel` answers it; the answer goes to the GameObject named
 // "NativeDialogs" through UnitySendMessage, as Notify_DialogConfirmed or Notify_DialogCancelled.
-using System.Collections.Generic;
-
 namespace UnityEngine.Android
 {
-	internal class NativeDialogs
+	internal class NativeDialogs : JavaPlugin<NativeDialogs>
 	{
 		private const string UNITY_OBJECT = "NativeDialogs";
 		/// <summary>How long Android shows a long toast.</summary>
 		private const float TOAST_SECONDS = 3.5f;
-
-		private static NativeDialogs instance;
-		private static bool debug;
-		private object context;
-
-		internal static void Init(object activity)
-		{
-		}
-
-		internal static NativeDialogs getInstance()
-		{
-			if (instance == null) instance = new NativeDialogs();
-			return instance;
-		}
-
-		internal static void ShowDebug(bool enable)
-		{
-			debug = enable;
-		}
-
-		internal void setContext(object context)
-		{
-			this.context = context;
-		}
 
 		internal void ShowMessage(string message)
 		{
@@ -46,37 +20,23 @@ namespace UnityEngine.Android
 
 		internal void ShowDialogMessage(string title, string message, string confirm)
 		{
-			Show(title, message, confirm, null);
+			ShowDialogConfirm(title, message, confirm, null);
 		}
 
 		internal void ShowDialogConfirm(string title, string message, string confirm, string cancel)
-		{
-			Show(title, message, confirm, cancel);
-		}
-
-		private static void Show(string title, string message, string confirm, string cancel)
 		{
 			if (debug) Debug.Log("NativeDialogs(Java): dialog " + title + " | " + message);
 			AndroidDevice.Current.dialogs.Add(new AndroidDevice.Dialog { title = title, message = message, confirm = confirm, cancel = cancel });
 		}
 
-		/// <summary>The top dialog on show, or null.</summary>
-		internal static AndroidDevice.Dialog OnShow
-		{
-			get
-			{
-				AndroidDevice device = AndroidDevice.IfAny;
-				return device == null || device.dialogs.Count == 0 ? null : device.dialogs[device.dialogs.Count - 1];
-			}
-		}
-
 		/// <summary>A tap on the top dialog's confirm (ok = true) or cancel button. Returns what happened.</summary>
 		internal static string Answer(bool ok)
 		{
-			AndroidDevice.Dialog dialog = OnShow;
-			if (dialog == null) return "no dialog on show";
+			AndroidDevice device = AndroidDevice.IfAny;
+			if (device == null || device.dialogs.Count == 0) return "no dialog on show";
+			AndroidDevice.Dialog dialog = device.dialogs[device.dialogs.Count - 1];
 			if (!ok && dialog.cancel == null) return "the dialog has no cancel button";
-			AndroidDevice.Current.dialogs.Remove(dialog);
+			device.dialogs.Remove(dialog);
 			UnityPlayer.UnitySendMessage(UNITY_OBJECT, ok ? "Notify_DialogConfirmed" : "Notify_DialogCancelled", "");
 			return "dialog: " + (ok ? dialog.confirm : dialog.cancel);
 		}

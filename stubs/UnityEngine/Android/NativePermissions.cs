@@ -5,33 +5,9 @@ using System.Globalization;
 
 namespace UnityEngine.Android
 {
-	internal class NativePermissions
+	internal class NativePermissions : JavaPlugin<NativePermissions>
 	{
 		private const string UNITY_OBJECT = "NativePermissions";
-
-		private static NativePermissions instance;
-		private static bool debug;
-		private object context;
-
-		internal static void Init(object activity)
-		{
-		}
-
-		internal static NativePermissions getInstance()
-		{
-			if (instance == null) instance = new NativePermissions();
-			return instance;
-		}
-
-		internal static void ShowDebug(bool enable)
-		{
-			debug = enable;
-		}
-
-		internal void setContext(object context)
-		{
-			this.context = context;
-		}
 
 		internal static bool HasMicrophonePermission()
 		{

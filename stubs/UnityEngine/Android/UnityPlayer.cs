@@ -1,8 +1,6 @@
 // Stands in for the Java class com.unity3d.player.UnityPlayer (Unity's Android player): its
 // currentActivity (the app's Activity: runOnUiThread, moveTaskToBack) and UnitySendMessage, by which
 // Java plugins call a method of a named GameObject.
-using System;
-
 namespace UnityEngine.Android
 {
 	internal static class UnityPlayer

@@ -24,7 +24,7 @@ namespace UnityEngine.EventSystems
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+		public enum InputButton { Left = 0 }
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
@@ -36,7 +36,6 @@ namespace UnityEngine.EventSystems
 		public bool useDragThreshold { get; set; } = true;
 		public InputButton button { get; set; }
 		public GameObject pointerPress { get; set; }
-		public GameObject rawPointerPress { get; set; }
 		public GameObject pointerDrag { get; set; }
 		public Camera pressEventCamera { get; set; }
 	}

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
 		protected readonly List<Delegate> listeners = new List<Delegate>();
 
 		public void RemoveAllListeners() { listeners.Clear(); }
-		public int GetListenerCount() { return listeners.Count; }
 
 		protected void InvokeAll(Action<Delegate> call)
 		{
@@ -25,7 +24,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void Invoke() { InvokeAll(d => ((UnityAction)d)()); }
 	}
 
@@ -33,7 +31,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 		public void Invoke(T0 arg0) { InvokeAll(d => ((UnityAction<T0>)d)(arg0)); }
 	}
 }

@@ -2,10 +2,10 @@
 // nothing in them, so each holds one of Unity's types to exist.
 namespace UnityEngine.SocialPlatforms
 {
-	public interface ILocalUser { bool authenticated { get; } }
+	public interface ILocalUser { }
 }
 
 namespace UnityEngine.Analytics
 {
-	public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled }
+	public enum AnalyticsResult { Ok }
 }

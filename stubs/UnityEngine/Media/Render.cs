@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine's render and physics components as plain data: Camera, Canvas, RectTransformUtility, Mesh,
 // MeshFilter, Renderer, MeshRenderer, Collider2D, PolygonCollider2D. Nothing is drawn. World space of the UI is screen pixels (a root
 // RectTransform is the screen), and every camera maps screen pixels to the same world points.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

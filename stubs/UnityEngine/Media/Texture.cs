@@ -6,7 +6,7 @@ using StbImageWriteSharp;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, ETC2_RGBA1 = 46 }
+	public enum TextureFormat { RGBA32 = 4, ETC2_RGBA1 = 46 }
 
 	public class Texture : Object
 	{

@@ -135,7 +135,6 @@ namespace UnityEngine.Networking
 	{
 		public UnityWebRequest webRequest { get; internal set; }
 		public override bool isDone { get { return webRequest.isDone; } }
-		public override float progress { get { return webRequest.downloadProgress; } }
 	}
 
 	public class DownloadHandler : IDisposable
@@ -143,7 +142,6 @@ namespace UnityEngine.Networking
 		internal WebTransfer transfer;
 		public byte[] data { get { return transfer != null && transfer.isDone ? transfer.data : null; } }
 		public string text { get { byte[] d = data; return d == null ? null : Encoding.UTF8.GetString(d); } }
-		public bool isDone { get { return transfer != null && transfer.isDone; } }
 		public void Dispose() { }
 	}
 
@@ -261,10 +259,8 @@ namespace UnityEngine
 		}
 
 		public override bool keepWaiting { get { return !transfer.isDone; } }
-		public bool isDone { get { return transfer.isDone; } }
 		public float progress { get { return transfer.progress; } }
 		public string error { get { return transfer.isDone ? transfer.error : null; } }
-		public byte[] bytes { get { return transfer.isDone ? transfer.data : new byte[0]; } }
 		public string text { get { return transfer.isDone ? Encoding.UTF8.GetString(transfer.data) : ""; } }
 		public Dictionary<string, string> responseHeaders { get { return transfer.isDone ? transfer.headers : new Dictionary<string, string>(); } }
 

@@ -41,10 +41,10 @@ namespace UnityEngine.Purchasing.Security
 
 	public class GooglePlayReceipt : IPurchaseReceipt
 	{
-		public string productID { get; private set; }
-		public DateTime purchaseDate { get; private set; }
-		public string transactionID { get; private set; }
-		public int purchaseState { get; private set; }
-		public string purchaseToken { get; private set; }
+		public string productID { get; }
+		public DateTime purchaseDate { get; }
+		public string transactionID { get; }
+		public int purchaseState { get; }
+		public string purchaseToken { get; }
 	}
 }

@@ -25,7 +25,6 @@ namespace UnityEngine.Purchasing
 
 	public enum FakeStoreUIMode
 	{
-		Default,
 		DeveloperUser,
 	}
 
@@ -60,7 +59,7 @@ namespace UnityEngine.Purchasing
 	}
 
 	/// <summary>A product's store-specific ids, each for one or more stores.</summary>
-	public class IDs : IEnumerable<KeyValuePair<string, string>>
+	public class IDs : IEnumerable
 	{
 		private readonly Dictionary<string, string> storeToId = new Dictionary<string, string>();
 
@@ -75,21 +74,16 @@ namespace UnityEngine.Purchasing
 			return storeToId.TryGetValue(store, out id) ? id : null;
 		}
 
-		public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
-		{
-			return storeToId.GetEnumerator();
-		}
-
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return GetEnumerator();
+			return storeToId.GetEnumerator();
 		}
 	}
 
 	public class ProductDefinition
 	{
-		public string id { get; private set; }
-		public string storeSpecificId { get; private set; }
+		public string id { get; }
+		public string storeSpecificId { get; }
 
 		public ProductDefinition(string id, string storeSpecificId, ProductType type)
 		{
@@ -109,9 +103,9 @@ namespace UnityEngine.Purchasing
 
 	public class Product
 	{
-		public ProductDefinition definition { get; private set; }
-		public ProductMetadata metadata { get; private set; }
-		public bool availableToPurchase { get; internal set; }
+		public ProductDefinition definition { get; }
+		public ProductMetadata metadata { get; }
+		public bool availableToPurchase { get; }
 		public string receipt { get; internal set; }
 
 		public bool hasReceipt
@@ -153,7 +147,7 @@ namespace UnityEngine.Purchasing
 
 	public class PurchaseEventArgs
 	{
-		public Product purchasedProduct { get; private set; }
+		public Product purchasedProduct { get; }
 
 		internal PurchaseEventArgs(Product purchasedProduct)
 		{
@@ -236,7 +230,7 @@ namespace UnityEngine.Purchasing
 	{
 		private readonly IStoreListener listener;
 
-		public ProductCollection products { get; private set; }
+		public ProductCollection products { get; }
 
 		internal Store(IStoreListener listener)
 		{

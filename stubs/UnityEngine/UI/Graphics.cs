@@ -6,16 +6,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft, UpperRight = 2, MiddleLeft, MiddleRight = 5 }
 	public enum HorizontalWrapMode { Wrap, Overflow }
 
 	public struct TextGenerationSettings
 	{
-		public Font font;
 		public int fontSize;
-		public TextAnchor textAnchor;
-		public int resizeTextMinSize;
-		public int resizeTextMaxSize;
 		public HorizontalWrapMode horizontalOverflow;
 		public Vector2 generationExtents;
 	}
@@ -91,8 +87,7 @@ namespace UnityEngine.UI
 		{
 			return new TextGenerationSettings
 			{
-				font = font, fontSize = fontSize, textAnchor = alignment, resizeTextMinSize = resizeTextMinSize,
-				resizeTextMaxSize = resizeTextMaxSize, horizontalOverflow = horizontalOverflow, generationExtents = extents
+				fontSize = fontSize, horizontalOverflow = horizontalOverflow, generationExtents = extents
 			};
 		}
 	}
