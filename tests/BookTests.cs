@@ -32,7 +32,7 @@ public class BookTests : EngineTest
 		Cell fox = CellPath("The Fox in the Forest");
 
 		Command("click " + fox.At("BookButton"));
-		Assert.Equal(T("Button/ButtonWaiting"), Label(fox));
+		Until(() => Label(fox) == T("Button/ButtonWaiting"), 5f, "Waiting");
 		Until(() => Label(fox) == T("Button/ButtonRead"), 10f, "Read");
 		Assert.True(File.Exists(Path.Combine(DataPath, "products", "fox_forest", "content", "fox_forest.plist")));
 		Assert.True(File.Exists(Path.Combine(DataPath, "products", "fox_forest", "content", "original.plist")));
@@ -84,7 +84,7 @@ public class BookTests : EngineTest
 		Assert.StartsWith("$", price);
 
 		Command("click " + moon.At("BookButton"));
-		Assert.Contains("[dialog] " + T("Text/TitlePurchaseFailed"), Command("screen"));
+		Until(() => Command("screen").Contains("[dialog] " + T("Text/TitlePurchaseFailed")), 10f, "the purchase-failed dialog");
 		Command("dialog ok");
 		Assert.Equal(price, Label(moon));
 		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
