@@ -7,23 +7,13 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using AppStart;
 using com.dradanor.utils;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
-public class AccountTests : EngineTest
+public class AccountTests : AppTest
 {
-	readonly string server;
-
-	public AccountTests()
-	{
-		server = StubServer.Start();
-		Environment.SetEnvironmentVariable("APP_SERVER", server);
-		Program.RegisterScenes();
-	}
-
 	// ---- the jobs, as a person does them ----
 
 	[Fact]
@@ -325,18 +315,6 @@ public class AccountTests : EngineTest
 	{
 		string answer = Command(line);
 		Assert.False(answer.StartsWith("Error"), line + ": " + answer);
-	}
-
-	void Shows(string text)
-	{
-		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
-	}
-
-	static string T(string term)
-	{
-		string text = TranslationManager.GetTranslation(term, false);
-		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
-		return text;
 	}
 
 	static string NewEmail(string who)

@@ -7,23 +7,13 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using AppStart;
 using com.dradanor.utils;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class BookTests : EngineTest
+public class BookTests : AppTest
 {
-	readonly string server;
-
-	public BookTests()
-	{
-		server = StubServer.Start();
-		Environment.SetEnvironmentVariable("APP_SERVER", server);
-		Program.RegisterScenes();
-	}
-
 	[Fact]
 	public void FreeBookDownloadsToReadIsRegisteredAndStaysAfterARestart()
 	{
@@ -228,13 +218,6 @@ public class BookTests : EngineTest
 		string line = Command("screen").Split('\n').Select(l => l.TrimEnd()).FirstOrDefault(l => l.StartsWith(button + ": "));
 		Assert.True(line != null, "no button at " + button);
 		return line.Substring(line.IndexOf("Text \"") + 6).TrimEnd('"');
-	}
-
-	static string T(string term)
-	{
-		string text = TranslationManager.GetTranslation(term, false);
-		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
-		return text;
 	}
 
 	static void CopyFolder(string from, string to)

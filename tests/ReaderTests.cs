@@ -5,20 +5,13 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using AppStart;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class ReaderTests : EngineTest
+public class ReaderTests : AppTest
 {
 	const string Surface = "ReaderCanvas/InteractionImage";
-
-	public ReaderTests()
-	{
-		Environment.SetEnvironmentVariable("APP_SERVER", StubServer.Start());
-		Program.RegisterScenes();
-	}
 
 	string Content(string book)
 	{

@@ -8,21 +8,11 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using AppStart;
 using UnityEngine;
 using Xunit;
 
-public class ShopTests : EngineTest
+public class ShopTests : AppTest
 {
-	readonly string server;
-
-	public ShopTests()
-	{
-		server = StubServer.Start();
-		Environment.SetEnvironmentVariable("APP_SERVER", server);
-		Program.RegisterScenes();
-	}
-
 	// ---- the jobs, as a person does them ----
 
 	[Fact]
@@ -261,11 +251,6 @@ public class ShopTests : EngineTest
 		Player.Wait(0.2f);
 	}
 
-	void Shows(string text)
-	{
-		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
-	}
-
 	/// <summary>Waits for the screen's list to show these titles, top to bottom, and no others.</summary>
 	void ShowsTitles(string screen, params string[] titles)
 	{
@@ -300,13 +285,6 @@ public class ShopTests : EngineTest
 	string[] Titles(string screen)
 	{
 		return Regex.Matches(Command("screen"), screen + @"/Scroller/Container/[^\n]*/BookCell\d/Title(?:#\d+)?: Text ""(.*)""").Select(m => m.Groups[1].Value).ToArray();
-	}
-
-	static string T(string term)
-	{
-		string text = TranslationManager.GetTranslation(term, false);
-		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
-		return text;
 	}
 
 	/// <summary>A term's Arabic text as the screen holds it (made ready for display right to left).</summary>

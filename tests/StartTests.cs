@@ -1,18 +1,11 @@
 // The start: the app boots through Start's own scene builders against the back end stand-in.
 using System;
-using AppStart;
 using com.dradanor.utils;
 using UnityEngine;
 using Xunit;
 
-public class StartTests : EngineTest
+public class StartTests : AppTest
 {
-	public StartTests()
-	{
-		Environment.SetEnvironmentVariable("APP_SERVER", StubServer.Start());
-		Program.RegisterScenes();
-	}
-
 	[Fact]
 	public void NewUserStartsOnTheAccountScreenWhileTheCatalogueLoads()
 	{
@@ -56,8 +49,6 @@ public class StartTests : EngineTest
 	/// <summary>A term's text as `screen` quotes it; a missing term fails.</summary>
 	static string Quoted(string term)
 	{
-		string text = TranslationManager.GetTranslation(term);
-		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
-		return "\"" + text + "\"";
+		return "\"" + T(term) + "\"";
 	}
 }

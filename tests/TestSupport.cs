@@ -51,3 +51,30 @@ public abstract class EngineTest : IDisposable
 		try { Directory.Delete(DataPath, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
 	}
 }
+
+/// <summary>Base of tests that run the app as a person does: the back end stand-in runs in-process
+/// (APP_SERVER points at it) and the start's scenes are registered.</summary>
+public abstract class AppTest : EngineTest
+{
+	protected readonly string server = StubServer.Start();
+
+	protected AppTest()
+	{
+		Environment.SetEnvironmentVariable("APP_SERVER", server);
+		AppStart.Program.RegisterScenes();
+	}
+
+	/// <summary>A term's text in the current language; a missing term fails the test.</summary>
+	protected static string T(string term)
+	{
+		string text = TranslationManager.GetTranslation(term, false);
+		Assert.False(string.IsNullOrEmpty(text), "no text for " + term);
+		return text;
+	}
+
+	/// <summary>Waits until `screen` shows the text.</summary>
+	protected void Shows(string text)
+	{
+		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
+	}
+}
