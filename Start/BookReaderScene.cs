@@ -71,16 +71,26 @@ namespace AppStart
 			GameObject menuParent = Obj("Menu", ui);
 			menu.menuParent = menuParent.GetComponent<RectTransform>();
 			// The menu slides these three out to their corners.
-			menu.exitButtonRT = Obj("ExitButton", menuParent).GetComponent<RectTransform>();
-			menu.helpButtonRT = Obj("HelpButton", menuParent).GetComponent<RectTransform>();
-			menu.optionsButtonRT = Obj("OptionsButton", menuParent).GetComponent<RectTransform>();
-			menu.menuButton = Obj("MenuButton", ui).GetComponent<RectTransform>();
+			menu.exitButtonRT = Tap("ExitButton", menuParent, menu, "CloseBook");
+			menu.helpButtonRT = Tap("HelpButton", menuParent, menu, "PlayHelpVideo");
+			menu.optionsButtonRT = Tap("OptionsButton", menuParent, menu, "ShowResetOptions", "true");
+			menu.menuButton = Tap("MenuButton", ui, menu, "ToggleMenu");
 			// The page number hides with the menu button.
 			reader.pageText = Label("PageNumber", ui);
 			menu.pageNumberText = reader.pageText.GetComponent<RectTransform>();
 			GameObject options = Obj("Options", ui);
 			menu.optionsTransform = options.GetComponent<RectTransform>();
-			menu.ResetButtonImage = Obj("ResetButton", options).AddComponent<Image>();
+			Tap("SaveButton", options, menu, "SaveBook");
+			menu.ResetButtonImage = Tap("ResetButton", options, menu, "ResetBook").GetComponent<Image>();
+			Tap("CloseButton", options, menu, "ExitResetMode");
+		}
+
+		/// <summary>A button whose tap calls the reader menu's method.</summary>
+		static RectTransform Tap(string name, GameObject parent, ReaderUIController menu, string method, string argument = null)
+		{
+			Button button = MakeButton(name, parent);
+			SceneCall.On(button, menu, method, argument);
+			return button.GetComponent<RectTransform>();
 		}
 	}
 }

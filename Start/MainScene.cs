@@ -108,9 +108,12 @@ namespace AppStart
 			shop.shopTransform = shopTransform.GetComponent<RectTransform>();
 			GameObject screens = Obj("Screens", shopTransform);
 
-			BuildSideMenu(shopTransform, screens);
+			BuildSideMenu(shopTransform, screens, shop);
 			BuildMenuBar(screens, shop);
-			shop.shopMenuButton = Obj("HambugerButton", screens).AddComponent<HambugerButton>();
+			Button hamburger = MakeButton("HambugerButton", screens);
+			shop.shopMenuButton = hamburger.gameObject.AddComponent<HambugerButton>();
+			shop.shopMenuButton.menuButton = hamburger.GetComponent<Image>();
+			SceneCall.On(hamburger, shop, "MenuButtonTapped");
 
 			GameObject rowPrefab = SingleRowCellsViewPrefab();
 
@@ -146,9 +149,16 @@ namespace AppStart
 			shop.blockingScreenDarken.AddComponent<Image>();
 		}
 
-		static void BuildSideMenu(GameObject shopTransform, GameObject screens)
+		static void BuildSideMenu(GameObject shopTransform, GameObject screens, ShopController shop)
 		{
 			DynamicSideMenu menu = Obj("DynamicSideMenu", shopTransform).AddComponent<DynamicSideMenu>();
+			menu.backButton = MakeButton("BackButton", menu.gameObject);
+			SceneCall.On(menu.backButton, menu, "BackButton");
+			// A tap beside the open menu closes it.
+			menu.blockingButton = MakeButton("BlockingButton", menu.gameObject);
+			SceneCall.On(menu.blockingButton, shop, "ToggleSideMenu");
+			SceneCall.On(MakeButton("LanguageButton", menu.gameObject, out menu.textToggleLanguage), menu, "ToggleLanguage");
+			SceneCall.On(MakeButton("SearchButton", menu.gameObject), menu, "ButtonSearch");
 			GameObject scrollerGO = Obj("Scroller", menu.gameObject);
 			menu.scrollRect = scrollerGO.AddComponent<ScrollRect>();
 			menu.myScroller = scrollerGO.AddComponent<EnhancedScroller>();
@@ -167,11 +177,15 @@ namespace AppStart
 			// The title's Localize component sets the screen's title again in the new language.
 			LocalizeCall.On(bar.textMenuTitle.gameObject, shop, "OnLocalisationEvent");
 			bar.buttonMyBooks = MakeButton("MyBooksButton", go);
+			SceneCall.On(bar.buttonMyBooks, shop, "GotoMyBooks");
 			bar.buttonLogin = MakeButton("LoginButton", go, out label);
 			bar.textLogInLabel = label;
+			SceneCall.On(bar.buttonLogin, shop, "GotoAccountLogin");
 			bar.buttonLogout = MakeButton("LogoutButton", go, out label);
 			bar.textLogOutLabel = label;
+			SceneCall.On(bar.buttonLogout, shop, "GotoAccountLogout");
 			shop.editBooksButton = MakeButton("EditButton", go);
+			SceneCall.On(shop.editBooksButton, shop, "ToggleEditMode");
 			shop.menuBar = bar;
 		}
 
@@ -190,19 +204,50 @@ namespace AppStart
 		static void BuildAccountScreen(GameObject screens)
 		{
 			GameObject go = Inactive("AccountScreen", screens);
-			go.AddComponent<AccountScreen>();
+			AccountScreen account = go.AddComponent<AccountScreen>();
 			// AccountScreen finds its sub-panels by these names; SwitchSubMenu shows one at a time.
-			Obj("AccountSignUpScreen", go).AddComponent<AccountSignUpScreen>();
-			Inactive("CreateAccountScreen", go).AddComponent<CreateAccountScreen>();
-			Inactive("LogInScreen", go).AddComponent<LoginScreen>();
-			Inactive("LoggedInScreenIAP", go).AddComponent<LoggedInScreen>();
+			GameObject signUpGO = Obj("AccountSignUpScreen", go);
+			AccountSignUpScreen signUp = signUpGO.AddComponent<AccountSignUpScreen>();
+			SceneCall.On(MakeButton("CreateButton", signUpGO, out signUp.textLabelCreate), account, "GotoCreateAccountScreen");
+			SceneCall.On(MakeButton("RestoreButton", signUpGO, out signUp.textLabelRestore), account, "ButtonRestore");
+
+			GameObject createGO = Inactive("CreateAccountScreen", go);
+			CreateAccountScreen create = createGO.AddComponent<CreateAccountScreen>();
+			SceneCall.On(MakeButton("CreateButton", createGO, out create.textLabelCreate), create, "ButtonCreateAccount");
+			Button yes = MakeButton("YesPleaseButton", createGO, out create.textLabelYesPlease);
+			create.imageYesPlease = yes.GetComponent<Image>();
+			SceneCall.On(yes, create, "ButtonYesPlease");
+			Button no = MakeButton("NoThanksButton", createGO, out create.textLabelNoThanks);
+			create.imageNoThanks = no.GetComponent<Image>();
+			SceneCall.On(no, create, "ButtonNoThanks");
+
+			GameObject logInGO = Inactive("LogInScreen", go);
+			LoginScreen logIn = logInGO.AddComponent<LoginScreen>();
+			SceneCall.On(MakeButton("LoginButton", logInGO, out logIn.textLabelLogin), account, "ButtonLogin");
+			SceneCall.On(MakeButton("ForgotButton", logInGO), account, "ButtonForgot");
+			SceneCall.On(MakeButton("LegalButton", logInGO, out logIn.textLabelLegal), account, "ButtonTermsAndConditions");
+
+			GameObject loggedInGO = Inactive("LoggedInScreenIAP", go);
+			LoggedInScreen loggedIn = loggedInGO.AddComponent<LoggedInScreen>();
+			SceneCall.On(MakeButton("LogoutButton", loggedInGO, out loggedIn.textLabelLogout), account, "ButtonLogOut");
+			SceneCall.On(MakeButton("ForgotButton", loggedInGO, out loggedIn.textLabelResetPassword), account, "ButtonForgot");
+			SceneCall.On(MakeButton("SupportButton", loggedInGO, out loggedIn.textLabelSupport), account, "ButtonSupport");
+			SceneCall.On(MakeButton("RestoreButton", loggedInGO, out loggedIn.textLabelRestore), account, "ButtonRestore");
+			SceneCall.On(MakeButton("SubscribeButton", loggedInGO), account, "ButtonSubscribe");
+			SceneCall.On(MakeButton("LegalButton", loggedInGO, out loggedIn.textLabelLegal), account, "ButtonTermsAndConditions");
+			SceneCall.On(MakeButton("ResetCodeButton", loggedInGO), account, "ButtonResetPasswordSubMenu");
+			loggedIn.buttonSubscribeURL = MakeButton("SubscribeInfoButton", loggedInGO);
+			SceneCall.On(loggedIn.buttonSubscribeURL, loggedIn, "OpenSubscribeInfoURL");
 			GameObject legal = Inactive("PanelT&Cs", go);
 			ScrollRect legalScroll = legal.AddComponent<ScrollRect>();
 			LegalScreen legalScreen = legal.AddComponent<LegalScreen>();
 			legalScreen.scrollRect = legalScroll;
 			// LegalScreen finds its agree button and the button's label.
 			legalScreen.buttonAgreeToTermsAndConditions = MakeButton("ButtonAgree", Obj("PanelBottom", legal), out legalScreen.textLabelAgree);
-			Inactive("ResetPasswordScreen", go).AddComponent<ResetPasswordScreen>();
+			SceneCall.On(legalScreen.buttonAgreeToTermsAndConditions, legalScreen, "ButtonAgreedToTermsAndConditions");
+			GameObject resetGO = Inactive("ResetPasswordScreen", go);
+			ResetPasswordScreen reset = resetGO.AddComponent<ResetPasswordScreen>();
+			SceneCall.On(MakeButton("ResetButton", resetGO), reset, "ButtonResetPassword");
 		}
 
 		static void BuildProductScreen(GameObject screens)
@@ -237,6 +282,7 @@ namespace AppStart
 			BookCellButtonControl control = button.gameObject.AddComponent<BookCellButtonControl>();
 			control.buttonText = product.buttonText = label;
 			control.buttonBackground = product.buttonBackground = button.GetComponent<Image>();
+			SceneCall.On(button, product, "ButtonTapped");
 		}
 
 		// ---- prefabs the screens hold ----
@@ -269,6 +315,9 @@ namespace AppStart
 			cell.bottomRightMarker = Obj("BottomRightMarker", go);
 			Text label;
 			cell.buttonDelete = MakeButton("ButtonDelete", go);
+			SceneCall.On(cell.buttonDelete, cell, "OnButtonDeleteTap");
+			// The cell's Localize sets its button's word again in the new language.
+			LocalizeCall.On(go, cell, "OnModifyLocalization");
 			Button button = MakeButton("BookButton", go, out label);
 			BookCellButtonControl control = button.gameObject.AddComponent<BookCellButtonControl>();
 			control.buttonText = cell.buttonText = label;
@@ -317,6 +366,7 @@ namespace AppStart
 			button.txtButtonLabel = Label("Text", go);
 			button.panelLineTop = Obj("PanelLineTop", go);
 			button.panelLineBottom = Obj("PanelLineBottom", go);
+			LocalizeCall.On(go, button, "OnModifyLocalization");
 			return button;
 		}
 	}

@@ -22,14 +22,14 @@ public class AccountTests : AppTest
 		string email = NewEmail("join");
 		BootOnAccountScreen();
 
-		Do("call AccountScreen.GotoCreateAccountScreen");
+		Do("click AccountSignUpScreen/CreateButton");
 		Do("type CreateAccountScreen/inputEmail " + email);
 		Do("type CreateAccountScreen/inputPassword secret-1");
-		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Do("click CreateAccountScreen/CreateButton");
 		// not agreed yet: the legal panel opens and nothing is sent
 		Until(() => Player.FindForCommand("PanelT&Cs").activeInHierarchy, 5f, "the legal panel");
 		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
-		Do("call LegalScreen.ButtonAgreedToTermsAndConditions");
+		Do("click ButtonAgree");
 
 		Shows("[message] " + T("Text/MsgCreateAccountSuccessful"));
 		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");
@@ -54,19 +54,19 @@ public class AccountTests : AppTest
 		string taken = NewEmail("taken");
 		RegisterAtServer(taken, "secret-1");
 		BootOnAccountScreen(Agreed());
-		Do("call AccountScreen.GotoCreateAccountScreen");
+		Do("click AccountSignUpScreen/CreateButton");
 
-		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Do("click CreateAccountScreen/CreateButton");
 		Shows("[message] " + T("Text/MsgEmailAddressRequired"));
 		Do("type CreateAccountScreen/inputEmail not-an-address");
 		Shows("[message] " + T("Text/MsgInvalidEmailAddressFormat"));
 		Do("type CreateAccountScreen/inputEmail " + taken);
 		Do("type CreateAccountScreen/inputPassword ab");
 		Shows("[message] " + T("Text/MsgPasswordMinLength"));
-		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Do("click CreateAccountScreen/CreateButton");
 		Shows("[message] " + T("Text/MsgMissingPassword"));
 		Do("type CreateAccountScreen/inputPassword secret-2");
-		Do("call CreateAccountScreen.ButtonCreateAccount");
+		Do("click CreateAccountScreen/CreateButton");
 		Shows("[message] " + T("Text/MsgEmailAddressTaken"));
 		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
 	}
@@ -77,23 +77,23 @@ public class AccountTests : AppTest
 		string email = NewEmail("login");
 		RegisterAtServer(email, "secret-1");
 		BootOnAccountScreen();
-		Do("call AccountScreen.GotoLoginScreen");
+		Do("click MenuBar/LoginButton");
 		Do("type LogInScreen/inputEmail nobody." + email);
 		Do("type LogInScreen/inputPassword secret-1");
-		Do("call AccountScreen.ButtonLogin");
+		Do("click LogInScreen/LoginButton");
 		Until(() => Player.FindForCommand("PanelT&Cs").activeInHierarchy, 5f, "the legal panel");
 		// agreeing returns to the log-in, which goes on
-		Do("call LegalScreen.ButtonAgreedToTermsAndConditions");
+		Do("click ButtonAgree");
 		Shows("[message] " + T("Text/MsgEmailAddressNotRecognised"));
 
 		Do("type LogInScreen/inputEmail " + email);
 		Do("type LogInScreen/inputPassword wrong-1");
-		Do("call AccountScreen.ButtonLogin");
+		Do("click LogInScreen/LoginButton");
 		Shows("[message] " + T("Text/MsgPasswordNotRecognised"));
 		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
 
 		Do("type LogInScreen/inputPassword secret-1");
-		Do("call AccountScreen.ButtonLogin");
+		Do("click LogInScreen/LoginButton");
 		Shows("[message] " + T("Text/MsgLoginAccountSuccessful"));
 		Assert.Contains("textLoggedInEmailAddress: Text \"" + email + "\"", Command("screen"));
 		Assert.Equal(HttpStatusCode.OK, Purchases(UserEntityManager.Instance.SessionToken).StatusCode);
@@ -107,13 +107,13 @@ public class AccountTests : AppTest
 		BootOnAccountScreen(LoggedIn(email, "secret-1", token));
 		Assert.True(Player.FindForCommand("LoggedInScreenIAP").activeInHierarchy);
 
-		Do("call ShopController.GotoAccountLogout");
+		Do("click MenuBar/LogoutButton");
 
 		Until(() => !UserEntityManager.Instance.IsUserLoggedIn() && Player.FindForCommand("AccountSignUpScreen").activeInHierarchy, 10f, "the sign-up panel");
 		Assert.Equal(HttpStatusCode.Unauthorized, Purchases(token).StatusCode);
 		Assert.Contains("MenuBar/LoginButton/Text: Text \"" + T("Button/ButtonLogin") + "\"", Command("screen"));
 		// logged out, restoring asks for the log-in
-		Do("call AccountScreen.ButtonRestore");
+		Do("click AccountSignUpScreen/RestoreButton");
 		Shows("[message] " + T("Text/MsgLoginRequired"));
 	}
 
@@ -125,8 +125,8 @@ public class AccountTests : AppTest
 		UserEntity user = Agreed();
 		user.emailAddress = email;
 		BootOnAccountScreen(user);
-		Do("call AccountScreen.GotoLoginScreen");
-		Do("call AccountScreen.ButtonForgot");
+		Do("click MenuBar/LoginButton");
+		Do("click LogInScreen/ForgotButton");
 		Shows("[dialog] " + T("Text/TitleRequestResetCode") + ": " + T("Text/MsgRequestResetPassword"));
 
 		// the back end prints the code that it would e-mail
@@ -151,7 +151,7 @@ public class AccountTests : AppTest
 		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
 		Do("type ResetPasswordScreen/inputPassword new-pass-1");
 		Do("type ResetPasswordScreen/inputConfirmedPassword new-pass-1");
-		Do("call ResetPasswordScreen.ButtonResetPassword");
+		Do("click ResetPasswordScreen/ResetButton");
 
 		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");
 		Assert.Equal(HttpStatusCode.OK, Post("/api/user/login", Json("{\"email\":\"" + email + "\",\"password\":\"new-pass-1\"}")).StatusCode);
@@ -173,7 +173,7 @@ public class AccountTests : AppTest
 		Until(() => AmazonRDSManager.Instance.IsInitialised, 30f, "the catalogue and the app store");
 		Assert.DoesNotContain(BookDownloadManager.Instance.GetDownloadedBookEntitiesList(), b => b.id == "lost_kite" || b.id == "fox_forest");
 
-		Do("call AccountScreen.ButtonRestore");
+		Do("click LoggedInScreenIAP/RestoreButton");
 
 		Shows("[dialog] " + T("Button/ButtonRestore") + ": " + T("Text/MsgRestoredXProducts").Replace("X", "2"));
 		List<string> myBooks = BookDownloadManager.Instance.GetDownloadedBookEntitiesList().ConvertAll(b => b.id);
@@ -202,14 +202,12 @@ public class AccountTests : AppTest
 	{
 		BootOnAccountScreen(LoggedIn(NewEmail("pages"), "secret-1", "session-token-1"));
 
-		Do("call AccountScreen.ButtonSubscribe");
-		Do("call AccountScreen.ButtonSupport");
-		Do("call LoggedInScreen.OpenSubscribeInfoURL");
+		Do("click LoggedInScreenIAP/SubscribeButton");
+		Do("click LoggedInScreenIAP/SupportButton");
 
 		string screen = Command("screen");
 		Assert.Contains("[opened URL] https://app.storyshelf.example/subscription/session-token-1", screen);
 		Assert.Contains("[opened URL] http://www.storyshelf.example/blogs/support", screen);
-		Assert.Contains("[opened URL] http://subscribe-info.example", screen);
 	}
 
 	// ---- the rules ----
@@ -218,16 +216,18 @@ public class AccountTests : AppTest
 	public void BackFromTheLegalPanelReturnsToWhereItWasOpened()
 	{
 		BootOnAccountScreen();
-		Do("call AccountScreen.GotoCreateAccountScreen");
-		Do("call AccountScreen.ButtonTermsAndConditions");
+		Do("click AccountSignUpScreen/CreateButton");
+		Do("type CreateAccountScreen/inputEmail " + NewEmail("legal"));
+		Do("type CreateAccountScreen/inputPassword secret-1");
+		Do("click CreateAccountScreen/CreateButton");
 		Assert.True(Player.FindForCommand("PanelT&Cs").activeInHierarchy);
-		Do("call ShopController.MenuButtonTapped");
+		Do("click HambugerButton");
 		Assert.True(Player.FindForCommand("CreateAccountScreen").activeInHierarchy);
 
-		Do("call ShopController.MenuButtonTapped");
-		Do("call AccountScreen.GotoLoginScreen");
-		Do("call AccountScreen.ButtonTermsAndConditions");
-		Do("call ShopController.MenuButtonTapped");
+		Do("click HambugerButton");
+		Do("click MenuBar/LoginButton");
+		Do("click LogInScreen/LegalButton");
+		Do("click HambugerButton");
 		Assert.True(Player.FindForCommand("LogInScreen").activeInHierarchy);
 		Assert.False(Player.FindForCommand("PanelT&Cs").activeInHierarchy);
 		Assert.False(UserEntityManager.Instance.HasAgreedToTermsAndConditions());

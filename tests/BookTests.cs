@@ -45,7 +45,7 @@ public class BookTests : AppTest
 		Until(() => Label(sea) == T("Button/ButtonRead"), 10f, "Read");
 		string folder = Path.Combine(DataPath, "products", "sea_friends");
 
-		Command("call ShopController.ToggleEditMode");
+		Command("click EditButton");
 		Assert.Equal(T("Button/ButtonDelete"), Label(sea));
 		Command("click " + sea.At("BookButton"));
 		Assert.Contains("[dialog] " + T("Text/TitleDeleteItem"), Command("screen"));
@@ -53,11 +53,11 @@ public class BookTests : AppTest
 		Assert.True(Directory.Exists(folder));
 		Assert.Equal(T("Button/ButtonDelete"), Label(sea));
 
-		Command("click " + sea.At("BookButton"));
+		Command("click " + sea.At("ButtonDelete"));
 		Command("dialog ok");
 		Assert.False(Directory.Exists(folder));
 		Assert.False(BookDownloadManager.Instance.IsDownloadedOnDevice("sea_friends"));
-		Command("call ShopController.ToggleEditMode");
+		Command("click EditButton");
 		Assert.Equal(T("Button/ButtonDownload"), Label(sea));
 	}
 
@@ -66,21 +66,27 @@ public class BookTests : AppTest
 	{
 		string token = LogInAsNewUser();
 		BootToMyBooks();
-		Command("call ShopController.GotoSearch");
+		Command("click HambugerButton");
+		Command("click SearchButton");
 		Command("type SearchScreen/inputField Moon");
 		Cell moon = null;
 		Until(() => (moon = CellPath("Moon Song", false)) != null, 10f, "Moon Song in the search results");
 		string price = Label(moon);
 		Assert.StartsWith("$", price);
 
-		Command("click " + moon.At("BookButton"));
+		// bought from the book's page
+		Command("click " + moon.At("Cover"));
+		Until(() => Command("screen").Contains("ActionButton/Text: Text \"" + price + "\""), 10f, "the book's page");
+		Command("click ActionButton");
 		Until(() => Command("screen").Contains("[dialog] " + T("Text/TitlePurchaseFailed")), 10f, "the purchase-failed dialog");
 		Command("dialog ok");
-		Assert.Equal(price, Label(moon));
+		Assert.Contains("ActionButton/Text: Text \"" + price + "\"", Command("screen"));
 		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
 
-		ShopController.instance.GotoAccount();
-		Command("call AccountScreen.ButtonRestore");
+		Command("click HambugerButton");
+		Command("click HambugerButton");
+		Tap(T("Menu/MenuAccount"));
+		Command("click LoggedInScreenIAP/RestoreButton");
 		Until(() => Command("screen").Contains("[dialog] " + T("Button/ButtonRestore") + ": " + T("Text/MsgNoProductsFound")), 10f, "the restore message");
 		Command("dialog ok");
 		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
@@ -122,8 +128,9 @@ public class BookTests : AppTest
 		Assert.True(File.Exists(Path.Combine(DataPath, "products", "space_cats_mc", "content", "space_cats_mc.plist")));
 		// the titles come from the back end: they show when My Books is opened again
 		Until(() => BookDownloadManager.Instance.GetBookTitle("space_cats_mc") == "Space Cats", 10f, "the comic's title");
-		ShopController.instance.GotoHome();
-		ShopController.instance.GotoMyBooks();
+		Command("click HambugerButton");
+		Tap(T("Menu/MenuHome"));
+		Command("click MyBooksButton");
 		Until(() => CellPath("Space Cats", false) != null, 5f, "the comic in My Books");
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("The Lost Kite")));
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("Space Cats")));
@@ -183,41 +190,12 @@ public class BookTests : AppTest
 		Until(() => AmazonRDSManager.Instance.IsInitialised && ShopController.instance != null, 30f, "the catalogue");
 		if (!ShopController.instance.IsDownloadedBookScreen())
 		{
-			ShopController.instance.GotoMyBooks();
+			Command("click HambugerButton");
+			Tap(T("Menu/MenuMyBooks"));
 		}
 		Until(() => CellPath("The Fox in the Forest", false) != null, 10f, "My Books");
 		// the list is built again once the free books have come
 		Player.Wait(1f);
-	}
-
-	/// <summary>A shown book cell: its path and, where several rows share that path, its #N.</summary>
-	class Cell
-	{
-		public string Prefix, Index;
-		public string At(string child) { return Prefix + child + Index; }
-	}
-
-	/// <summary>The shown book cell with this title.</summary>
-	Cell CellPath(string title, bool required = true)
-	{
-		string line = Command("screen").Split('\n').FirstOrDefault(l => l.Contains("/Title") && l.TrimEnd().EndsWith("Text \"" + title + "\""));
-		if (line == null)
-		{
-			Assert.False(required, "no cell titled " + title);
-			return null;
-		}
-		string path = line.Substring(0, line.IndexOf(": "));
-		int at = path.LastIndexOf("/Title");
-		return new Cell { Prefix = path.Substring(0, at + 1), Index = path.Substring(at + "/Title".Length) };
-	}
-
-	/// <summary>The text on the cell's action button.</summary>
-	string Label(Cell cell)
-	{
-		string button = cell.At("BookButton/Text");
-		string line = Command("screen").Split('\n').Select(l => l.TrimEnd()).FirstOrDefault(l => l.StartsWith(button + ": "));
-		Assert.True(line != null, "no button at " + button);
-		return line.Substring(line.IndexOf("Text \"") + 6).TrimEnd('"');
 	}
 
 	static void CopyFolder(string from, string to)

@@ -82,24 +82,26 @@ public class ReaderTests : AppTest
 	{
 		Boot("Main");
 		Until(() => ShopController.instance != null && ShopController.instance.IsReady, 10f, "the shop");
-		ShopController.instance.GotoMyBooks();
-		Func<BookCell> cell = () => UnityEngine.Object.FindObjectsOfType<BookCell>().FirstOrDefault(c => c.appStoreID == "fox_forest" && c.gameObject.activeInHierarchy);
-		Until(() => cell() != null, 10f, "the free book in My Books");
-		cell().OnBookButtonTap();
-		Until(() => cell() != null && (CellButtonState)Player.Get(cell(), "currentCellState") == CellButtonState.Downloaded, 15f, "the download");
+		Command("click HambugerButton");
+		Tap(TranslationManager.GetTranslation("Menu/MenuMyBooks"));
+		Cell fox = null;
+		Until(() => (fox = CellPath("The Fox in the Forest", false)) != null, 10f, "the free book in My Books");
+		Command("click " + fox.At("BookButton"));
+		Until(() => Label(fox) == TranslationManager.GetTranslation("Button/ButtonRead"), 15f, "the download");
 
-		cell().OnBookButtonTap();
+		Command("click " + fox.At("BookButton"));
 
 		Until(() => ReaderController.Instance != null && ReaderController.Instance.IsLoaded && !LoadingActivityController.Instance.IsShowing, 15f, "the book on screen");
 		Assert.Contains("PagePanel1/Page0: Image 40x30 page_1.png", Command("screen"));
 		StringWriter console = new StringWriter();
 		TextWriter output = Console.Out;
 		Console.SetOut(console);
-		try { ReaderUIController.instance.PlayHelpVideo(); }
+		Command("click ReaderUI/MenuButton");
+		try { Command("click ReaderUI/Menu/HelpButton"); }
 		finally { Console.SetOut(output); }
 		Assert.Contains("PlayFullScreenMovie: MeBooksTutorial.mp4", console.ToString());
 
-		ReaderUIController.instance.CloseBook();
+		Command("click ReaderUI/Menu/ExitButton");
 
 		Until(() => ReaderController.Instance == null && Command("screen").Contains("MenuBar/TextMenuTitle: Text \"" + TranslationManager.GetTranslation("Menu/MenuMyBooks").ToUpper() + "\""), 10f, "My Books");
 	}
@@ -208,7 +210,7 @@ public class ReaderTests : AppTest
 	public void WithTheMenuOpenAHotspotIsDrawnRecordedPlayedAndThrownOffThePage()
 	{
 		Read("fox_forest");
-		ReaderUIController.instance.ToggleMenu();
+		Command("click ReaderUI/MenuButton");
 		PageData page = DataManager.Instance.GetBookData().GetPageData(0);
 
 		// A stroke with no inside is too small a shape.
@@ -240,24 +242,27 @@ public class ReaderTests : AppTest
 	public void SavedHotspotsStayAfterReopeningAndResetAfterConfirmingBringsBackTheOriginals()
 	{
 		Read("fox_forest");
-		ReaderUIController.instance.ToggleMenu();
+		Command("click ReaderUI/MenuButton");
 		Drag(600, 1000, 900, 1000, 900, 700, 600, 700, 600, 990);
-		ReaderUIController.instance.ShowResetOptions(true);
-		ReaderUIController.instance.SaveBook();
-		ReaderUIController.instance.CloseBook();
+		Command("click ReaderUI/Menu/OptionsButton");
+		Command("click ReaderUI/Options/SaveButton");
+		Command("click ReaderUI/Menu/ExitButton");
 		Until(() => ReaderController.Instance == null && ShopController.instance != null && ShopController.instance.IsReady && ShopController.instance.CurrentShopScreenType == ShopScreenType.DownloadedBooks, 10f, "My Books");
 
 		AppManager.instance.GotoBook("fox_forest");
 		Until(() => ReaderController.Instance != null && ReaderController.Instance.IsLoaded, 15f, "the book again");
 		Assert.Equal(2, DataManager.Instance.GetBookData().GetPageData(0).SoundHotspotList.Count);
 
-		ReaderUIController.instance.ResetBook();
+		Command("click ReaderUI/MenuButton");
+		Command("click ReaderUI/Menu/OptionsButton");
+		Command("click ReaderUI/Options/ResetButton");
 		Until(() => Command("screen").Contains("[dialog] " + TranslationManager.GetTranslation("Text/TitleResetBook")), 2f, "the reset dialog");
 		Command("dialog cancel");
 		Command("wait 0.5");
 		Assert.Equal(2, DataManager.Instance.GetBookData().GetPageData(0).SoundHotspotList.Count);
 
-		ReaderUIController.instance.ResetBook();
+		Command("click ReaderUI/Menu/OptionsButton");
+		Command("click ReaderUI/Options/ResetButton");
 		Until(() => Command("screen").Contains("[dialog]"), 2f, "the reset dialog");
 		Command("dialog ok");
 

@@ -19,7 +19,7 @@ public class ShopTests : AppTest
 	public void HomeShowsTheBannerAndRowsAndShowMeMoreOpensTheMenu()
 	{
 		BootShop();
-		Do("call ShopController.GotoHome");
+		GoHome();
 
 		Shows("[BOOKCELL ]fox_forest/BookCell0/Title: Text \"The Fox in the Forest\"");
 		// one slide a featured item, each with its image
@@ -43,7 +43,7 @@ public class ShopTests : AppTest
 	public void SideMenuAgeItemOpensTheBooksOfThatAge()
 	{
 		BootShop();
-		Do("call ShopController.ToggleSideMenu");
+		Do("click HambugerButton");
 		// the app's own items around the back end's menu
 		Assert.Equal(new[] { T("Menu/MenuHome"), T("Menu/MenuMyBooks"), T("Menu/MenuAllBooks"), "Age", "Categories", "More", T("Menu/MenuAccount"), T("Menu/MenuSupport") }, MenuLabels());
 
@@ -67,7 +67,7 @@ public class ShopTests : AppTest
 		{
 			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
 			BootShop();
-			Do("call ShopController.ToggleSideMenu");
+			Do("click HambugerButton");
 			Tap(T("Menu/MenuAllBooks"));
 
 			Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuAllBooks").ToUpper() + "\"");
@@ -89,7 +89,7 @@ public class ShopTests : AppTest
 		{
 			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
 			BootShop();
-			Do("call ShopController.GotoHome");
+			GoHome();
 
 			Shows("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"");
 			Assert.DoesNotContain("Moon Song", Command("screen"));
@@ -105,7 +105,8 @@ public class ShopTests : AppTest
 	public void SearchShowsTheMatchesOrSaysNothingWasFound()
 	{
 		BootShop();
-		Do("call ShopController.GotoSearch");
+		Do("click HambugerButton");
+		Do("click SearchButton");
 		Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuSearch").ToUpper() + "\"");
 
 		Do("type SearchScreen/inputField fox");
@@ -127,7 +128,8 @@ public class ShopTests : AppTest
 	public void ProductPageShowsTheBookAndBackReturnsToTheList()
 	{
 		BootShop();
-		Do("call ShopController.GotoSearch");
+		Do("click HambugerButton");
+		Do("click SearchButton");
 		Do("type SearchScreen/inputField fox");
 		Shows("BookCell0/Title: Text \"The Fox in the Forest\"");
 
@@ -144,7 +146,7 @@ public class ShopTests : AppTest
 		Assert.Contains("ActionButton/Text: Text \"" + T("Button/ButtonDownload") + "\"", screen);
 		Assert.Matches(@"ProductSlide\(Clone\)#1: Image 48x36", screen);
 
-		Do("call ShopController.MenuButtonTapped");
+		Do("click HambugerButton");
 		Until(() => !Player.FindForCommand("ProductScreen").activeInHierarchy, 5f, "the product page to close");
 		Assert.Equal(ShopScreenType.Search, ShopController.instance.CurrentShopScreenType);
 		Assert.Equal(new[] { "The Fox in the Forest" }, Titles("SearchScreen"));
@@ -154,21 +156,20 @@ public class ShopTests : AppTest
 	public void LanguageToggleSwitchesLabelsAndTitlesToArabicAndBack()
 	{
 		BootShop();
-		Do("call ShopController.GotoHome");
-		Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"");
-		Do("call ShopController.ToggleSideMenu");
+		GoHome();
+		Shows("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + T("Button/ButtonDownload") + "\"");
+		Do("click HambugerButton");
 
-		Do("call DynamicSideMenu.ToggleLanguage");
+		Do("click LanguageButton");
 		Assert.True(I2.Loc.LocalizationManager.IsRight2Left);
 		string screen = Command("screen");
 		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + Arabic("Menu/MenuHome") + "\"", screen);
 		Assert.Contains(Arabic("Menu/MenuAllBooks"), MenuLabels());
-		Assert.Contains("textToggleLanguage: Text \"English\"", screen);
-		// the rows say it in Arabic once the list is shown again
-		Do("call ShopController.GotoHome");
-		Shows("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + Arabic("Button/ButtonDownload") + "\"");
+		Assert.Contains("LanguageButton/Text: Text \"English\"", screen);
+		// the rows on show say it in Arabic at once
+		Assert.Contains("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + Arabic("Button/ButtonDownload") + "\"", screen);
 
-		Do("call DynamicSideMenu.ToggleLanguage");
+		Do("click LanguageButton");
 		Assert.False(I2.Loc.LocalizationManager.IsRight2Left);
 		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"", Command("screen"));
 		Assert.Equal(T("Menu/MenuAllBooks"), MenuLabels()[2]);
@@ -180,14 +181,14 @@ public class ShopTests : AppTest
 	public void MenuLevelsOpenASubmenuGoBackAndFilterByCategory()
 	{
 		BootShop();
-		Do("call ShopController.ToggleSideMenu");
+		Do("click HambugerButton");
 		Tap("More");
 		Assert.Equal(new[] { "Stories" }, MenuLabels());
 		Tap("Stories");
 		Assert.Equal(new[] { "Adventure", "Funny" }, MenuLabels());
-		Do("call DynamicSideMenu.BackButton");
+		Do("click DynamicSideMenu/BackButton");
 		Assert.Equal(new[] { "Stories" }, MenuLabels());
-		Do("call DynamicSideMenu.BackButton");
+		Do("click DynamicSideMenu/BackButton");
 		Assert.Equal(8, MenuLabels().Length);
 
 		Tap("Categories");
@@ -196,7 +197,7 @@ public class ShopTests : AppTest
 		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"Animals\"");
 		ShowsTitles("CategoryResultsScreen", "Animal Friends", "The Fox in the Forest", "Lion's Big Day", "Sea Friends");
 		// the menu opens again on the level it was left at
-		Do("call ShopController.ToggleSideMenu");
+		Do("click HambugerButton");
 		Assert.Equal(new[] { "Animals", "Bedtime" }, MenuLabels());
 	}
 
@@ -251,6 +252,13 @@ public class ShopTests : AppTest
 		Player.Wait(0.2f);
 	}
 
+	/// <summary>Opens the side menu and taps Home.</summary>
+	void GoHome()
+	{
+		Do("click HambugerButton");
+		Tap(T("Menu/MenuHome"));
+	}
+
 	/// <summary>Waits for the screen's list to show these titles, top to bottom, and no others.</summary>
 	void ShowsTitles(string screen, params string[] titles)
 	{
@@ -271,14 +279,6 @@ public class ShopTests : AppTest
 	string[] MenuLabels()
 	{
 		return Regex.Matches(Command("screen"), @"DynamicButton\(Clone\)/Text(?:#\d+)?: Text ""(.*)""").Select(m => m.Groups[1].Value).ToArray();
-	}
-
-	/// <summary>Taps the side menu's item with this label.</summary>
-	void Tap(string label)
-	{
-		Match m = Regex.Match(Command("screen"), @"(\S*DynamicButton\(Clone\))/Text(#\d+)?: Text """ + Regex.Escape(label) + @"""");
-		Assert.True(m.Success, "no menu item " + label);
-		Do("click \"" + m.Groups[1].Value + m.Groups[2].Value + "\"");
 	}
 
 	/// <summary>The book titles the screen's list shows, top to bottom.</summary>

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -76,5 +78,45 @@ public abstract class AppTest : EngineTest
 	protected void Shows(string text)
 	{
 		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
+	}
+
+	/// <summary>Taps the side menu's item with this label.</summary>
+	protected void Tap(string label)
+	{
+		Match m = Regex.Match(Command("screen"), @"(\S*DynamicButton\(Clone\))/Text(#\d+)?: Text """ + Regex.Escape(label) + @"""");
+		Assert.True(m.Success, "no menu item " + label);
+		string answer = Command("click \"" + m.Groups[1].Value + m.Groups[2].Value + "\"");
+		Assert.False(answer.StartsWith("Error"), answer);
+		Player.Wait(0.2f);
+	}
+
+	/// <summary>A shown book cell: its path and, where several rows share that path, its #N.</summary>
+	protected class Cell
+	{
+		public string Prefix, Index;
+		public string At(string child) { return Prefix + child + Index; }
+	}
+
+	/// <summary>The shown book cell with this title.</summary>
+	protected Cell CellPath(string title, bool required = true)
+	{
+		string line = Command("screen").Split('\n').FirstOrDefault(l => l.Contains("/Title") && l.TrimEnd().EndsWith("Text \"" + title + "\""));
+		if (line == null)
+		{
+			Assert.False(required, "no cell titled " + title);
+			return null;
+		}
+		string path = line.Substring(0, line.IndexOf(": "));
+		int at = path.LastIndexOf("/Title");
+		return new Cell { Prefix = path.Substring(0, at + 1), Index = path.Substring(at + "/Title".Length) };
+	}
+
+	/// <summary>The text on the cell's action button.</summary>
+	protected string Label(Cell cell)
+	{
+		string button = cell.At("BookButton/Text");
+		string line = Command("screen").Split('\n').Select(l => l.TrimEnd()).FirstOrDefault(l => l.StartsWith(button + ": "));
+		Assert.True(line != null, "no button at " + button);
+		return line.Substring(line.IndexOf("Text \"") + 6).TrimEnd('"');
 	}
 }

@@ -24,11 +24,13 @@ namespace UnityEngine
 				if (error != null) return error;
 				Selectable s = go.GetComponent<Selectable>();
 				if (s != null && !s.IsInteractable()) return "Error: " + a[0] + " is not interactable";
+				// The path as it is before the tap (a tap may reload a list and destroy the object).
+				string path = PathOf(go);
 				var pointer = new Pointer(go, Centre(go));
 				Step();
 				pointer.Up();
 				Step();
-				return "Clicked " + PathOf(go);
+				return "Clicked " + path;
 			};
 			Commands["type"] = a =>
 			{
