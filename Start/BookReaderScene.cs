@@ -1,8 +1,8 @@
 // The start: stands in for the app's Unity scene "BookReader": the reader canvas with
 // ReaderController and its page and comic PanelControllers, the input surface, the reader menu,
 // and the reader's model and hotspot managers. Only the references the inspector would hold, the
-// arrays the code indexes and the objects the code finds are made here; the engine stand-in wires
-// the remaining engine components and art.
+// arrays the code indexes, the objects the code finds and the menu's buttons with their saved calls
+// are made here; the engine stand-in wires the remaining engine components and art.
 using UnityEngine;
 using UnityEngine.UI;
 using static AppStart.SceneKit;

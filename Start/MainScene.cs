@@ -1,7 +1,8 @@
 // The start: stands in for the app's Unity scene "Main": the persistent managers and the shop's
 // MenuCanvas with its screens. Only what the code finds by name, path or tag, the prefabs and
-// references the inspector would hold and the objects that start inactive are made here; the
-// engine stand-in wires the remaining engine components and art.
+// references the inspector would hold, the objects that start inactive and the controls a person
+// taps (with the calls the scene saves on them) are made here; the engine stand-in wires the
+// remaining engine components and art.
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
