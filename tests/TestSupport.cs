@@ -83,8 +83,8 @@ public abstract class AppTest : EngineTest
 	/// <summary>Taps the side menu's item with this label.</summary>
 	protected void Tap(string label)
 	{
-		Match m = Regex.Match(Command("screen"), @"(\S*DynamicButton\(Clone\))/Text(#\d+)?: Text """ + Regex.Escape(label) + @"""");
-		Assert.True(m.Success, "no menu item " + label);
+		Match m = null;
+		Until(() => (m = Regex.Match(Command("screen"), @"(\S*DynamicButton\(Clone\))/Text(#\d+)?: Text """ + Regex.Escape(label) + @"""")).Success, 10f, "the menu item " + label);
 		string answer = Command("click \"" + m.Groups[1].Value + m.Groups[2].Value + "\"");
 		Assert.False(answer.StartsWith("Error"), answer);
 		Player.Wait(0.2f);
