@@ -148,9 +148,13 @@ public class AccountTests : AppTest
 		Do("dialog ok");
 		Until(() => Player.FindForCommand("ResetPasswordScreen").activeInHierarchy, 5f, "the reset password panel");
 
-		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
+		Do("type ResetPasswordScreen/inputResetCode 000000");
 		Do("type ResetPasswordScreen/inputPassword new-pass-1");
 		Do("type ResetPasswordScreen/inputConfirmedPassword new-pass-1");
+		Do("call ResetPasswordScreen.ButtonResetPassword");
+		Shows("[dialog] " + T("Text/TitleResetCode") + ": " + T("Text/MsgFieldInvalid"));
+		Do("dialog ok");
+		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
 		Do("call ResetPasswordScreen.ButtonResetPassword");
 
 		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");

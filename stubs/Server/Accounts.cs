@@ -179,7 +179,7 @@ class Accounts
 		{
 			var failures = new List<(string, string, int)>();
 			if (code.Length == 0) failures.Add(("general", "required", 100));
-			else if (!resetCodes.ContainsKey(code)) failures.Add(("general", "exists", 102));
+			else if (!resetCodes.ContainsKey(code)) failures.Add(("general", "code", 106));
 			failures.AddRange(CheckNewPassword(password, Text(body["password_confirmation"])));
 			if (failures.Count > 0) return Refuse(failures.ToArray());
 
