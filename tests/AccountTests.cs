@@ -122,10 +122,9 @@ public class AccountTests : AppTest
 	{
 		string email = NewEmail("forgot");
 		RegisterAtServer(email, "old-pass-1");
-		UserEntity user = Agreed();
-		user.emailAddress = email;
-		BootOnAccountScreen(user);
+		BootOnAccountScreen();
 		Do("call AccountScreen.GotoLoginScreen");
+		Do("type LogInScreen/inputEmail " + email);
 		Do("call AccountScreen.ButtonForgot");
 		Shows("[dialog] " + T("Text/TitleRequestResetCode") + ": " + T("Text/MsgRequestResetPassword"));
 
@@ -156,6 +155,9 @@ public class AccountTests : AppTest
 		Do("dialog ok");
 		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
 		Do("call ResetPasswordScreen.ButtonResetPassword");
+		// not agreed yet: agreeing goes on with the log-in
+		Until(() => Player.FindForCommand("PanelT&Cs").activeInHierarchy, 5f, "the legal panel");
+		Do("call LegalScreen.ButtonAgreedToTermsAndConditions");
 
 		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");
 		Assert.Equal(HttpStatusCode.OK, Post("/api/user/login", Json("{\"email\":\"" + email + "\",\"password\":\"new-pass-1\"}")).StatusCode);

@@ -174,7 +174,8 @@ public class ResetPasswordScreen : MonoBehaviour
 			UserEntityManager.Instance.Password = newPassword;
 			Initialise();
 
-			// log in with the new password
+			// log in with the new password from the log-in screen, as its log-in button does
+			AccountScreen.Instance.GotoLoginScreen();
 			AccountScreen.Instance.ButtonLogin();
 		}
 		else
