@@ -105,6 +105,18 @@ public class ReaderTests : AppTest
 	}
 
 	[Fact]
+	public void ABookWhosePlistCannotBeReadGoesBackToMyBooks()
+	{
+		Directory.CreateDirectory(Content("fox_forest"));
+		File.WriteAllText(Path.Combine(Content("fox_forest"), "fox_forest.plist"), "not a plist");
+		Boot("Main");
+		Until(() => ShopController.instance != null && ShopController.instance.IsReady, 10f, "the shop");
+		AppManager.instance.GotoBook("fox_forest");
+
+		Until(() => ReaderController.Instance == null && Command("screen").Contains("MenuBar/TextMenuTitle: Text \"" + TranslationManager.GetTranslation("Menu/MenuMyBooks").ToUpper() + "\""), 15f, "My Books");
+	}
+
+	[Fact]
 	public void DragsTurnPagesAndSpreadsAndTheLastOneWrapsToTheFirst()
 	{
 		Read("fox_forest");

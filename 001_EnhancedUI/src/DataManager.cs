@@ -169,6 +169,8 @@ public class DataManager : MonoBehaviour
 			isDirty = false;
 
 			GameAnalytics.LogBookError(bookFolder, "PLIST");
+			// leave the shop, as ReaderController does, so that going back shows My Books
+			if (ShopController.instance != null) ShopController.instance.Show(false, ShopScreenType.Main);
 			if (AppManager.instance != null) AppManager.instance.ReturnFromReaderToDownloadedBooks();
 			return;
 		}
