@@ -130,6 +130,25 @@ public class BookTests : AppTest
 		Assert.False(Directory.Exists(old), "the old library is left behind");
 	}
 
+	[Fact]
+	public void FirstStartWithAnEmptyOldLibraryStillPricesThePaidBooks()
+	{
+		string old = Path.Combine(DataPath, "external", ".SolmeRix");
+		Directory.CreateDirectory(old);
+		Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", old);
+		try
+		{
+			BootToMyBooks();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", null);
+		}
+
+		ShopController.instance.GotoHome();
+		Until(() => Command("screen").Contains("animals_collection_1/BookCell1/BookButton/Text: Text \"$"), 10f, "a paid book's price");
+	}
+
 	// ---- the rules ----
 
 	[Fact]

@@ -149,8 +149,8 @@ public class AppManager : MonoBehaviour
 			}
 
 			_booksLocalDir = FileUtils.GetFullPathToFile("/products", string.Empty);
-			// Copying runs only when the products folder does not exist yet. When the plugin's
-			// folder is missing, the else branch below simply creates products.
+			// Copying runs only when the products folder does not exist yet. Products is then made
+			// in every case, whether the plugin's folder holds books, holds none or is missing.
 			if(!Directory.Exists(_booksLocalDir))
 			{
 				AndroidJavaClass javaClass = new AndroidJavaClass("com.dradanor.nativemedia.NativeAudioPlayer");
@@ -294,11 +294,8 @@ public class AppManager : MonoBehaviour
 
 					}
 				}
-				else
-				{
-					if(Debug.isDebugBuild) Debug.Log("AppManager: creating _booksLocalDir: " + _booksLocalDir);		
-					Directory.CreateDirectory(_booksLocalDir);
-				}
+				if(Debug.isDebugBuild) Debug.Log("AppManager: creating _booksLocalDir: " + _booksLocalDir);		
+				Directory.CreateDirectory(_booksLocalDir);
 			}
 		}
 		else
