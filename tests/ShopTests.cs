@@ -174,6 +174,25 @@ public class ShopTests : AppTest
 		Assert.Equal(T("Menu/MenuAllBooks"), MenuLabels()[2]);
 	}
 
+	[Fact]
+	public void InArabicAllBooksAfterAnAgeListsEveryBookAgain()
+	{
+		BootShop();
+		Do("call ShopController.ToggleSideMenu");
+		Tap(T("Menu/MenuAllBooks"));
+		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books");
+		Do("call ShopController.ToggleSideMenu");
+		Do("call DynamicSideMenu.ToggleLanguage");
+		Tap("Age");
+		Tap(MenuLabels()[2]);
+		ShowsTitles("CategoryResultsScreen", "Space Cats", "Robot Pancakes", "The Missing Pages");
+
+		Do("call ShopController.ToggleSideMenu");
+		Do("call DynamicSideMenu.BackButton");
+		Tap(Arabic("Menu/MenuAllBooks"));
+		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books again");
+	}
+
 	// ---- the rules they rest on ----
 
 	[Fact]

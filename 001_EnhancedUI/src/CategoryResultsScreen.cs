@@ -603,7 +603,7 @@ public class CategoryResultsScreen : AbstractShopScreen, IEnhancedScrollerDelega
     {
         // Check if this is the all books category and select the correct DataQueryType
         screenTitle = AmazonRDSManager.Instance.categoryResultsTitle;
-        isAllBooks = screenTitle.Equals(TranslationManager.GetTranslation("Menu/MenuAllBooks", false));
+        isAllBooks = screenTitle.Equals(TranslationManager.GetTranslation("Menu/MenuAllBooks", true));
         currentDataQueryType = isAllBooks ? DataQueryType.allBooks : DataQueryType.category;
     }
 
