@@ -19,6 +19,8 @@ public class BookTests : AppTest
 	{
 		string token = LogInAsNewUser();
 		BootToMyBooks();
+		// a book free for registered users is theirs to download too
+		Assert.Equal(T("Button/ButtonDownload"), Label(CellPath("The Lost Kite")));
 		Cell fox = CellPath("The Fox in the Forest");
 
 		Command("click " + fox.At("BookButton"));

@@ -156,9 +156,8 @@ class Catalogue
 		}
 
 		string free = Norm(q["free"]);
-		// Free for everyone only: the listing carries no session, so a book free for registered users
-		// stays on sale here; it reaches an account through redeem.
-		if (free == "true" || free == "1") books = books.Where(IsFree);
+		// Free for everyone or for registered users: the app marks every book of this listing freeForRegistered.
+		if (free == "true" || free == "1") books = books.Where(IsFreeForRegistered);
 
 		var all = books.ToList();
 		int perPage = Int(q["items"], 0);
