@@ -124,6 +124,11 @@ public class ReaderTests : AppTest
 
 		Drag(800, 960, 200, 960);
 		Assert.Equal("page_2.png", Pages(1));
+		// with the options panel open the page takes no touch
+		ReaderUIController.instance.ShowResetOptions(true);
+		Command("drag " + Surface + " 800 960 200 960");
+		Assert.Equal("page_2.png", Pages(1));
+		ReaderUIController.instance.ShowResetOptions(false);
 		Drag(800, 960, 200, 960);
 		Drag(800, 960, 200, 960);
 		Assert.Equal("page_4.png", Pages(1));

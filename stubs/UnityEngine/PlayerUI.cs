@@ -95,6 +95,9 @@ namespace UnityEngine
 			go = FindForCommand(path);
 			if (go == null) return "Error: no object (or more than one: pick one with PATH#N) at " + path;
 			if (!go.activeInHierarchy) return "Error: " + path + " is not active";
+			// As in Unity, a disabled graphic takes no touch.
+			Graphic graphic = go.GetComponent<Graphic>();
+			if (graphic != null && !graphic.enabled) return "Error: " + path + " takes no touch (its graphic is disabled)";
 			return null;
 		}
 
