@@ -51,7 +51,7 @@ public class DeviceTests : IDisposable
 	}
 
 	[Fact]
-	public void RecordingPlaysButAMissingFilePlaysNothing()
+	public void RecordingPlaysForItsLengthButAMissingFilePlaysNothing()
 	{
 		BootWith<NativeMediaPlayer>("NativeMediaPlayer");
 		string recording = Path.Combine(folder, "Temp_RecordingSoundFile.3gp");
@@ -61,6 +61,7 @@ public class DeviceTests : IDisposable
 		NativeMediaPlayer.StopRecordingAudio();
 		NativeMediaPlayer.PlayAudio(recording);
 		Assert.True(NativeMediaPlayer.IsPlayAudio(), "the recorded sound does not play");
+		Assert.True(Player.RunUntil(() => !NativeMediaPlayer.IsPlayAudio(), 0.8f), "the recorded sound plays past its length");
 
 		NativeMediaPlayer.PlayAudio(Path.Combine(folder, "missing.3gp"));
 

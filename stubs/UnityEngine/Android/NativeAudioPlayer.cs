@@ -85,6 +85,7 @@ namespace UnityEngine.Android
 						if (chunk == "fmt " && size >= 12)
 						{
 							reader.ReadInt32();
+							reader.ReadInt32();
 							byteRate = reader.ReadInt32();
 						}
 						else if (chunk == "data")
