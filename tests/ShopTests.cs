@@ -48,7 +48,7 @@ public class ShopTests : AppTest
 		Assert.Equal(new[] { T("Menu/MenuHome"), T("Menu/MenuMyBooks"), T("Menu/MenuAllBooks"), "Age", "Categories", "More", T("Menu/MenuAccount"), T("Menu/MenuSupport") }, MenuLabels());
 
 		Tap("Age");
-		Assert.Equal(new[] { "0-3", "4-6", "7+" }, MenuLabels().Select(l => l.Substring(T("Text/TitleAge").Length).Trim()));
+		Assert.Equal(new[] { "0-3", "4-6", "7+" }, MenuLabels().Select(l => l.Substring(T("Text/TitleAge").Length)));
 		Tap(MenuLabels()[1]);
 
 		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"" + T("Text/TitleAge") + "4-6\"");

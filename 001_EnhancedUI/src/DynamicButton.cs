@@ -134,11 +134,11 @@ public class DynamicButton : EnhancedScrollerCellView, IPointerClickHandler, IPo
             if (LocalizationManager.IsRight2Left)
             {
                 buttonLabelIsRTL = true;
-                buttonLabel = buttonLabel.Reverse() + ' ' + TranslationManager.GetTranslation("Text/TitleAge");
+                buttonLabel = buttonLabel.Reverse() + TranslationManager.GetTranslation("Text/TitleAge");
             }
             else
             {
-                buttonLabel = TranslationManager.GetTranslation("Text/TitleAge") + ' ' + buttonLabel;
+                buttonLabel = TranslationManager.GetTranslation("Text/TitleAge") + buttonLabel;
             }
         }
 
