@@ -2,8 +2,9 @@ using UnityEngine;
 using com.dradanor.nativeMedia;
 
 /// <summary>
-/// Tells the reader whether it may record: the native plugin answers, and asks the user for the
-/// microphone when it has not been granted yet.
+/// Tells the reader whether it may record. It only reads the permission, through
+/// NativePermissions.HasMicrophonePermission; when the permission is not granted, that call has the
+/// native plugin ask the user for it, and answers false.
 /// </summary>
 public class MicrophoneController : MonoBehaviour
 {
