@@ -122,10 +122,9 @@ public class AccountTests : AppTest
 	{
 		string email = NewEmail("forgot");
 		RegisterAtServer(email, "old-pass-1");
-		UserEntity user = Agreed();
-		user.emailAddress = email;
-		BootOnAccountScreen(user);
+		BootOnAccountScreen();
 		Do("click MenuBar/LoginButton");
+		Do("type LogInScreen/inputEmail " + email);
 		Do("click LogInScreen/ForgotButton");
 		Shows("[dialog] " + T("Text/TitleRequestResetCode") + ": " + T("Text/MsgRequestResetPassword"));
 
@@ -148,10 +147,17 @@ public class AccountTests : AppTest
 		Do("dialog ok");
 		Until(() => Player.FindForCommand("ResetPasswordScreen").activeInHierarchy, 5f, "the reset password panel");
 
-		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
+		Do("type ResetPasswordScreen/inputResetCode 000000");
 		Do("type ResetPasswordScreen/inputPassword new-pass-1");
 		Do("type ResetPasswordScreen/inputConfirmedPassword new-pass-1");
 		Do("click ResetPasswordScreen/ResetButton");
+		Shows("[dialog] " + T("Text/TitleResetCode") + ": " + T("Text/MsgFieldInvalid"));
+		Do("dialog ok");
+		Do("type ResetPasswordScreen/inputResetCode " + line.Substring(prefix.Length).Trim());
+		Do("click ResetPasswordScreen/ResetButton");
+		// not agreed yet: agreeing goes on with the log-in
+		Until(() => Player.FindForCommand("PanelT&Cs").activeInHierarchy, 5f, "the legal panel");
+		Do("click ButtonAgree");
 
 		Shows("textLoggedInEmailAddress: Text \"" + email + "\"");
 		Assert.Equal(HttpStatusCode.OK, Post("/api/user/login", Json("{\"email\":\"" + email + "\",\"password\":\"new-pass-1\"}")).StatusCode);

@@ -19,6 +19,8 @@ public class BookTests : AppTest
 	{
 		string token = LogInAsNewUser();
 		BootToMyBooks();
+		// a book free for registered users is theirs to download too
+		Assert.Equal(T("Button/ButtonDownload"), Label(CellPath("The Lost Kite")));
 		Cell fox = CellPath("The Fox in the Forest");
 
 		Command("click " + fox.At("BookButton"));
@@ -135,6 +137,25 @@ public class BookTests : AppTest
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("The Lost Kite")));
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("Space Cats")));
 		Assert.False(Directory.Exists(old), "the old library is left behind");
+	}
+
+	[Fact]
+	public void FirstStartWithAnEmptyOldLibraryStillPricesThePaidBooks()
+	{
+		string old = Path.Combine(DataPath, "external", ".SolmeRix");
+		Directory.CreateDirectory(old);
+		Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", old);
+		try
+		{
+			BootToMyBooks();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", null);
+		}
+
+		ShopController.instance.GotoHome();
+		Until(() => Command("screen").Contains("animals_collection_1/BookCell1/BookButton/Text: Text \"$"), 10f, "a paid book's price");
 	}
 
 	// ---- the rules ----

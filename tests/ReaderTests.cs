@@ -107,6 +107,18 @@ public class ReaderTests : AppTest
 	}
 
 	[Fact]
+	public void ABookWhosePlistCannotBeReadGoesBackToMyBooks()
+	{
+		Directory.CreateDirectory(Content("fox_forest"));
+		File.WriteAllText(Path.Combine(Content("fox_forest"), "fox_forest.plist"), "not a plist");
+		Boot("Main");
+		Until(() => ShopController.instance != null && ShopController.instance.IsReady, 10f, "the shop");
+		AppManager.instance.GotoBook("fox_forest");
+
+		Until(() => ReaderController.Instance == null && Command("screen").Contains("MenuBar/TextMenuTitle: Text \"" + TranslationManager.GetTranslation("Menu/MenuMyBooks").ToUpper() + "\""), 15f, "My Books");
+	}
+
+	[Fact]
 	public void DragsTurnPagesAndSpreadsAndTheLastOneWrapsToTheFirst()
 	{
 		Read("fox_forest");
@@ -114,6 +126,12 @@ public class ReaderTests : AppTest
 
 		Drag(800, 960, 200, 960);
 		Assert.Equal("page_2.png", Pages(1));
+		// with the options panel open the page takes no touch
+		Command("click ReaderUI/MenuButton");
+		Command("click ReaderUI/Menu/OptionsButton");
+		Command("drag " + Surface + " 800 960 200 960");
+		Assert.Equal("page_2.png", Pages(1));
+		Command("click ReaderUI/MenuButton");
 		Drag(800, 960, 200, 960);
 		Drag(800, 960, 200, 960);
 		Assert.Equal("page_4.png", Pages(1));

@@ -48,7 +48,7 @@ public class ShopTests : AppTest
 		Assert.Equal(new[] { T("Menu/MenuHome"), T("Menu/MenuMyBooks"), T("Menu/MenuAllBooks"), "Age", "Categories", "More", T("Menu/MenuAccount"), T("Menu/MenuSupport") }, MenuLabels());
 
 		Tap("Age");
-		Assert.Equal(new[] { "0-3", "4-6", "7+" }, MenuLabels().Select(l => l.Substring(T("Text/TitleAge").Length).Trim()));
+		Assert.Equal(new[] { "0-3", "4-6", "7+" }, MenuLabels().Select(l => l.Substring(T("Text/TitleAge").Length)));
 		Tap(MenuLabels()[1]);
 
 		Shows("CategoryResultsScreen/categoryResultsTitle: Text \"" + T("Text/TitleAge") + "4-6\"");
@@ -173,6 +173,25 @@ public class ShopTests : AppTest
 		Assert.False(I2.Loc.LocalizationManager.IsRight2Left);
 		Assert.Contains("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuHome").ToUpper() + "\"", Command("screen"));
 		Assert.Equal(T("Menu/MenuAllBooks"), MenuLabels()[2]);
+	}
+
+	[Fact]
+	public void InArabicAllBooksAfterAnAgeListsEveryBookAgain()
+	{
+		BootShop();
+		Do("click HambugerButton");
+		Tap(T("Menu/MenuAllBooks"));
+		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books");
+		Do("click HambugerButton");
+		Do("click LanguageButton");
+		Tap("Age");
+		Tap(MenuLabels()[2]);
+		ShowsTitles("CategoryResultsScreen", "Space Cats", "Robot Pancakes", "The Missing Pages");
+
+		Do("click HambugerButton");
+		Do("click DynamicSideMenu/BackButton");
+		Tap(Arabic("Menu/MenuAllBooks"));
+		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books again");
 	}
 
 	// ---- the rules they rest on ----
