@@ -84,8 +84,8 @@ namespace UnityEngine.Android
 						long next = reader.BaseStream.Position + size + (size & 1);
 						if (chunk == "fmt " && size >= 12)
 						{
-							reader.ReadInt32();
-							reader.ReadInt32();
+							reader.ReadInt32();	// format and channels
+							reader.ReadInt32();	// sample rate
 							byteRate = reader.ReadInt32();
 						}
 						else if (chunk == "data")
