@@ -291,8 +291,7 @@ public class AccountTests : AppTest
 			&& (ShopController.instance.CurrentShopScreenType == ShopScreenType.Account || ShopController.instance.CurrentShopScreenType == ShopScreenType.DownloadedBooks), 10f, "the first screen");
 		if (ShopController.instance.CurrentShopScreenType != ShopScreenType.Account)
 		{
-			Do("click HambugerButton");
-			Tap(T("Menu/MenuAccount"));
+			FromSideMenu(T("Menu/MenuAccount"));
 		}
 		string panel = (user != null && !string.IsNullOrEmpty(user.sessionToken)) ? "LoggedInScreenIAP" : "AccountSignUpScreen";
 		Until(() => AccountScreen.Instance != null && Player.FindForCommand(panel).activeInHierarchy, 10f, "the account screen");

@@ -86,8 +86,7 @@ public class BookTests : AppTest
 		Assert.False(BookDownloadManager.Instance.IsPurchasedOrAcquired("moon_song"));
 
 		Command("click HambugerButton");
-		Command("click HambugerButton");
-		Tap(T("Menu/MenuAccount"));
+		FromSideMenu(T("Menu/MenuAccount"));
 		Command("click LoggedInScreenIAP/RestoreButton");
 		Until(() => Command("screen").Contains("[dialog] " + T("Button/ButtonRestore") + ": " + T("Text/MsgNoProductsFound")), 10f, "the restore message");
 		Command("dialog ok");
@@ -130,8 +129,7 @@ public class BookTests : AppTest
 		Assert.True(File.Exists(Path.Combine(DataPath, "products", "space_cats_mc", "content", "space_cats_mc.plist")));
 		// the titles come from the back end: they show when My Books is opened again
 		Until(() => BookDownloadManager.Instance.GetBookTitle("space_cats_mc") == "Space Cats", 10f, "the comic's title");
-		Command("click HambugerButton");
-		Tap(T("Menu/MenuHome"));
+		FromSideMenu(T("Menu/MenuHome"));
 		Command("click MyBooksButton");
 		Until(() => CellPath("Space Cats", false) != null, 5f, "the comic in My Books");
 		Assert.Equal(T("Button/ButtonRead"), Label(CellPath("The Lost Kite")));
@@ -211,8 +209,7 @@ public class BookTests : AppTest
 		Until(() => AmazonRDSManager.Instance.IsInitialised && ShopController.instance != null, 30f, "the catalogue");
 		if (!ShopController.instance.IsDownloadedBookScreen())
 		{
-			Command("click HambugerButton");
-			Tap(T("Menu/MenuMyBooks"));
+			FromSideMenu(T("Menu/MenuMyBooks"));
 		}
 		Until(() => CellPath("The Fox in the Forest", false) != null, 10f, "My Books");
 		// the list is built again once the free books have come

@@ -82,8 +82,7 @@ public class ReaderTests : AppTest
 	{
 		Boot("Main");
 		Until(() => ShopController.instance != null && ShopController.instance.IsReady, 10f, "the shop");
-		Command("click HambugerButton");
-		Tap(TranslationManager.GetTranslation("Menu/MenuMyBooks"));
+		FromSideMenu(TranslationManager.GetTranslation("Menu/MenuMyBooks"));
 		Cell fox = null;
 		Until(() => (fox = CellPath("The Fox in the Forest", false)) != null, 10f, "the free book in My Books");
 		Command("click " + fox.At("BookButton"));

@@ -19,7 +19,7 @@ public class ShopTests : AppTest
 	public void HomeShowsTheBannerAndRowsAndShowMeMoreOpensTheMenu()
 	{
 		BootShop();
-		GoHome();
+		FromSideMenu(T("Menu/MenuHome"));
 
 		Shows("[BOOKCELL ]fox_forest/BookCell0/Title: Text \"The Fox in the Forest\"");
 		// one slide a featured item, each with its image
@@ -67,8 +67,7 @@ public class ShopTests : AppTest
 		{
 			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
 			BootShop();
-			Do("click HambugerButton");
-			Tap(T("Menu/MenuAllBooks"));
+			FromSideMenu(T("Menu/MenuAllBooks"));
 
 			Shows("MenuBar/TextMenuTitle: Text \"" + T("Menu/MenuAllBooks").ToUpper() + "\"");
 			// the first page: both collections, two books, as rows of two
@@ -89,7 +88,7 @@ public class ShopTests : AppTest
 		{
 			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
 			BootShop();
-			GoHome();
+			FromSideMenu(T("Menu/MenuHome"));
 
 			Shows("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"");
 			Assert.DoesNotContain("Moon Song", Command("screen"));
@@ -156,7 +155,7 @@ public class ShopTests : AppTest
 	public void LanguageToggleSwitchesLabelsAndTitlesToArabicAndBack()
 	{
 		BootShop();
-		GoHome();
+		FromSideMenu(T("Menu/MenuHome"));
 		Shows("[BOOKCELL ]fox_forest/BookCell0/BookButton/Text: Text \"" + T("Button/ButtonDownload") + "\"");
 		Do("click HambugerButton");
 
@@ -179,8 +178,7 @@ public class ShopTests : AppTest
 	public void InArabicAllBooksAfterAnAgeListsEveryBookAgain()
 	{
 		BootShop();
-		Do("click HambugerButton");
-		Tap(T("Menu/MenuAllBooks"));
+		FromSideMenu(T("Menu/MenuAllBooks"));
 		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books");
 		Do("click HambugerButton");
 		Do("click LanguageButton");
@@ -269,13 +267,6 @@ public class ShopTests : AppTest
 		string answer = Command(line);
 		Assert.False(answer.StartsWith("Error"), line + ": " + answer);
 		Player.Wait(0.2f);
-	}
-
-	/// <summary>Opens the side menu and taps Home.</summary>
-	void GoHome()
-	{
-		Do("click HambugerButton");
-		Tap(T("Menu/MenuHome"));
 	}
 
 	/// <summary>Waits for the screen's list to show these titles, top to bottom, and no others.</summary>

@@ -80,6 +80,13 @@ public abstract class AppTest : EngineTest
 		Until(() => Command("screen").Contains(text), 10f, "the screen to show " + text);
 	}
 
+	/// <summary>Opens the side menu with the hamburger button and taps its item with this label.</summary>
+	protected void FromSideMenu(string label)
+	{
+		Assert.StartsWith("Clicked", Command("click HambugerButton"));
+		Tap(label);
+	}
+
 	/// <summary>Taps the side menu's item with this label.</summary>
 	protected void Tap(string label)
 	{
