@@ -2,8 +2,9 @@
  * Keeps one persistent app controller that loads the saved app data record, or creates and saves a
  * new one, and writes it back whenever the app loses focus, pauses or quits. When the products
  * folder is missing at startup, it copies book and comic folders from the folder reported by the
- * native plugin into products, and then has the plugin delete the external folder. Start picks the
- * first shop screen. GotoShop and GotoBook then move between the shop and the BookReader scene.
+ * native plugin into products, and then, when every copy succeeded, has the plugin delete the
+ * external folder. Start picks the first shop screen. GotoShop and GotoBook then move between the
+ * shop and the BookReader scene.
  * The loadingShop and loadingBookReader flags make sure only one scene switch of each kind runs at
  * a time.
  */
@@ -170,6 +171,7 @@ public class AppManager : MonoBehaviour
 					
 					// Each immediate subfolder counts as one book. Paths that contain "comics"
 					// anywhere are skipped here and handled by the comics loop below.
+					bool copyFailed = false;
 					string[] bookFolderNames = Directory.GetDirectories( originalV2appBookFolder );	
 					for(int x = 0 ; x < bookFolderNames.Length ; ++x)
 					{
@@ -231,6 +233,7 @@ public class AppManager : MonoBehaviour
 							else
 							{
 								if(Debug.isDebugBuild) Debug.Log("AppManager: failed to move bookFolderNames[ " + x + " ]: " + bookFolderNames[x]);	
+								copyFailed = true;
 							}
 						}
 					}
@@ -277,14 +280,19 @@ public class AppManager : MonoBehaviour
 								else
 								{
 									if(Debug.isDebugBuild) Debug.Log("AppManager: failed to move comicFolderNames[ " + x + " ]: " + comicsFolderNames[x]);	
+									copyFailed = true;
 
 								}
 							}
 						}
 						
-						// Runs once after the comic loop, whether or not every copy succeeded. It
-						// runs only when the comics folder exists.
-						javaClass.CallStatic("DeleteExternalFolder", ".SolmeRix");
+						// Runs once after the comic loop, only when every book and comic was copied,
+						// so a folder that failed to copy is kept. It runs only when the comics
+						// folder exists.
+						if(copyFailed == false)
+						{
+							javaClass.CallStatic("DeleteExternalFolder", ".SolmeRix");
+						}
 						// JAVA: deleteExternalFolder(final String bookID)
 
 					}
