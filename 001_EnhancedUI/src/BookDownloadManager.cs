@@ -246,7 +246,7 @@ public class BookDownloadManager : MonoBehaviour
                     {
                         Debug.Log("BookDownloadManager : AddPurchasedProductToDownloadable: appStoreID NULL");
                     }
-                    DownloadBookThumbnailInCollection(downloadedBookCollectionEntity, bookData.collectionProducts[i]);
+                    DownloadBookThumbnailInCollection(downloadedBookCollectionEntity, downloadedBookCollectionEntity.collectionProducts[i]);
                 }
             }
         }
@@ -467,7 +467,7 @@ public class BookDownloadManager : MonoBehaviour
                 requestTimeOut.Reset();
             }
 
-            if (downloadQueueList.Count > 0 && ServerUtils.IsConnectedToInternet() && isActiveAndEnabled)
+            if (ServerUtils.IsConnectedToInternet() && isActiveAndEnabled)
             {
                 _isDownloading = true;
             }
@@ -568,6 +568,15 @@ public class BookDownloadManager : MonoBehaviour
             {
                 www.Dispose();
                 www = null;
+            }
+            if (booksDownloadingInProgressList.Count > 0)
+            {
+                string bookUrl = booksDownloadingInProgressList[0];
+                RemoveFromQueues(bookUrl);
+                if (OnBookDownloaded != null)
+                {
+                    OnBookDownloaded(DownloadedStatusType.failed, bookUrl);
+                }
             }
             DownloadNextBook("Error: Request Time Out");
         }
@@ -1337,7 +1346,11 @@ public class BookDownloadManager : MonoBehaviour
                 }
             }
 
-            if (successFromDownloadedBookEntity && getBookThumbnailPathAndFilename && isFile && !FileUtils.CheckFileExists(pathAndFilename))
+            if (successFromDownloadedBookEntity && isFile && FileUtils.CheckFileExists(pathAndFilename))
+            {
+                done = true;
+            }
+            else if (getBookThumbnailPathAndFilename)
             {
                 // last resort
                 pathAndFilename = FileUtils.GetFullPathToFile("PermCache", bookFilename);
@@ -1449,6 +1462,7 @@ public class BookDownloadManager : MonoBehaviour
 		
 		string errorMsg = "Error: Failed to download book";
 		downloadSuccess = false;
+		bool retryDownload = false;
         if (ServerUtils.IsConnectedToInternet() && !string.IsNullOrEmpty(correctedURL))
         {
             if (Debug.isDebugBuild) { Debug.Log("BookDownloadManager: _downloadZipFile: UnityWebRequest.Get() START correctedURL: " + correctedURL); }
@@ -1495,6 +1509,7 @@ public class BookDownloadManager : MonoBehaviour
                         {
                             downloadQueueList.Insert(0, bookUrl);
                         }
+                        retryDownload = true;
                     }
                     else
                     {
@@ -1586,6 +1601,10 @@ public class BookDownloadManager : MonoBehaviour
                 DownloadNextBook("Error: Failed to unzip");
                 GameAnalytics.LogBookError(bookName, "UNZIP");
             }
+        }
+        else if (retryDownload)
+        {
+            DownloadNextBook("Retrying: " + bookUrl);
         }
         else
         {
