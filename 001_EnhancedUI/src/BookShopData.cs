@@ -82,26 +82,26 @@ public class BookShopData : IEquatable<BookShopData>, IComparable<BookShopData>
 		description_inner				= source.description_inner;
 		description_outer				= source.description_outer;
 		imageThumbnailURL				= source.imageThumbnailURL;
-		imageURLs						= new string[ source.imageURLs.Length ];
-		for ( int i = 0; i < source.imageURLs.Length; i++ )
+		imageURLs						= source.imageURLs == null ? null : new string[ source.imageURLs.Length ];
+		for ( int i = 0; i < source.imageURLs?.Length; i++ )
 		{
 			imageURLs[ i ]				= source.imageURLs[ i ];
 		}
 		freeForRegistered				= source.freeForRegistered;
 		seriesOrder						= source.seriesOrder;
 		isDemo							= source.isDemo;
-		categories						= new string[ source.categories.Length ];
-		for ( int i = 0; i < source.categories.Length; i++ )
+		categories						= source.categories == null ? null : new string[ source.categories.Length ];
+		for ( int i = 0; i < source.categories?.Length; i++ )
 		{
 			categories[ i ]				= source.categories[ i ];
 		}
-		characters						= new string[ source.characters.Length ];
-		for ( int i = 0; i < source.characters.Length; i++ )
+		characters						= source.characters == null ? null : new string[ source.characters.Length ];
+		for ( int i = 0; i < source.characters?.Length; i++ )
 		{
 			characters[ i ]				= source.characters[ i ];
 		}
-		themes							= new string[ source.themes.Length ];
-		for ( int i = 0; i < source.themes.Length; i++ )
+		themes							= source.themes == null ? null : new string[ source.themes.Length ];
+		for ( int i = 0; i < source.themes?.Length; i++ )
 		{
 			themes[ i ]					= source.themes[ i ];
 		}
@@ -216,6 +216,8 @@ public class BookShopData : IEquatable<BookShopData>, IComparable<BookShopData>
 			// if we werent deleted, but the book we are comparing against was, put it ahead of the other
 			if ( wasDeleted == false && compareBookShopData.wasDeleted == true )
 				value = -1;
+			else if ( wasDeleted == true && compareBookShopData.wasDeleted == false )
+				value = 1;
 		}
 
 		return value;
