@@ -4,6 +4,10 @@ public static class DownloadedBookEntityExtension
 {
     public static void Copy (this DownloadedBookEntity target, DownloadedBookEntity source, bool updateAppStoreID = false)
     {
+        if (updateAppStoreID && !string.IsNullOrEmpty(source.id))
+        {
+            target.id = source.id;
+        }
         target.productID = source.productID;
         target.title = source.title;
         target.thumbnailURL = source.thumbnailURL;
@@ -23,6 +27,10 @@ public static class DownloadedBookEntityExtension
             {
                 target.collectionProducts[i].Copy(source.collectionProducts[i], updateAppStoreID);
             }
+        }
+        if (target.collectionProducts.Count > source.collectionProducts.Count)
+        {
+            target.collectionProducts.RemoveRange(source.collectionProducts.Count, target.collectionProducts.Count - source.collectionProducts.Count);
         }
     }
 }
