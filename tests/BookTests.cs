@@ -4,8 +4,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using com.dradanor.utils;
 using UnityEngine;
@@ -156,6 +159,29 @@ public class BookTests : AppTest
 		Until(() => Command("screen").Contains("animals_collection_1/BookCell1/BookButton/Text: Text \"$"), 10f, "a paid book's price");
 	}
 
+	[Fact]
+	public void FirstStartKeepsTheOldLibraryWhenABookFailsToCopy()
+	{
+		string books = Path.Combine(AppContext.BaseDirectory, "ServerData", "books");
+		string old = Path.Combine(DataPath, "external", ".SolmeRix");
+		CopyFolder(Path.Combine(books, "lost_kite"), Path.Combine(old, "lost_kite", "content"));
+		CopyFolder(Path.Combine(books, "space_cats_mc"), Path.Combine(old, "comics", "space_cats_mc", "content"));
+		// a page that cannot be read
+		File.CreateSymbolicLink(Path.Combine(old, "lost_kite", "content", "page_9.png"), Path.Combine(DataPath, "gone.png"));
+		Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", old);
+		try
+		{
+			Boot("Main");
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", null);
+		}
+
+		Assert.True(File.Exists(Path.Combine(DataPath, "products", "space_cats_mc", "content", "space_cats_mc.plist")));
+		Assert.True(File.Exists(Path.Combine(old, "lost_kite", "content", "lost_kite.plist")), "the book that failed to copy is deleted");
+	}
+
 	// ---- the rules ----
 
 	[Fact]
@@ -199,6 +225,73 @@ public class BookTests : AppTest
 		Assert.False(BookDownloadManager.Instance.IsDownloadingBook(Book("missing_pages")));
 		Assert.True(BookDownloadManager.Instance.IsDownloadedOnDevice("sea_friends"));
 		Assert.False(BookDownloadManager.Instance.IsDownloadedOnDevice("missing_pages"));
+	}
+
+	[Fact]
+	public void ADownloadWithNoAnswerTimesOutAsFailedAndCanBeAskedAgain()
+	{
+		Boot("Main");
+		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "fox_forest"), 30f, "the free books");
+		var finished = new List<string>();
+		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
+		BookShopData fox = AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == "fox_forest");
+
+		// a server that takes the request and never answers; ten times the time makes the 20 s pass in 2
+		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+		silent.Start();
+		Environment.SetEnvironmentVariable("APP_SERVER", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+		try
+		{
+			BookDownloadManager.Instance.DownloadBook(fox);
+			Time.timeScale = 10f;
+			Until(() => finished.Count == 1, 5f, "the time-out");
+		}
+		finally
+		{
+			Time.timeScale = 1f;
+			Environment.SetEnvironmentVariable("APP_SERVER", server);
+			silent.Stop();
+		}
+		Assert.Equal("failed fox_forest", finished[0]);
+		Assert.False(BookDownloadManager.Instance.IsDownloadingBook(fox));
+
+		BookDownloadManager.Instance.DownloadBook(fox);
+		Until(() => finished.Count == 2, 10f, "the second try");
+		Assert.Equal("success fox_forest", finished[1]);
+	}
+
+	[Fact]
+	public void JustAfterAResumeAnEmptyAnswerIsTriedAgainAndBooksAskedForComeOneAtATime()
+	{
+		Boot("Main");
+		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "sea_friends"), 30f, "the free books");
+		var finished = new List<string>();
+		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
+		BookShopData Book(string id) => AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == id);
+
+		// asked for while the resume waits and the shop fetches its menu
+		Command("pause");
+		Command("resume");
+		AmazonRDSManager.Instance.GetMenuStructureData();
+		BookDownloadManager.Instance.DownloadBook(Book("fox_forest"));
+		BookDownloadManager.Instance.DownloadBook(Book("sea_friends"));
+		Until(() => finished.Count == 2, 15f, "two downloads");
+		Assert.Equal(new[] { "success fox_forest", "success sea_friends" }, finished);
+		Assert.Empty(Errors);
+
+		// the zip comes through empty at first, then whole
+		string zip = Path.Combine(DataPath, "lost_kite.zip");
+		File.WriteAllBytes(zip, new byte[0]);
+		Command("pause");
+		Command("resume");
+		Player.Wait(3.5f);
+		BookDownloadManager.Instance.DownloadBook("lost_kite", "The Lost Kite", "file://" + zip);
+		Player.Wait(0.5f);
+		Assert.Equal(2, finished.Count);
+		ZipFile.CreateFromDirectory(Path.Combine(AppContext.BaseDirectory, "ServerData", "books", "lost_kite"), zip + ".part");
+		File.Move(zip + ".part", zip, true);
+		Until(() => finished.Count == 3, 4f, "the download tried again");
+		Assert.Equal("success lost_kite", finished[2]);
 	}
 
 	// ---- helpers ----

@@ -48,6 +48,29 @@ public class ShopDataRulesTests
 	}
 
 	[Fact]
+	public void CopyOfARecordWithoutArraysKeepsThemUnset()
+	{
+		var copy = new BookShopData(new BookShopData { appStoreID = "book_a" });
+
+		Assert.Equal("book_a", copy.appStoreID);
+		Assert.Null(copy.categories);
+	}
+
+	[Fact]
+	public void DownloadedBookCopyTakesTheStoreIdOnlyWhenAsked()
+	{
+		var target = new DownloadedBookEntity { id = "Fox_Forest" };
+		var source = new DownloadedBookEntity { id = "fox_forest", title = "The Fox" };
+
+		target.Copy(source);
+		Assert.Equal("Fox_Forest", target.id);
+		Assert.Equal("The Fox", target.title);
+
+		target.Copy(source, true);
+		Assert.Equal("fox_forest", target.id);
+	}
+
+	[Fact]
 	public void CollectionProductCopyKeepsStoreIdUnlessAsked()
 	{
 		var target = new CollectionProduct { bookID = 3, appStoreID = "kept", title = "Old" };
@@ -76,6 +99,7 @@ public class ShopDataRulesTests
 		Assert.Same(downloaded, list[0]);
 		Assert.Same(noId, list[3]);
 		Assert.True(plain.CompareTo(deleted) < 0);
+		Assert.True(deleted.CompareTo(plain) > 0);
 		Assert.True(noId.CompareTo(plain) > 0);
 		Assert.Equal(1, plain.CompareTo(null));
 	}
