@@ -229,9 +229,6 @@ public class SoundManager : MonoBehaviour
 	}
 
 	public void StopDrawingSound() {
-		if (ReaderInteractionController.instance.IsDrawing) {
-			return;
-		}
 		SoundEffectVolume = 1f;
 		sfxAudioSource.Stop ();
 		sfxAudioSource.loop = false;
@@ -266,15 +263,16 @@ public class SoundManager : MonoBehaviour
 	{
 		if (MicrophoneController.instance.HasMicrophoneUsage ()) {
 
-			StopCoroutine (_startMicrophone ());
+			StopCoroutine ("_startMicrophone");
 			if (HotspotsManager.instance.SelectedHotspot != null) {
 				HotspotsManager.instance.SelectedHotspot.Select (false);
 			}
 			StopSound ();
 			_isRecording = true;
+			this.lastRecordTime = Time.time;
 			HotspotsManager.instance.SelectedHotspot = hotspot;
 			HotspotsManager.instance.SelectedHotspot.Select (true, true, true);
-			StartCoroutine (_startMicrophone());
+			StartCoroutine ("_startMicrophone");
 		}
 	}
 	private IEnumerator _startMicrophone() {
@@ -293,6 +291,7 @@ public class SoundManager : MonoBehaviour
 	private AudioClip _micClip;
 	public void FinishRecording() 
 	{
+		StopCoroutine ("_startMicrophone");
 		sfxAudioSource.mute = false;
 		hotspotAudioSource.mute = false;
 		if (Debug.isDebugBuild) Debug.Log ("FinishRecording ");
