@@ -114,7 +114,7 @@ public class ReaderController : MonoBehaviour
 
 	void OnDestroy()
 	{
-		Instance = null;
+		if (Instance == this) Instance = null;
 	}
 
 	void OnEnable()
@@ -664,8 +664,8 @@ timeDelay = 3.0f;
 								if((nextLeftPage.PanelList == null || nextLeftPage.PanelList.Count == 0) && (nextRightPage.PanelList == null || nextRightPage.PanelList.Count == 0))
 								{
 									OnPageMoveComplete();
-									nextLeftPage = PrevPage.GetPageData(0);
-									nextRightPage = PrevPage.GetPageData(1);
+									nextLeftPage = NextPage.GetPageData(0);
+									nextRightPage = NextPage.GetPageData(1);
 								}
 								else
 									break;
@@ -712,8 +712,8 @@ timeDelay = 3.0f;
 							if((nextLeftPage.PanelList == null || nextLeftPage.PanelList.Count == 0) && (nextRightPage.PanelList == null || nextRightPage.PanelList.Count == 0))
 							{
 								OnPageMoveComplete();
-								nextLeftPage = PrevPage.GetPageData(0);
-								nextRightPage = PrevPage.GetPageData(1);
+								nextLeftPage = NextPage.GetPageData(0);
+								nextRightPage = NextPage.GetPageData(1);
 							}
 							else
 								break;
