@@ -193,7 +193,7 @@ public class PanelController : MonoBehaviour {
 
 		//Determine fit
 		float screenRatio = GetScreenRatio();
-		panelType = Screen.width > Screen.height ? PanelType.Landscape : PanelType.Portrait;
+		if( panelType != PanelType.Comic ) panelType = Screen.width > Screen.height ? PanelType.Landscape : PanelType.Portrait;
 		if( screenRatio < pageTextureRatio )
 		{
 			this.pageFit = PageFit.Horizontally;
@@ -629,8 +629,8 @@ public class PanelController : MonoBehaviour {
 		pageData[ 0 ] = DataManager.Instance.GetBookData().GetPageData( pageNum1 );
 		pageData[ 1 ] = null;
 
-		StopCoroutine( _loadTexture() );
-		StartCoroutine( _loadTexture() );
+		StopCoroutine( "_loadTexture" );
+		StartCoroutine( "_loadTexture" );
 	}
 
 	public void LoadPage( int pageNum1, int pageNum2, Action<int> callback = null )
@@ -657,8 +657,8 @@ public class PanelController : MonoBehaviour {
 		//make sure we are not swapped
 		this._swapped = false;
 
-		StopCoroutine( _loadTexture() );
-		StartCoroutine( _loadTexture() );
+		StopCoroutine( "_loadTexture" );
+		StartCoroutine( "_loadTexture" );
 	}
 	
 	IEnumerator _loadTexture()
