@@ -101,7 +101,7 @@ public class ReaderInteractionController : MonoBehaviour, IBeginDragHandler, IDr
 
     void OnDestroy()
     {
-        instance = null;
+        if (instance == this) instance = null;
     }
 
 	void Awake()
@@ -271,8 +271,8 @@ public class ReaderInteractionController : MonoBehaviour, IBeginDragHandler, IDr
             return;
         }
 
-        // With the menu open, the drag ends the outline and stops the drawing sound.
-        if (ReaderUIController.instance.IsVisible)
+        // With the menu open, a drag that drew ends the outline and stops the drawing sound.
+        if (ReaderUIController.instance.IsVisible && _isDrawing)
 		{
 			_isDrawing = false;
 			HotspotsManager.instance.NextFreeSoundHotspot.FinishDrawing();

@@ -84,7 +84,7 @@ public class ReaderUIController : MonoBehaviour
 
     void OnDestroy()
     {
-        instance = null;
+        if (instance == this) instance = null;
     }
 
     void OnApplicationFocus(bool hasFocus)
