@@ -5,7 +5,9 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Claunia.PropertyList;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,12 +20,13 @@ public class ReaderTests : AppTest
 		return Path.Combine(DataPath, "products", book, "content");
 	}
 
-	/// <summary>Puts the back end's book where the app unzips a download, boots and opens it as My Books' Read does.</summary>
-	void Read(string book)
+	/// <summary>Puts the back end's book where the app unzips a download (then lets change alter its content folder), boots and opens it as My Books' Read does.</summary>
+	void Read(string book, Action<string> change = null)
 	{
 		Directory.CreateDirectory(Content(book));
 		foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ServerData", "books", book)))
 			File.Copy(file, Path.Combine(Content(book), Path.GetFileName(file)));
+		if (change != null) change(Content(book));
 		Boot("Main");
 		Until(() => ShopController.instance != null && ShopController.instance.IsReady, 10f, "the shop");
 		AppManager.instance.GotoBook(book);
@@ -169,6 +172,7 @@ public class ReaderTests : AppTest
 
 		Until(() => ReaderController.Instance.BookViewMode == ReaderController.ViewMode.ComicPanels && Shows(ReaderController.Instance.CurrentComicPanel.img[0]).StartsWith("spread"), 3f, "the panel view");
 		Assert.Equal("spread_1.png at 1.6,2.4", Shows(ReaderController.Instance.CurrentComicPanel.img[0]));
+		Assert.All(ReaderController.Instance.comicPanels, p => Assert.Equal(PanelController.PanelType.Comic, p.panelType));
 		Drag(800, 960, 200, 960);
 		Until(() => ReaderController.Instance.CurrentComicPanelIndex == 2, 3f, "the next panel");
 		Assert.Equal("spread_1.png at 33.6,25.4", Shows(ReaderController.Instance.CurrentComicPanel.img[0]));
@@ -209,6 +213,45 @@ public class ReaderTests : AppTest
 	}
 
 	[Fact]
+	public void InLandscapeTheNextComicPanelPassesSpreadsWithoutPanels()
+	{
+		Environment.SetEnvironmentVariable("APP_SCREEN", "1920x1080");
+		// Six spreads; only pages 0, 1 and 6 have panels.
+		Read("space_cats_mc", content =>
+		{
+			string plist = Path.Combine(content, "space_cats_mc.plist");
+			NSDictionary root = (NSDictionary)PropertyListParser.Parse(plist);
+			NSArray pages = new NSArray();
+			for (int i = 0; i < 12; i++)
+			{
+				NSDictionary page = (NSDictionary)((NSArray)((NSDictionary)PropertyListParser.Parse(plist))["pages"])[i % 2];
+				page["image"] = new NSString("spread_" + (i / 2 + 1) + ".png");
+				page["pageNumber"] = new NSNumber(i);
+				if (i > 1 && i != 6) page["panels"] = new NSArray();
+				pages.Add(page);
+				if (i > 3 && i % 2 == 0) File.Copy(Path.Combine(content, "spread_" + (i / 2 % 2 + 1) + ".png"), Path.Combine(content, "spread_" + (i / 2 + 1) + ".png"));
+			}
+			root["pages"] = pages;
+			PropertyListParser.SaveAsXml(root, new FileInfo(plist));
+		});
+		Vector2 rightLowerPanel = OnScreen(new Vector2(0.75f, 0.75f) - Vector2.one, PageSide.Right);
+		Tap(rightLowerPanel);
+		Tap(rightLowerPanel);
+		Until(() => ReaderController.Instance.BookViewMode == ReaderController.ViewMode.ComicPanels && ReaderController.Instance.CurrentComicPanelIndex == 3 && Shows(ReaderController.Instance.CurrentComicPanel.img[0]).StartsWith("spread"), 3f, "the last panel of the first spread");
+
+		// From the right page to spread 4, on within page 6, from the left page round to spread 1.
+		Drag(1500, 540, 500, 540);
+		Drag(1500, 540, 500, 540);
+		Drag(1500, 540, 500, 540);
+
+		Until(() => ReaderController.Instance.CurrentComicPanelIndex == 0, 3f, "the first panel again");
+		Tap(rightLowerPanel);
+		Tap(rightLowerPanel);
+		Until(() => ReaderController.Instance.BookViewMode == ReaderController.ViewMode.FullPages, 3f, "the page view");
+		Assert.Equal("spread_1.png at 0,0 | spread_1.png at 32,0", Pages(2));
+	}
+
+	[Fact]
 	public void TapOnAHotspotPlaysItsSoundAndASecondTapStopsIt()
 	{
 		Read("fox_forest");
@@ -241,6 +284,12 @@ public class ReaderTests : AppTest
 		Assert.StartsWith("Pressed", Command("press " + Surface + " 750 850 2.5"));
 		Assert.StartsWith("RecordedSound_", drawn.RecordingFileName);
 		Assert.True(File.Exists(Path.Combine(Content("fox_forest"), drawn.RecordingFileName)));
+		// A long press let go at once records nothing and keeps the recording.
+		string recorded = drawn.RecordingFileName;
+		Assert.StartsWith("Pressed", Command("press " + Surface + " 750 850 0.45"));
+		Command("wait 0.5");
+		Assert.DoesNotContain("[recording]", Command("screen"));
+		Assert.Equal(recorded, drawn.RecordingFileName);
 		Tap(new Vector2(750, 850));
 		Until(() => Playing() == drawn.RecordingFileName, 2f, "the recording");
 
@@ -303,6 +352,69 @@ public class ReaderTests : AppTest
 		Tap(new Vector2(hotspot.x, -hotspot.y));
 
 		Until(() => Playing() == "sound.wav", 2f, "the hotspot's sound");
+	}
+
+	[Fact]
+	public void AShortDragLeavesTheSelectSoundAndAnEffectWhileDrawingStopsTheDrawingSound()
+	{
+		Read("fox_forest");
+		SoundManager sound = SoundManager.instance;
+		AudioClip drawing = AudioClip.Create("Drawing", 441000, 1, 44100, false);
+		sound.soundEffectsList.Add(new SoundManager.EnumSound { sfx = SoundManager.SoundEffect.Drawing, clip = drawing });
+		sound.soundEffectsList.Add(new SoundManager.EnumSound { sfx = SoundManager.SoundEffect.Engage, clip = AudioClip.Create("Engage", 44100, 1, 44100, false) });
+		Command("click ReaderUI/MenuButton");
+		Vector2 hotspot = OnScreen(new Vector2(0.4f, 0.4f), PageSide.Left);
+		Tap(hotspot);
+		Tap(hotspot);
+		Assert.NotNull(HotspotsManager.instance.SelectedHotspot);
+
+		Command("drag " + Surface + " " + N(hotspot.x) + " " + N(hotspot.y) + " " + N(hotspot.x) + " " + N(hotspot.y + 40));
+
+		Assert.True(sound.sfxAudioSource.isPlaying);
+		Tap(new Vector2(540, 1800));
+		Assert.Null(HotspotsManager.instance.SelectedHotspot);
+		// A finger starts an outline; an effect played meanwhile takes the drawing sound off.
+		PointerEventData finger = new PointerEventData(EventSystem.current) { position = new Vector2(600, 1000) };
+		ReaderInteractionController.instance.OnBeginDrag(finger);
+		Assert.Same(drawing, sound.sfxAudioSource.clip);
+		sound.PlaySfx(SoundManager.SoundEffect.Engage);
+		Assert.Null(sound.sfxAudioSource.clip);
+		ReaderInteractionController.instance.OnEndDrag(finger);
+	}
+
+	[Fact]
+	public void ASecondReaderControllerMenuOrTouchSurfaceLeavesTheFirstInCharge()
+	{
+		Read("fox_forest");
+		ReaderController reader = ReaderController.Instance;
+		ReaderUIController menu = ReaderUIController.instance;
+		ReaderInteractionController touch = ReaderInteractionController.instance;
+
+		new GameObject("Reader2").AddComponent<ReaderController>();
+		new GameObject("Menu2").AddComponent<ReaderUIController>();
+		new GameObject("Touch2").AddComponent<ReaderInteractionController>();
+		Command("wait 0.2");
+
+		Assert.Same(reader, ReaderController.Instance);
+		Assert.Same(menu, ReaderUIController.instance);
+		Assert.Same(touch, ReaderInteractionController.instance);
+		Drag(800, 960, 200, 960);
+		Assert.Equal("page_2.png", Pages(1));
+	}
+
+	[Fact]
+	public void APageLoadedAgainBeforeItsImagesArriveShowsAndReportsOnlyTheLastLoad()
+	{
+		Read("fox_forest");
+		PanelController next = ReaderController.Instance.NextPage;
+		int reports = 0;
+
+		next.LoadPage(0, 1, n => reports++);
+		next.LoadPage(2, 3, n => reports++);
+
+		Until(() => reports > 0 && next.GetTexture(0).name == "page_3.png", 3f, "the last load");
+		Command("wait 0.3");
+		Assert.Equal(1, reports);
 	}
 
 	[Fact]
