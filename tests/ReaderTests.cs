@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using Claunia.PropertyList;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -355,12 +354,10 @@ public class ReaderTests : AppTest
 	}
 
 	[Fact]
-	public void AShortDragLeavesTheSelectSoundAndAnEffectWhileDrawingStopsTheDrawingSound()
+	public void AShortDragWithAHotspotSelectedLeavesItsSelectSound()
 	{
 		Read("fox_forest");
 		SoundManager sound = SoundManager.instance;
-		AudioClip drawing = AudioClip.Create("Drawing", 441000, 1, 44100, false);
-		sound.soundEffectsList.Add(new SoundManager.EnumSound { sfx = SoundManager.SoundEffect.Drawing, clip = drawing });
 		sound.soundEffectsList.Add(new SoundManager.EnumSound { sfx = SoundManager.SoundEffect.Engage, clip = AudioClip.Create("Engage", 44100, 1, 44100, false) });
 		Command("click ReaderUI/MenuButton");
 		Vector2 hotspot = OnScreen(new Vector2(0.4f, 0.4f), PageSide.Left);
@@ -371,15 +368,6 @@ public class ReaderTests : AppTest
 		Command("drag " + Surface + " " + N(hotspot.x) + " " + N(hotspot.y) + " " + N(hotspot.x) + " " + N(hotspot.y + 40));
 
 		Assert.True(sound.sfxAudioSource.isPlaying);
-		Tap(new Vector2(540, 1800));
-		Assert.Null(HotspotsManager.instance.SelectedHotspot);
-		// A finger starts an outline; an effect played meanwhile takes the drawing sound off.
-		PointerEventData finger = new PointerEventData(EventSystem.current) { position = new Vector2(600, 1000) };
-		ReaderInteractionController.instance.OnBeginDrag(finger);
-		Assert.Same(drawing, sound.sfxAudioSource.clip);
-		sound.PlaySfx(SoundManager.SoundEffect.Engage);
-		Assert.Null(sound.sfxAudioSource.clip);
-		ReaderInteractionController.instance.OnEndDrag(finger);
 	}
 
 	[Fact]

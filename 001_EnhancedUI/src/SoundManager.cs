@@ -229,6 +229,9 @@ public class SoundManager : MonoBehaviour
 	}
 
 	public void StopDrawingSound() {
+		if (ReaderInteractionController.instance.IsDrawing) {
+			return;
+		}
 		SoundEffectVolume = 1f;
 		sfxAudioSource.Stop ();
 		sfxAudioSource.loop = false;
