@@ -853,7 +853,7 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(UnityEngine.Debug.isDebugBuild){
 			Debug.Log(name + " : GetCollectionsData: " + dataQueryType.ToString() + " , " + pageNumber.ToString() + " , " + maxBookItems.ToString() + " , " + searchString);
 		}
-		lastSearchParameter = (string.IsNullOrEmpty(searchString)) ? string.Empty : "&search=" + searchString;
+		lastSearchParameter = (string.IsNullOrEmpty(searchString)) ? string.Empty : "&search=" + WWW.EscapeURL(searchString);
 		string theCategoryList = string.Empty;
 		if(categoryList != null && categoryList.Count > 0){
 			theCategoryList = "&category=" + string.Join(",", categoryList.ToArray());
@@ -1745,6 +1745,9 @@ public class AmazonRDSManager : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
+		if(gettingJSONData){
+			return;
+		}
 		switch(currentState){
 		case InternalStateType.checkForInternetConnection :
 			if(timeForNextTry < Time.time){
@@ -2172,6 +2175,8 @@ public class AmazonRDSManager : MonoBehaviour {
 				if(callBackOnError != null){
 					callBackOnError();
 					callBackOnError = null;
+				} else if(parseJsonCallBack != null){
+					parseJsonCallBack(dataQueryType, null, callBackOnComplete);
 				}
 			}
 			gettingJSONData = false;
@@ -2435,6 +2440,22 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(newBookData != null && !string.IsNullOrEmpty(newBookData.appStoreID)){
 			string appStoreIDLower = newBookData.appStoreID.ToLower();
 			BookShopData oldBookData = null;
+			switch(dataQueryType){
+			case DataQueryType.free :
+				newBookData.freeForRegistered = true;
+				break;
+			case DataQueryType.purchases :
+				newBookData.wasPurchased = true;
+				if(refRegisteredPurchasesByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
+					oldBookData = refRegisteredPurchasesByAppStoreIDLowerCase[appStoreIDLower];
+					oldBookData.Copy(newBookData);
+				} else {
+					refRegisteredPurchasesByAppStoreIDLowerCase.Add(appStoreIDLower, newBookData);
+				}
+				break;
+			default :
+				break;
+			}
 			if(refBookShopDataByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
 				oldBookData = refBookShopDataByAppStoreIDLowerCase[appStoreIDLower];
 				oldBookData.Copy(newBookData);
@@ -2456,23 +2477,6 @@ public class AmazonRDSManager : MonoBehaviour {
 				refGlobalListIndexByAppStoreIDLowerCase.Add(appStoreIDLower, bookDataGlobalList.Count);
 				bookDataGlobalList.Add(newBookData);
 			}
-
-			switch(dataQueryType){
-			case DataQueryType.free :
-				newBookData.freeForRegistered = true;
-				break;
-			case DataQueryType.purchases :
-				newBookData.wasPurchased = true;
-				if(refRegisteredPurchasesByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
-					oldBookData = refRegisteredPurchasesByAppStoreIDLowerCase[appStoreIDLower];
-					oldBookData.Copy(newBookData);
-				} else {
-					refRegisteredPurchasesByAppStoreIDLowerCase.Add(appStoreIDLower, newBookData);
-				}
-				break;
-			default :
-				break;
-			}
 			List<BookShopData> dataList = null;
 			if(GetBookDataList(dataQueryType, ref dataList)){
 				int index = dataList.FindIndex(bookData => bookData.appStoreID.Equals(newBookData.appStoreID));
@@ -2489,6 +2493,22 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(newBookData != null && !string.IsNullOrEmpty(newBookData.appStoreID)){
 			BookShopData oldBookData = null;
 			string appStoreIDLower = newBookData.appStoreID.ToLower();
+			switch(dataQueryType){
+			case DataQueryType.free :
+				newBookData.freeForRegistered = true;
+				break;
+			case DataQueryType.purchases :
+				newBookData.wasPurchased = true;
+				if(refRegisteredPurchasesByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
+					oldBookData = refRegisteredPurchasesByAppStoreIDLowerCase[appStoreIDLower];
+					oldBookData.Copy(newBookData);
+				} else {
+					refRegisteredPurchasesByAppStoreIDLowerCase.Add(appStoreIDLower, newBookData);
+				}
+				break;
+			default :
+				break;
+			}
 			if(refCollectionByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
 				oldBookData = refCollectionByAppStoreIDLowerCase[appStoreIDLower];
 				oldBookData.Copy(newBookData);
@@ -2509,22 +2529,6 @@ public class AmazonRDSManager : MonoBehaviour {
 				bookDataGlobalCollectionsList.Add(newBookData);
 			}
 
-			switch(dataQueryType){
-			case DataQueryType.free :
-				newBookData.freeForRegistered = true;
-				break;
-			case DataQueryType.purchases :
-				if(refRegisteredPurchasesByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
-					oldBookData = refRegisteredPurchasesByAppStoreIDLowerCase[appStoreIDLower];
-					oldBookData.Copy(newBookData);
-				} else {
-					refRegisteredPurchasesByAppStoreIDLowerCase.Add(appStoreIDLower, newBookData);
-				}
-				break;
-			default :
-				break;
-			}
-
 			List<BookShopData> dataList = null;
 			if(GetCollectionsBookDataList(dataQueryType, ref dataList)){
 				int index = dataList.FindIndex(bookData => bookData.appStoreID.Equals(newBookData.appStoreID));
@@ -2542,7 +2546,7 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(UnityEngine.Debug.isDebugBuild && debugEnable){
 			Debug.Log(name + " :ParseCollectionData: jsonData: " + jsonData.ToString());
 		}
-		if(!string.IsNullOrEmpty(jsonData.Value)){
+		if(jsonData != null && !string.IsNullOrEmpty(jsonData.Value)){
 			rootBookDataNode = JSON.Parse(jsonData);
 
 			ParseBookDataByElement(rootBookDataNode, ref bookData);
@@ -2562,7 +2566,7 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(UnityEngine.Debug.isDebugBuild && debugEnable){
 			Debug.Log(name + " :ParseCollectionRelatedBookData: jsonData: " + jsonData.ToString());
 		}
-		if(!string.IsNullOrEmpty(jsonData.Value)){
+		if(jsonData != null && !string.IsNullOrEmpty(jsonData.Value)){
 			rootBookDataNode = JSON.Parse(jsonData);
 
 			ParseBookDataByElement(rootBookDataNode, ref bookData);
