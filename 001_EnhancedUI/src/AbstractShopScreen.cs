@@ -368,6 +368,7 @@ public class AbstractShopScreen : MonoBehaviour
 		else
 		{
 			Debug.Log(jsonLoader.error);
+			ScreenReadyToShow();
 		}
 	}
 

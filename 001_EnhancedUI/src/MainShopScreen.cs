@@ -301,6 +301,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
                 }
                 else
                 {
+                    shopBanner.OnBannerLoaded -= Banner_OnBannerLoaded;
                     shopBanner.OnBannerLoaded += Banner_OnBannerLoaded;
                 }
             }
@@ -486,6 +487,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 		StopAllCoroutines();
 		
 		pollLoadingData = false;
+		pollingDelayedScreenReady = false;
 		refreshBannerHeight = false;
 		initialising = false;
 	}
@@ -869,7 +871,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			}
 			
 			currentDataQueryType = dataQueryType;
-            AmazonRDSManager.Instance.GetNextPageCollectionsData(currentDataQueryType, NextCollectionPageLoaded, null);
+            AmazonRDSManager.Instance.GetNextPageCollectionsData(currentDataQueryType, NextCollectionPageLoaded, NextPageLoadedError);
 		}
 	}
 	
@@ -884,7 +886,12 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	
 	private void NextCollectionPageLoaded(ProductsPageData productsPageData)
 	{
-        AmazonRDSManager.Instance.GetNextPageProductsData(currentDataQueryType, NextProductsPageLoaded, null);
+        AmazonRDSManager.Instance.GetNextPageProductsData(currentDataQueryType, NextProductsPageLoaded, NextPageLoadedError);
+	}
+	
+	private void NextPageLoadedError()
+	{
+		nextPageProcessing = false;
 	}
 	
 	private void NextProductsPageLoaded(ProductsPageData productsPageData)

@@ -165,7 +165,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			}
 			if (isRTL)
 			{
-				rtlCorrected = lastSearchWord.Reverse();
+				rtlCorrected = rtlCorrected.Reverse();
 				if (Debug.isDebugBuild)
 				{
 					Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: rtlCorrected: " + rtlCorrected);

@@ -555,7 +555,7 @@ public class ShopController : MonoBehaviour
 				productScreen.AnimateFromTo( shopTransform.rect.width, 0, UpdateScreens);
 			}
 			else
-			if(_prevShopScreen == ShopScreenType.Product && wasProductScreen == false)
+			if(wasProductScreen)
 			{
 				shopMenuButton.ShowBackButton(false, immediately);
 				productScreen.AnimateFromTo( 0, shopTransform.rect.width, UpdateScreens );
