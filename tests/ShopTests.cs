@@ -92,7 +92,11 @@ public class ShopTests : AppTest
 
 			Shows("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"");
 			Assert.DoesNotContain("Moon Song", Command("screen"));
+			// the next page cannot come at first; it is asked for again
+			relay.Failing = "products?page=2&category=popular";
 			ScrollToEnd("MainShopScreen/Scroller");
+			Until(() => relay.Pages.Any(p => p.StartsWith("/api/products?page=2")), 10f, "the next page to be asked for");
+			relay.Failing = null;
 			ScrollToEnd("MainShopScreen/Scroller");
 			// the last page of the popular books: a page of one more row
 			Shows("Title: Text \"Moon Song\"");
@@ -118,7 +122,8 @@ public class ShopTests : AppTest
 		Assert.Equal(new[] { "The Fox in the Forest" }, Titles("SearchScreen"));
 		Assert.DoesNotContain("[message]", Command("screen"));
 
-		Do("type SearchScreen/inputField zebra");
+		// every word counts, "&" too: no book or collection has them all
+		Do("type SearchScreen/inputField friends & fox");
 		Shows("[message] " + T("Text/MsgNoProductsFound"));
 		Assert.Empty(Titles("SearchScreen"));
 	}
@@ -192,7 +197,66 @@ public class ShopTests : AppTest
 		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books again");
 	}
 
+	[Fact]
+	public void HomeLeftAsItsLoadFailsShowsItsBooksWhenOpenedAgain()
+	{
+		using (var relay = new SmallPages(server))
+		{
+			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
+			relay.Failing = "category=popular";
+			BootShop();
+			int asked = relay.Pages.Count;
+			FromSideMenu(T("Menu/MenuHome"));
+			// its books cannot come; My Books is opened in the half second before home shows
+			Until(() => relay.Pages.Skip(asked).Any(p => p.StartsWith("/api/products?page=1&category=popular")), 10f, "the home's books to be asked for");
+			Player.Wait(0.1f);
+			Do("click MyBooksButton");
+
+			relay.Failing = null;
+			FromSideMenu(T("Menu/MenuHome"));
+			Shows("[BOOKCELL ]animals_collection_1/BookCell1/Title: Text \"Lion's Big Day\"");
+		}
+	}
+
 	// ---- the rules they rest on ----
+
+	[Fact]
+	public void StartEndsWhenABookIsLookedUpMeanwhile()
+	{
+		Boot("Main");
+		// a purchase that comes in at start has its book looked up while the shop's data is still coming
+		AmazonRDSManager.Instance.AddToProductIDRequestQueue(-1, "lost_kite", string.Empty);
+		Until(() => AmazonRDSManager.Instance.IsInitialised, 30f, "the shop's data");
+		Assert.Equal("The Lost Kite", AmazonRDSManager.Instance.GetBookTitleFromCachedReferences("lost_kite"));
+	}
+
+	[Fact]
+	public void LookUpsOfIdsTheBackEndDoesNotKnowStillAnswer()
+	{
+		BootShop();
+		var manager = AmazonRDSManager.Instance;
+		int answers = 0;
+		Action<BookShopData> onAnswer = book => answers++;
+
+		manager.GetProductByAppStoreID("withdrawn_book", onAnswer);
+		Until(() => answers == 1 && manager.IsReady, 10f, "the book's answer");
+		manager.GetCollectionByAppStoreID("withdrawn_collection", onAnswer);
+		Until(() => answers == 2 && manager.IsReady, 10f, "the collection's answer");
+		// a book of a collection
+		manager.GetProductByID(999, "animals_collection_1", onAnswer);
+		Until(() => answers == 3 && manager.IsReady, 10f, "the collection's book's answer");
+	}
+
+	[Fact]
+	public void APurchasedListThatCannotBeReadStillLetsItsScreenShow()
+	{
+		BootShop();
+		var screen = Player.FindForCommand("PurchasedScreen").GetComponent<PurchasedBooksScreen>();
+		screen.gameObject.SetActive(true);
+		bool ready = false;
+		screen.LoadData("file://" + System.IO.Path.Combine(DataPath, "purchased.json"), ShopScreenType.Main, () => ready = true);
+		Until(() => ready, 5f, "the screen to be ready");
+	}
 
 	[Fact]
 	public void MenuLevelsOpenASubmenuGoBackAndFilterByCategory()
@@ -313,6 +377,8 @@ public class ShopTests : AppTest
 		readonly string target;
 		public readonly string Url;
 		public readonly List<string> Pages = new List<string>();
+		/// <summary>Requests whose path holds it fail.</summary>
+		public volatile string Failing;
 
 		public SmallPages(string target)
 		{
@@ -347,6 +413,13 @@ public class ShopTests : AppTest
 				string query = Regex.Replace(context.Request.Url.Query.TrimStart('?'), @"(^|&)items=[^&]*", string.Empty).TrimStart('&');
 				path = listing + "?" + (query.Length > 0 ? query + "&" : string.Empty) + "items=2";
 				lock (Pages) Pages.Add(path);
+			}
+			string failing = Failing;
+			if (failing != null && path.Contains(failing))
+			{
+				context.Response.StatusCode = 503;
+				context.Response.Close();
+				return;
 			}
 			try
 			{
