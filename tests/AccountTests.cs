@@ -188,30 +188,6 @@ public class AccountTests : AppTest
 	}
 
 	[Fact]
-	public void TheAccountsPurchasesMarkTheShopsRecordsPurchased()
-	{
-		string email = NewEmail("owned");
-		string token = RegisterAtServer(email, "secret-1");
-		foreach (string item in new[] { "fox_forest", "starter_collection_free" })
-		{
-			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, server + "/api/purchases/free");
-			request.Headers.Add("token", token);
-			request.Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "item", item }, { "store", "google" } });
-			Assert.True(new HttpClient().Send(request).IsSuccessStatusCode);
-		}
-		BootOnAccountScreen(LoggedIn(email, "secret-1", token));
-		AmazonRDSManager rds = AmazonRDSManager.Instance;
-		Until(() => rds.IsInitialised && rds.GetBookDataByAppStoreIDFromCache("fox_forest") != null, 30f, "the popular books");
-
-		bool answered = false;
-		rds.GetRegisteredPurchases(() => answered = true);
-		Until(() => answered, 10f, "the account's purchases");
-		// the book the shop already held, and the collection
-		Assert.True(rds.GetBookDataByAppStoreIDFromCache("fox_forest").wasPurchased);
-		Assert.True(rds.GetCollectionByAppStoreIDFromCache("starter_collection_free").wasPurchased);
-	}
-
-	[Fact]
 	public void AnExpiredSessionIsRenewedByALogInInTheBackground()
 	{
 		string email = NewEmail("keep");

@@ -2440,22 +2440,6 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(newBookData != null && !string.IsNullOrEmpty(newBookData.appStoreID)){
 			string appStoreIDLower = newBookData.appStoreID.ToLower();
 			BookShopData oldBookData = null;
-			switch(dataQueryType){
-			case DataQueryType.free :
-				newBookData.freeForRegistered = true;
-				break;
-			case DataQueryType.purchases :
-				newBookData.wasPurchased = true;
-				if(refRegisteredPurchasesByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
-					oldBookData = refRegisteredPurchasesByAppStoreIDLowerCase[appStoreIDLower];
-					oldBookData.Copy(newBookData);
-				} else {
-					refRegisteredPurchasesByAppStoreIDLowerCase.Add(appStoreIDLower, newBookData);
-				}
-				break;
-			default :
-				break;
-			}
 			if(refBookShopDataByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
 				oldBookData = refBookShopDataByAppStoreIDLowerCase[appStoreIDLower];
 				oldBookData.Copy(newBookData);
@@ -2477,22 +2461,7 @@ public class AmazonRDSManager : MonoBehaviour {
 				refGlobalListIndexByAppStoreIDLowerCase.Add(appStoreIDLower, bookDataGlobalList.Count);
 				bookDataGlobalList.Add(newBookData);
 			}
-			List<BookShopData> dataList = null;
-			if(GetBookDataList(dataQueryType, ref dataList)){
-				int index = dataList.FindIndex(bookData => bookData.appStoreID.Equals(newBookData.appStoreID));
-				if(index >= 0){
-					dataList[index].Copy(newBookData);
-				} else {
-					dataList.Add(newBookData);
-				}
-			}
-		}
-	}
 
-	private void AddToCollectionsBookDictionaries(DataQueryType dataQueryType, BookShopData newBookData){
-		if(newBookData != null && !string.IsNullOrEmpty(newBookData.appStoreID)){
-			BookShopData oldBookData = null;
-			string appStoreIDLower = newBookData.appStoreID.ToLower();
 			switch(dataQueryType){
 			case DataQueryType.free :
 				newBookData.freeForRegistered = true;
@@ -2509,6 +2478,22 @@ public class AmazonRDSManager : MonoBehaviour {
 			default :
 				break;
 			}
+			List<BookShopData> dataList = null;
+			if(GetBookDataList(dataQueryType, ref dataList)){
+				int index = dataList.FindIndex(bookData => bookData.appStoreID.Equals(newBookData.appStoreID));
+				if(index >= 0){
+					dataList[index].Copy(newBookData);
+				} else {
+					dataList.Add(newBookData);
+				}
+			}
+		}
+	}
+
+	private void AddToCollectionsBookDictionaries(DataQueryType dataQueryType, BookShopData newBookData){
+		if(newBookData != null && !string.IsNullOrEmpty(newBookData.appStoreID)){
+			BookShopData oldBookData = null;
+			string appStoreIDLower = newBookData.appStoreID.ToLower();
 			if(refCollectionByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
 				oldBookData = refCollectionByAppStoreIDLowerCase[appStoreIDLower];
 				oldBookData.Copy(newBookData);
@@ -2527,6 +2512,22 @@ public class AmazonRDSManager : MonoBehaviour {
 			} else {
 				refGlobalCollectionsListIndexByAppStoreIDLowerCase.Add(appStoreIDLower, bookDataGlobalCollectionsList.Count);
 				bookDataGlobalCollectionsList.Add(newBookData);
+			}
+
+			switch(dataQueryType){
+			case DataQueryType.free :
+				newBookData.freeForRegistered = true;
+				break;
+			case DataQueryType.purchases :
+				if(refRegisteredPurchasesByAppStoreIDLowerCase.ContainsKey(appStoreIDLower)){
+					oldBookData = refRegisteredPurchasesByAppStoreIDLowerCase[appStoreIDLower];
+					oldBookData.Copy(newBookData);
+				} else {
+					refRegisteredPurchasesByAppStoreIDLowerCase.Add(appStoreIDLower, newBookData);
+				}
+				break;
+			default :
+				break;
 			}
 
 			List<BookShopData> dataList = null;
