@@ -6,10 +6,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
 using com.dradanor.utils;
 using SimpleJSON;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class AccountTests : AppTest
@@ -69,6 +71,41 @@ public class AccountTests : AppTest
 		Do("click CreateAccountScreen/CreateButton");
 		Shows("[message] " + T("Text/MsgEmailAddressTaken"));
 		Assert.False(UserEntityManager.Instance.IsUserLoggedIn());
+	}
+
+	[Fact]
+	public void LeavingTheScreenWhileARequestWaitsDoesNotBlockTheNextOne()
+	{
+		BootOnAccountScreen(Agreed());
+		Do("click AccountSignUpScreen/CreateButton");
+		Do("type CreateAccountScreen/inputEmail " + NewEmail("again"));
+		Do("type CreateAccountScreen/inputPassword secret-1");
+		// the back end takes the request but does not answer before the person goes to My Books
+		using (TcpListener silent = new TcpListener(IPAddress.Loopback, 0))
+		{
+			silent.Start();
+			Environment.SetEnvironmentVariable("APP_SERVER", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port);
+			Do("click CreateAccountScreen/CreateButton");
+			Do("click HambugerButton");
+			FromSideMenu(T("Menu/MenuMyBooks"));
+			Environment.SetEnvironmentVariable("APP_SERVER", server);
+		}
+
+		FromSideMenu(T("Menu/MenuAccount"));
+		Do("click AccountSignUpScreen/CreateButton");
+		Do("click CreateAccountScreen/CreateButton");
+		Shows("[message] " + T("Text/MsgCreateAccountSuccessful"));
+	}
+
+	[Fact]
+	public void APasswordShowsAsStarsWhileItIsTyped()
+	{
+		BootOnAccountScreen();
+		Do("click MenuBar/LoginButton");
+		Assert.Contains("LogInScreen/textPassword: Text \"********", Typing("LogInScreen/inputPassword", "secret-1"));
+		Do("click HambugerButton");
+		Do("click AccountSignUpScreen/CreateButton");
+		Assert.Contains("CreateAccountScreen/textPassword: Text \"********", Typing("CreateAccountScreen/inputPassword", "secret-1"));
 	}
 
 	[Fact]
@@ -321,6 +358,19 @@ public class AccountTests : AppTest
 	{
 		string answer = Command(line);
 		Assert.False(answer.StartsWith("Error"), line + ": " + answer);
+	}
+
+	/// <summary>Types TEXT into the field at PATH and returns the screen while the field still has the focus.</summary>
+	string Typing(string path, string text)
+	{
+		InputField field = Player.FindForCommand(path).GetComponent<InputField>();
+		field.ActivateInputField();
+		Player.Frame();
+		field.text = text;
+		Player.Frame();
+		string screen = Command("screen");
+		field.DeactivateInputField();
+		return screen;
 	}
 
 	static string NewEmail(string who)

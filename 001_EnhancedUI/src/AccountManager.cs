@@ -503,6 +503,7 @@ public class AccountManager : MonoBehaviour
 			{
 				if(debugEnable == true && Debug.isDebugBuild) Debug.Log (gameObject.name + ": PollPostAutoLogoutAccount: responseCode: " + www.responseCode);
 			}
+			www.Dispose();
 
 			uemInstance.SessionToken = string.Empty;	
 			

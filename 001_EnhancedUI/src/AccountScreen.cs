@@ -752,6 +752,7 @@ public class AccountScreen : AbstractShopScreen
         lastButtonPressed = ButtonType.none;
         LocalizationManager.OnLocalizeEvent -= OnLocalisationEvent;
         StopAllCoroutines();
+        registeringAccount = loggingInAccount = loggingOutAccount = requestingResetCode = false;
         NativeDialogs.Event_DialogConfirmed -= HandleEvent_DialogConfirmed;
         NativeDialogs.Event_DialogCancelled -= HandleEvent_DialogCancelled;
 
@@ -1517,6 +1518,7 @@ public class AccountScreen : AbstractShopScreen
                     Debug.Log(gameObject.name + ": PollPostLogoutAccount: responseCode: " + www.responseCode);
                 }
             }
+            www.Dispose();
 
             // stop autologin check in background
             AccountManager.Instance.StopAutoLoginCheck();

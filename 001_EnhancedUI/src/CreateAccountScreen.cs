@@ -120,6 +120,7 @@ public class CreateAccountScreen : MonoBehaviour
 
 		enablePasswordCaretDisplay = true;
 		ValidateTextInput(textInput, out validatedPasswordInput, out isRTL);
+		validatedPasswordInput = new string('*', validatedPasswordInput.Length);
 		UpdatePasswordCaret(caretOn);
 	}
 

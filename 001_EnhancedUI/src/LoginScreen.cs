@@ -98,6 +98,7 @@ public class LoginScreen : MonoBehaviour
 
         // Validate Input
         ValidateTextInput(textInput, out validatedPasswordInput, out isRTL);
+        validatedPasswordInput = new string('*', validatedPasswordInput.Length);
 
         UpdatePasswordCaret(caretOn);
 
