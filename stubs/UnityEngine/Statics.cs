@@ -52,6 +52,7 @@ namespace UnityEngine
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static bool isEditor => false;
 		public static string version => "1.0";
+		public static string unityVersion => "5.6.7f1";
 		public static string identifier => "com.dradanor.books";
 		public static string bundleIdentifier => identifier;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
