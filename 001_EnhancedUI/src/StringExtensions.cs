@@ -202,7 +202,7 @@ public static class StringExtensions
 
     public static bool IsEnglishLanguage(this string text)
     {
-        var regex = new Regex(@"\p{IsEnglish}}"); //uses Regex so it's not that fast.
+        var regex = new Regex(@"[a-zA-Z]"); //uses Regex so it's not that fast.
         return regex.IsMatch(text);
     }
 
@@ -223,7 +223,7 @@ public static class StringExtensions
         bool isRTL = false;
         for (int i = 0; i < text.Length; i++)
         {
-            if (StringExtensions.HasRandALCat(text[i]))
+            if (StringExtensions.HasRandALCat(char.IsSurrogatePair(text, i) ? char.ConvertToUtf32(text, i) : text[i]))
             {
                 isRTL = true;
                 break;
@@ -233,7 +233,7 @@ public static class StringExtensions
         return isRTL;
     }
 
-    public static bool HasRandALCat(char c) // http://www.codeproject.com/KB/recipes/VBDotNetToRTL.aspx
+    public static bool HasRandALCat(int c) // http://www.codeproject.com/KB/recipes/VBDotNetToRTL.aspx
     {
         /*
 RandALcat number of characters: 1061
@@ -715,7 +715,7 @@ Mathematical aion, arohs
     /// <param name="destination">Destination.</param>
     public static void CopyStringList(this List<string> source, List<string> destination)
     {
-        if (source != null && source.Count > 0)
+        if (source != null)
         {
             destination.Clear();
             destination.TrimExcess();

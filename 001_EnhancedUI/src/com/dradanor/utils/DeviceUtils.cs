@@ -193,7 +193,7 @@ namespace com.dradanor.utils
 
 		public static string GetUnityVersion()
 		{
-			return Application.version;
+			return Application.unityVersion;
 		}
 
 		public static string GetCustomDeviceUUID()
@@ -404,8 +404,8 @@ namespace com.dradanor.utils
 				if (activityIndicatorTime > 0f)
 				{
 					yield return new WaitForSeconds(activityIndicatorTime);
-					showingActivityIndicator = false;
 					StopActivityIndicator();
+					showingActivityIndicator = false;
 				}
 			}
 		}

@@ -89,9 +89,9 @@ namespace  com.dradanor.utils
                     bytes = System.IO.File.ReadAllBytes(fullpathAndFilename);
                     if (debugEnable) Debug.Log(gameObject.name + ": PollUploadFile: bytes.Length: " + bytes.Length);
 
-                    // The bytes go under the fixed field name "fileUpload", with the given
+                    // The bytes go under the given field name, with the given
                     // filename and MIME type, for example FILETYPE_PNG.
-                    form.AddBinaryData("fileUpload", bytes, filename, fileType);
+                    form.AddBinaryData(fileUploadKey, bytes, filename, fileType);
                 }
                 else
                 {

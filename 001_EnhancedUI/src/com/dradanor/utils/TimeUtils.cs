@@ -29,7 +29,7 @@ namespace com.dradanor.utils{
 		public static long DateTimeToUnixTimestampMS(DateTime dateTime)
 		{
 		    return (long)((TimeZoneInfo.ConvertTimeToUtc(dateTime) - 
-		           new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc)).TotalSeconds * 10000d);
+		           new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc)).TotalSeconds * 1000d);
 		}
 		
 		public static long NumberOfDaysAgoFromTodayTimestampMS(int numberOfDaysAgo)

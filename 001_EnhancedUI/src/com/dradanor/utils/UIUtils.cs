@@ -84,7 +84,7 @@ namespace com.dradanor.utils{
 		// converts world position to UI based world position
 		public static Vector2 WorldToCanvas(Vector3 world_position, GameObject refCanvasGO = null, Camera camera = null){
 			
-			if(!initialisedOnce && refCanvasGO != null){
+			if(!initialisedOnce){
 				SetupCanvasReferences(true, refCanvasGO);
 			}
 			
