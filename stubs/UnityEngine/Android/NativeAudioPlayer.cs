@@ -39,13 +39,6 @@ namespace UnityEngine.Android
 			return device != null && device.IsPlaying;
 		}
 
-		/// <summary>The wrapper asks the player class whether the recorder is recording.</summary>
-		internal static bool IsRecording()
-		{
-			AndroidDevice device = AndroidDevice.IfAny;
-			return device != null && device.recordingPath != null;
-		}
-
 		/// <summary>The old app's library folder (APP_INSTALL_FOLDER), ending with a separator; "" when none.</summary>
 		internal static string GetInstallFolder(bool isPublic)
 		{

@@ -18,6 +18,12 @@ namespace UnityEngine.Android
 			return true;
 		}
 
+		internal static bool IsRecording()
+		{
+			AndroidDevice device = AndroidDevice.IfAny;
+			return device != null && device.recordingPath != null;
+		}
+
 		internal static void Stop()
 		{
 			AndroidDevice device = AndroidDevice.IfAny;
