@@ -1,8 +1,10 @@
 // The device and app-store stand-ins, driven through the first commit's wrappers: a native dialog
-// answered by the person, the native audio player, and a purchase that the store declines.
+// answered by the person, the native audio player and recorder, the wrappers before their Java
+// classes are bound, and a purchase that the store declines.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using com.dradanor.nativeMedia;
 using UnityEngine;
 using Xunit;
@@ -57,8 +59,10 @@ public class DeviceTests : IDisposable
 		string recording = Path.Combine(folder, "Temp_RecordingSoundFile.3gp");
 
 		NativeMediaPlayer.StartRecordingAudio(recording);
+		Assert.True(NativeMediaPlayer.IsRecordingAudio());
 		Player.Wait(0.5f);
 		NativeMediaPlayer.StopRecordingAudio();
+		Assert.False(NativeMediaPlayer.IsRecordingAudio());
 		NativeMediaPlayer.PlayAudio(recording);
 		Assert.True(NativeMediaPlayer.IsPlayAudio(), "the recorded sound does not play");
 		Assert.True(Player.RunUntil(() => !NativeMediaPlayer.IsPlayAudio(), 0.8f), "the recorded sound plays past its length");
@@ -66,6 +70,24 @@ public class DeviceTests : IDisposable
 		NativeMediaPlayer.PlayAudio(Path.Combine(folder, "missing.3gp"));
 
 		Assert.False(NativeMediaPlayer.IsPlayAudio());
+	}
+
+	[Fact]
+	public void TheWrappersAnswerBeforeTheirJavaClassesAreBound()
+	{
+		foreach (Type wrapper in new[] { typeof(NativeDialogs), typeof(NativePermissions), typeof(NativeMediaPlayer) })
+		{
+			// as on a fresh start, before the wrapper's first Start has bound its Java classes
+			foreach (FieldInfo field in wrapper.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+				if (field.Name == "nativeAndroidInitialised" || typeof(AndroidJavaObject).IsAssignableFrom(field.FieldType))
+					field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : null);
+		}
+
+		Assert.True(NativeDialogs.IsSupported());
+		Assert.Equal(string.Empty, NativeDialogs.GetAPILevel());
+		NativeDialogs.ShowDebug(true);
+		NativePermissions.ShowDebug(true);
+		NativeMediaPlayer.ShowDebug(true);
 	}
 
 	[Fact]

@@ -119,9 +119,9 @@ namespace com.dradanor.nativeMedia {
 	public static bool IsSupported() {
 		if ( Debug.isDebugBuild && debugEnable ) { Debug.Log("NativeDialogs: IsSupported() "); }
 
-		// Asks Java on every call and overwrites the cached value. This depends on
-		// InitialiseForAndroid having assigned nativeAndroidPlugin.
-		isSupported = nativeAndroidPlugin.CallStatic<bool>("IsSupported");
+		// Once bound, asks Java on every call and overwrites the cached value; before
+		// InitialiseForAndroid has bound nativeAndroidPlugin, the cached value is returned.
+		if ( nativeAndroidInitialised ) { isSupported = nativeAndroidPlugin.CallStatic<bool>("IsSupported"); }
 
 		if ( Debug.isDebugBuild && debugEnable ) { Debug.Log("NativeDialogs: IsSupported() returning state: " + isSupported); }
 
@@ -133,7 +133,8 @@ namespace com.dradanor.nativeMedia {
 		if ( Debug.isDebugBuild && debugEnable ) { Debug.Log("NativeDialogs: IsSupported() SystemInfo.operatingSystem: " + SystemInfo.operatingSystem); }
 
 		// Java returns an int, which is turned into a string here; for example, 30 becomes "30".
-		deviceAPILevel = nativeAndroidPlugin.CallStatic<int>("GetDeviceAPILevel").ToString();
+		// Before binding, the cached value (empty at first) is returned.
+		if ( nativeAndroidInitialised ) { deviceAPILevel = nativeAndroidPlugin.CallStatic<int>("GetDeviceAPILevel").ToString(); }
 
 		if ( Debug.isDebugBuild && debugEnable ) { Debug.Log("NativeDialogs: IsSupported() returning deviceAPILevel: " + deviceAPILevel); }
 
@@ -144,8 +145,8 @@ namespace com.dradanor.nativeMedia {
 	public static void ShowDebug(bool enableDebug) { 
 		if ( Debug.isDebugBuild && debugEnable ) { Debug.Log("NativeDialogs: ShowDebug( " + enableDebug + " ) "); }
 
-		// In the editor it returns before any Java class is touched.
-		if ( Application.isEditor ) { return; }
+		// In the editor or before binding it returns before any Java class is touched.
+		if ( Application.isEditor || !nativeAndroidInitialised ) { return; }
 
 		nativeAndroidPlugin.CallStatic("ShowDebug", enableDebug);
 	}

@@ -49,6 +49,9 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 				Debug.Log("NativeMediaPlayer: DeleteExternalFolder( " + folder + " ) ");
 
+			if (nativeAndroidInitialised == false)
+				return;
+
 			nativeAndroidPlugin_AudioPLayer.CallStatic("DeleteExternalFolder", folder);
 		}
 
@@ -108,7 +111,7 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 				Debug.Log("NativeMediaPlayer: ShowDebug( " + enableDebug + " ) ");
 
-			if (Application.isEditor == true)
+			if (Application.isEditor == true || nativeAndroidInitialised == false)
 				return;
 
 			nativeAndroidPlugin_AudioPLayer.CallStatic("ShowDebug", enableDebug);
@@ -320,7 +323,7 @@ namespace com.dradanor.nativeMedia
 			if (nativeAndroidInitialised == true)
 			{
 				if (Application.isEditor == false)
-					{ retVal = nativeAndroidPlugin_AudioPLayer.CallStatic<bool>("IsRecording"); }
+					{ retVal = nativeAndroidPlugin_AudioRecorder.CallStatic<bool>("IsRecording"); }
 				else
 				{
 					return true;	// fill in for Editor

@@ -86,7 +86,7 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 				Debug.Log("NativePermissions: ShowDebug( " + enableDebug + " ) ");
 
-			if (Application.isEditor == true)
+			if (Application.isEditor == true || nativeAndroidInitialised == false)
 				return;
 
 			nativeAndroidPlugin.CallStatic("ShowDebug", enableDebug);
@@ -130,6 +130,8 @@ namespace com.dradanor.nativeMedia
 
 				ShowDebug(Debug.isDebugBuild);
 
+				countryCode = GetCountryCode();
+
 				if (Event_Initialised != null)
 				{
 					if (Debug.isDebugBuild && debugEnable == true)
@@ -137,8 +139,6 @@ namespace com.dradanor.nativeMedia
 					
 					Event_Initialised();
 				}
-
-				countryCode = GetCountryCode();
 
 				if (Debug.isDebugBuild && debugEnable == true)
 						Debug.Log("NativePermissions: CountryCode: " + CountryCode );
