@@ -116,6 +116,8 @@ public class MakerTests : EngineTest
 	[Fact]
 	public void AWorldPointIsPlacedOnTheMenuCanvas()
 	{
+		// as on a fresh start, before any canvas set-up
+		typeof(UIUtils).GetField("initialisedOnce", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
 		new GameObject("MenuCanvas", typeof(RectTransform), typeof(Canvas)).GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
 		new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
 
