@@ -276,6 +276,11 @@ public class ShopBanner : MonoBehaviour
         {
             StartCoroutine(_LoadFeaturedImages());
         }
+        else if (rt != null)
+        {
+            // Start was stopped while it waited for the featured data
+            StartCoroutine(Start());
+        }
     }
 
     private void OnDisable()
@@ -306,11 +311,24 @@ public class ShopBanner : MonoBehaviour
         {
             Debug.Log(gameObject.name + ": ResumeAfterSuspend");
         }
-        if (imgRTList != null && imgRTList.Count > 1)
+        if (!_isLoaded)
+        {
+            // Start or the image loading was stopped before the images were in
+            if (initialised)
+            {
+                StartCoroutine(_LoadFeaturedImages());
+            }
+            else if (rt != null)
+            {
+                StartCoroutine(Start());
+            }
+        }
+        else if (imgRTList != null && imgRTList.Count > 1)
         {
             progressingSlideShow = false;
             slideInProgress = false;
             loadingFeaturedImages = false;
+            StopCoroutine("ProgressSlideShow");
             StartCoroutine("ProgressSlideShow");
         }
     }
@@ -506,10 +524,10 @@ public class ShopBanner : MonoBehaviour
                     ImageCacheManager.Instance.AddImageToCache(fileName);
 
                     //Create the sprite for the canvas
-                    spriteToLoad = Sprite.Create(imageLoader.texture, new Rect(0, 0, imageLoader.texture.width, imageLoader.texture.height), new Vector2(0.5f, 0.5f));
-                    imageLoader.Dispose();
+                    spriteToLoad = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
                     imageLoaded = true;
                 }
+                imageLoader.Dispose();
             }
             else
             {
