@@ -119,7 +119,10 @@ public class ProductSlideShow : MonoBehaviour
         for (int index = 0; index < slideImageList.Count; index++)
         {
             ProductSlide slide = slideImageList[index] as ProductSlide;
-            slide.CleanUp();
+            if (slide != null)
+            {
+                slide.CleanUp();
+            }
         }
     }
 
@@ -137,6 +140,7 @@ public class ProductSlideShow : MonoBehaviour
             imgRTList.Clear();
             imageLoading = false;
             progressingSlideShow = false;
+            StopAllCoroutines();
 
             StartCoroutine(_LoadSlideImages());
         }
@@ -474,10 +478,10 @@ public class ProductSlideShow : MonoBehaviour
 
                     success = FileUtils.SaveFile("TempCache", fileName, pngBytes);
                     ImageCacheManager.Instance.AddImageToCache(fileName);
-                    spriteToLoad = Sprite.Create(imageLoader.texture, new Rect(0, 0, imageLoader.texture.width, imageLoader.texture.height), new Vector2(0.5f, 0.5f));
-                    imageLoader.Dispose();
+                    spriteToLoad = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                     imageLoaded = true;
                 }
+                imageLoader.Dispose();
             }
             else
             {
@@ -506,8 +510,8 @@ public class ProductSlideShow : MonoBehaviour
                         Debug.Log(gameObject.name + " : _LoadSlideImage: anchoredPosition rt.rect.width: " + rt.rect.width);
                     }
                 }
-                imageLoading = false;
            }
+            imageLoading = false;
         }
     }
 
