@@ -214,6 +214,11 @@ public class ProductScreen : AbstractShopScreen
     {
         base.RestartAfterSuspend();
 
+        if (BookDownloadManager.Instance == null || bookToView == null)
+        {
+            return;
+        }
+
         bool isDownloaded = BookDownloadManager.Instance.IsBookDownloaded(bookToView.zipURL);
 
         bool isDownloading = !isDownloaded;
@@ -646,6 +651,7 @@ public class ProductScreen : AbstractShopScreen
         {
             buttonState = CellButtonState.Downloading;
 
+            BookDownloadManager.Instance.OnBookDownloaded -= OnBookDownloaded;
             BookDownloadManager.Instance.OnBookDownloaded += OnBookDownloaded;
 
             StartCoroutine("UpdateDownloadProgress");
@@ -698,6 +704,7 @@ public class ProductScreen : AbstractShopScreen
         if(isCorrectBook)
 		{
             StopCoroutine("UpdateDownloadProgress");
+            refreshingDownloadProgress = false;
 
             BookDownloadManager.Instance.OnBookDownloaded -= OnBookDownloaded;
 
@@ -797,9 +804,9 @@ public class ProductScreen : AbstractShopScreen
 	{
         if (titleText != null)
         {
-            titleText.font = titleTextIsRTL ? LocalisationFonts.Instance.textTitleRTLFont : LocalisationFonts.Instance.textTitleFont;
-
             string strTitleToDisplay = strTitle.GetRTL(60, true, out titleTextIsRTL, false);
+
+            titleText.font = titleTextIsRTL ? LocalisationFonts.Instance.textTitleRTLFont : LocalisationFonts.Instance.textTitleFont;
 
             titleText.text = strTitleToDisplay;
         }
