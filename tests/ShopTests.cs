@@ -152,6 +152,66 @@ public class ShopTests : AppTest
 	}
 
 	[Fact]
+	public void HomeBannerBackFromTheStoreGetsItsImagesAndMovesOneSlideAtATime()
+	{
+		// the start could not fetch the banner images, so the banner fetches them itself
+		using (var relay = new BannerImagesFailOnce(server))
+		{
+			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
+			BootShop();
+			Command("click HambugerButton");
+			Command("click DynamicButton(Clone)#1");
+			Until(() => UnityEngine.Object.FindObjectOfType<ShopBanner>()?.slideRT.childCount == 3, 10f, "the banner's slides");
+			BuyFromHomeAndComeBack();
+			Until(() => Regex.Matches(Command("screen"), @"ShopBanner/Slides/BannerImage\(Clone\)#\d: Image").Count == 3, 10f, "three banner images");
+
+			ShopBanner banner = UnityEngine.Object.FindObjectOfType<ShopBanner>();
+			int slide = (int)Player.Get(banner, "currentSlide");
+			BuyFromHomeAndComeBack();
+			Until(() => (int)Player.Get(banner, "currentSlide") != slide, 6f, "the next slide");
+			Assert.Equal((slide + 1) % 3, (int)Player.Get(banner, "currentSlide"));
+			Assert.Empty(Errors);
+		}
+	}
+
+	[Fact]
+	public void ProductPageSlidesGoOnPastAnImageThatFailsToLoad()
+	{
+		BootShop();
+		Do("click HambugerButton");
+		Do("click SearchButton");
+		Do("type SearchScreen/inputField fox");
+		Shows("BookCell0/Title: Text \"The Fox in the Forest\"");
+		// the cached cover is an empty file
+		System.IO.File.WriteAllBytes(System.IO.Path.Combine(DataPath, "TempCache", "fox_forest_cover.png"), new byte[0]);
+
+		Do("click SearchScreen/Scroller/Container/SingleRowCellsView(Clone)/BookCell0/Cover");
+		Shows("ProductScreen/titleText: Text \"The Fox in the Forest\"");
+		Shows("ProductSlideShow/Slides/ProductSlide(Clone)#2: Image 24x32");
+	}
+
+	[Fact]
+	public void ArabicProductPageHasTheRightToLeftTitleFontAndKeepsEachSlideOnceAfterAResume()
+	{
+		BootShop();
+		Do("click HambugerButton");
+		Do("click SearchButton");
+		Do("type SearchScreen/inputField القمر");
+		Shows("SearchScreen/Scroller/Container/SingleRowCellsView(Clone)/BookCell0/Title");
+		Do("click SearchScreen/Scroller/Container/SingleRowCellsView(Clone)/BookCell0/Cover");
+		Shows("ProductSlideShow/Slides/ProductSlide(Clone)#2: Image");
+		Assert.Same(LocalisationFonts.Instance.textTitleRTLFont, Player.FindForCommand("ProductScreen/titleText").GetComponent<UnityEngine.UI.Text>().font);
+
+		ProductSlideShow slideShow = UnityEngine.Object.FindObjectOfType<ProductSlideShow>();
+		Do("pause");
+		Do("resume");
+		Player.Wait(1.5f);
+		var slides = (List<RectTransform>)Player.Get(slideShow, "imgRTList");
+		Assert.Equal(2, slides.Count);
+		Assert.Equal(2, slides.Distinct().Count());
+	}
+
+	[Fact]
 	public void LanguageToggleSwitchesLabelsAndTitlesToArabicAndBack()
 	{
 		BootShop();
@@ -269,6 +329,17 @@ public class ShopTests : AppTest
 		Player.Wait(0.2f);
 	}
 
+	/// <summary>Taps a book's price on Home; the store's sheet sends the app to the background and
+	/// back, and the store stand-in declines.</summary>
+	void BuyFromHomeAndComeBack()
+	{
+		Assert.StartsWith("Clicked", Command("click \"[BOOKCELL ]animals_collection_1/BookCell1/BookButton\""));
+		Command("pause");
+		Command("resume");
+		Shows("[dialog] " + T("Text/TitlePurchaseFailed"));
+		Do("dialog ok");
+	}
+
 	/// <summary>Waits for the screen's list to show these titles, top to bottom, and no others.</summary>
 	void ShowsTitles(string screen, params string[] titles)
 	{
@@ -302,6 +373,82 @@ public class ShopTests : AppTest
 	{
 		string text = I2.Loc.LocalizationManager.Sources[0].GetTermData(term, false).Languages[1];
 		return I2.Loc.LocalizationManager.ApplyRTLfix(text);
+	}
+
+	/// <summary>A relay in front of the back end stand-in that answers 503 the first time each banner
+	/// image is asked for, as a back end with a hiccup does.</summary>
+	sealed class BannerImagesFailOnce : IDisposable
+	{
+		readonly HttpListener listener = new HttpListener();
+		readonly HttpClient client = new HttpClient();
+		readonly HashSet<string> asked = new HashSet<string>();
+		readonly string target;
+		public readonly string Url;
+
+		public BannerImagesFailOnce(string target)
+		{
+			this.target = target;
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Url = "http://127.0.0.1:" + port;
+			listener.Prefixes.Add(Url + "/");
+			listener.Start();
+			Task.Run(Serve);
+		}
+
+		async Task Serve()
+		{
+			while (listener.IsListening)
+			{
+				HttpListenerContext context;
+				try { context = await listener.GetContextAsync(); }
+				catch (Exception) { return; }
+				_ = Task.Run(() => Relay(context));
+			}
+		}
+
+		async Task Relay(HttpListenerContext context)
+		{
+			string path = context.Request.Url.AbsolutePath;
+			bool first;
+			lock (asked) first = asked.Add(path);
+			try
+			{
+				if (first && path.StartsWith("/images/banner_"))
+				{
+					context.Response.StatusCode = 503;
+				}
+				else
+				{
+					var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), target + context.Request.RawUrl);
+					if (context.Request.HasEntityBody)
+					{
+						request.Content = new StreamContent(context.Request.InputStream);
+						request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
+					}
+					using (HttpResponseMessage response = await client.SendAsync(request))
+					{
+						byte[] body = await response.Content.ReadAsByteArrayAsync();
+						context.Response.StatusCode = (int)response.StatusCode;
+						context.Response.ContentType = response.Content.Headers.ContentType?.ToString();
+						await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
+					}
+				}
+			}
+			catch (Exception)
+			{
+				context.Response.StatusCode = 502;
+			}
+			context.Response.Close();
+		}
+
+		public void Dispose()
+		{
+			listener.Close();
+			client.Dispose();
+		}
 	}
 
 	/// <summary>A relay in front of the back end stand-in that asks it for pages of two, as a back end
