@@ -243,6 +243,26 @@ public class ShopTests : AppTest
 	}
 
 	[Fact]
+	public void ACoverIsReportedDownloadedOnlyOnceItIsSaved()
+	{
+		BootShop();
+		var answers = new List<string>();
+		Action<DownloadedBookEntity, bool, string, string> done = (book, success, error, name) =>
+			answers.Add(name + " " + success + " " + error + " " + System.IO.File.Exists(com.dradanor.utils.FileUtils.GetFullPathToFile("TempCache", name)));
+
+		// the same cover asked for again while it comes in
+		ImageDownloader.Instance.Download(server + "/images/robot_pancakes_cover.png", "png", "robot_pancakes_cover.png", done);
+		ImageDownloader.Instance.Download(server + "/images/robot_pancakes_cover.png", "png", "robot_pancakes_cover.png", done);
+		// a cover the server does not have
+		ImageDownloader.Instance.Download(server + "/images/no_such_cover.png", "png", "no_such_cover.png", done);
+
+		Until(() => answers.Count == 3, 10f, "three answers");
+		answers.Sort();
+		Assert.Equal(new[] { "no_such_cover.png False 404 Not Found False", "robot_pancakes_cover.png True  True", "robot_pancakes_cover.png True  True" }, answers);
+		Assert.False(ImageCacheManager.Instance.IsImageCached("no_such_cover.png"));
+	}
+
+	[Fact]
 	public void ARecordMergedIntoItselfKeepsItsLists()
 	{
 		// the product page merges the book it shows into itself before it lists the slide images

@@ -93,7 +93,10 @@ public class ImageDownloader : MonoBehaviour {
             if ( Debug.isDebugBuild && debugEnable  ) {
                 Debug.Log ( this.name + "PollDownloadImage:  downloadList is downloading: " + imageName );
             }
-            success = true;
+            while ( this.downloadList.Contains ( imageName ) ) {
+                yield return null;
+            }
+            success = ImageCacheManager.Instance.IsImageCached ( imageName );
 
         } else if ( com.dradanor.utils.ServerUtils.IsConnectedToInternet ( ) &&
                     !string.IsNullOrEmpty ( sourceURL ) &&
@@ -116,7 +119,7 @@ public class ImageDownloader : MonoBehaviour {
             UnityWebRequest imageLoader = UnityWebRequest.Get(sourceURL);	  
             yield return imageLoader.Send();
 
-            if (imageLoader.isError) {
+            if (imageLoader.isError || imageLoader.responseCode >= 400) {
                 errorMsg = imageLoader.error;
                 success = false;
                 if ( Debug.isDebugBuild && debugEnable  ) {
@@ -136,7 +139,7 @@ public class ImageDownloader : MonoBehaviour {
 
                     bytes = imageLoader.downloadHandler.data;
                     this.refBookToBytes [ imageName ] = bytes;   // Dictionary will replace identical key entry.
-                    SaveImageToDevice ( imageName, imageFileType );
+                    success = SaveImageToDevice ( imageName, imageFileType );
 
             }
 
@@ -153,18 +156,18 @@ public class ImageDownloader : MonoBehaviour {
 
         }
 
-        if ( callbackOnComplete != null ) {
-            if ( this.downloadList.Contains ( imageName ) ) {
-                if ( Debug.isDebugBuild && debugEnable  ) {
-                    Debug.Log ( this.name + "PollDownloadImage:  downloadList: " + imageName );
-                }
-                this.downloadList.Remove ( imageName );
-            } else {
-                if ( Debug.isDebugBuild && debugEnable  ) {
-                    Debug.LogWarning ( this.name + "PollDownloadImage:  downloadList does NOT Contains: " + imageName );
-                }
+        if ( this.downloadList.Contains ( imageName ) ) {
+            if ( Debug.isDebugBuild && debugEnable  ) {
+                Debug.Log ( this.name + "PollDownloadImage:  downloadList: " + imageName );
             }
+            this.downloadList.Remove ( imageName );
+        } else {
+            if ( Debug.isDebugBuild && debugEnable  ) {
+                Debug.LogWarning ( this.name + "PollDownloadImage:  downloadList does NOT Contains: " + imageName );
+            }
+        }
 
+        if ( callbackOnComplete != null ) {
             callbackOnComplete.Invoke ( downloadedBookEntity, success, errorMsg, imageName );
         }
 
@@ -179,7 +182,7 @@ public class ImageDownloader : MonoBehaviour {
 
         if ( this.refBookToBytes != null ) {
 
-            newTexture.LoadImage(this.refBookToBytes [ imageName ]);
+            bool decoded = newTexture.LoadImage(this.refBookToBytes [ imageName ]);
 
             byte[] bytes = this.refBookToBytes [ imageName ];
             if ( newTexture != null ) {
@@ -191,8 +194,10 @@ public class ImageDownloader : MonoBehaviour {
                 }
 
 
-                success = com.dradanor.utils.FileUtils.SaveFile ( ImageCacheManager.TEMP_CACHE_SUBFOLDER, imageName, bytes );
-                ImageCacheManager.Instance.AddImageToCache ( imageName );
+                success = decoded && com.dradanor.utils.FileUtils.SaveFile ( ImageCacheManager.TEMP_CACHE_SUBFOLDER, imageName, bytes );
+                if ( success ) {
+                    ImageCacheManager.Instance.AddImageToCache ( imageName );
+                }
                 this.refBookToBytes.Remove ( imageName );
             }
             bytes = null;
