@@ -202,6 +202,7 @@ public class ImageCacheManager : MonoBehaviour {
                     AddImageToCache ( filename );
                 }
                 bytes = null;
+                Destroy ( newTexture );
             }
 
             if ( imageLoader != null ) {
