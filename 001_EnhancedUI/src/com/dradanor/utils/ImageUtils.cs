@@ -59,8 +59,8 @@ namespace com.dradanor.utils
                     imageData = File.ReadAllBytes ( filePath );  
                     if  ( imageData.Length > 0 ) {
                         textureLoaded = new Texture2D ( 2, 2, TextureFormat.ETC2_RGBA1, false );
-                        textureLoaded.LoadImage ( imageData );
-                        success = ( textureLoaded != null );
+                        bool decoded = textureLoaded.LoadImage ( imageData );
+                        success = ( decoded && textureLoaded != null );
                     }
                 } catch ( System.IO.IOException e ) {
                     if ( debugEnable ) {
@@ -104,11 +104,11 @@ namespace com.dradanor.utils
                     imageData = File.ReadAllBytes ( filePath );  
                     if  ( imageData.Length > 0 ) {
                         texturePhoto = new Texture2D ( 2, 2, TextureFormat.ETC2_RGBA1, false );
-                        texturePhoto.LoadImage ( imageData );
+                        bool decoded = texturePhoto.LoadImage ( imageData );
 
 
                         spriteFetched = Sprite.Create ( texturePhoto, new Rect ( 0, 0, texturePhoto.width, texturePhoto.height ), new Vector2 ( 0.5f, 0.5f ), 100 );
-                        success = ( imageData.Length > 0 );
+                        success = ( decoded && imageData.Length > 0 );
 
                     }
                 } catch ( System.IO.IOException e ) {
@@ -141,7 +141,7 @@ namespace com.dradanor.utils
                                                     ref Sprite spriteFetched ) {
 
             string assetName = fileName.Split('.')[0];
-            string fullPath = string.IsNullOrEmpty( folder ) ? string.Empty : ( folder + "/" + assetName );
+            string fullPath = string.IsNullOrEmpty( folder ) ? assetName : ( folder + "/" + assetName );
             spriteFetched = Resources.Load(fullPath, typeof(Sprite)) as Sprite;
 
             bool success = (spriteFetched != null);
