@@ -192,6 +192,22 @@ public class ShopTests : AppTest
 		Until(() => Titles("CategoryResultsScreen").Contains("Animal Friends"), 10f, "All Books again");
 	}
 
+	[Fact]
+	public void CoversScrolledOutOfViewAndBackShowAgain()
+	{
+		// a tablet on its side: the first row leaves the screen as the list scrolls
+		Environment.SetEnvironmentVariable("APP_SCREEN", "1280x800");
+		BootShop();
+		FromSideMenu(T("Menu/MenuHome"));
+		string cover = "[BOOKCELL ]animals_collection_1/BookCell0/Cover: Image";
+		Shows(cover);
+
+		for (int i = 0; i < 3; i++) Do("drag MainShopScreen/Scroller 540 100 540 700");
+		Player.Wait(2f);
+		for (int i = 0; i < 3; i++) Do("drag MainShopScreen/Scroller 540 700 540 100");
+		Shows(cover);
+	}
+
 	// ---- the rules they rest on ----
 
 	[Fact]

@@ -992,6 +992,7 @@ public class BookCell : MonoBehaviour
 				needToApplyLoadedImage = true;
 
 				imageLoaded = true;
+				imageLoading = false;
 			}
 		}
 	}
@@ -1064,6 +1065,7 @@ public class BookCell : MonoBehaviour
 			else
 			{
 				if (Debug.isDebugBuild) { Debug.LogError (gameObject.name + " : _LoadThumbnailImageFromPath: STORED IMAGE DOES NOT EXIST: " + fullPathAndFilename); }
+				imageLoading = false;
 			}
 	
 			yield return null;
