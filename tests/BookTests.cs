@@ -39,6 +39,20 @@ public class BookTests : AppTest
 	}
 
 	[Fact]
+	public void ACellHiddenAndShownWhileItsBookDownloadsStillHearsHowItEnds()
+	{
+		BootToMyBooks();
+		Cell missing = CellPath("The Missing Pages");
+		Command("click " + missing.At("BookButton"));
+		// the cell hidden and shown again while the book comes in
+		GameObject cell = UnityEngine.Object.FindObjectsOfType<BookCell>().First(c => c.appStoreID == "missing_pages").gameObject;
+		cell.SetActive(false);
+		cell.SetActive(true);
+		Until(() => Label(missing) == T("Button/ButtonError"), 10f, "the error state");
+		Until(() => Command("screen").Contains("[message] " + T("Text/MsgBookDownloadError")), 2f, "the download error message");
+	}
+
+	[Fact]
 	public void DeleteInEditModeAsksFirstCancelKeepsTheBookConfirmRemovesIt()
 	{
 		BootToMyBooks();

@@ -147,6 +147,7 @@ public class BookCell : MonoBehaviour
 
 		if(initialised == true)
 		{
+			if(currentCellState == CellButtonState.Downloading) { BookDownloadManager.Instance.OnBookDownloaded += OnBookDownloaded; }
 			if(ShopController.instance != null) { UpdateState(); }
 			updateCell = true;
 
