@@ -278,6 +278,22 @@ public class ShopTests : AppTest
 		}
 	}
 
+	[Fact]
+	public void CoversScrolledOutOfViewAndBackShowAgain()
+	{
+		// a tablet on its side: the first row leaves the screen as the list scrolls
+		Environment.SetEnvironmentVariable("APP_SCREEN", "1280x800");
+		BootShop();
+		FromSideMenu(T("Menu/MenuHome"));
+		string cover = "[BOOKCELL ]animals_collection_1/BookCell0/Cover: Image";
+		Shows(cover);
+
+		for (int i = 0; i < 3; i++) Do("drag MainShopScreen/Scroller 540 100 540 700");
+		Player.Wait(2f);
+		for (int i = 0; i < 3; i++) Do("drag MainShopScreen/Scroller 540 700 540 100");
+		Shows(cover);
+	}
+
 	// ---- the rules they rest on ----
 
 	[Fact]
@@ -364,6 +380,26 @@ public class ShopTests : AppTest
 		Assert.False(manager.GetNextPageProductsData(DataQueryType.category, onPage));
 		Assert.Null(pages[2]);
 		Assert.Equal(4, manager.GetSizeOfDataList(DataQueryType.category));
+	}
+
+	[Fact]
+	public void ACoverIsReportedDownloadedOnlyOnceItIsSaved()
+	{
+		BootShop();
+		var answers = new List<string>();
+		Action<DownloadedBookEntity, bool, string, string> done = (book, success, error, name) =>
+			answers.Add(name + " " + success + " " + error + " " + System.IO.File.Exists(com.dradanor.utils.FileUtils.GetFullPathToFile("TempCache", name)));
+
+		// the same cover asked for again while it comes in
+		ImageDownloader.Instance.Download(server + "/images/robot_pancakes_cover.png", "png", "robot_pancakes_cover.png", done);
+		ImageDownloader.Instance.Download(server + "/images/robot_pancakes_cover.png", "png", "robot_pancakes_cover.png", done);
+		// a cover the server does not have
+		ImageDownloader.Instance.Download(server + "/images/no_such_cover.png", "png", "no_such_cover.png", done);
+
+		Until(() => answers.Count == 3, 10f, "three answers");
+		answers.Sort();
+		Assert.Equal(new[] { "no_such_cover.png False 404 Not Found False", "robot_pancakes_cover.png True  True", "robot_pancakes_cover.png True  True" }, answers);
+		Assert.False(ImageCacheManager.Instance.IsImageCached("no_such_cover.png"));
 	}
 
 	[Fact]

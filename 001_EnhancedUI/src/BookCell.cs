@@ -147,6 +147,7 @@ public class BookCell : MonoBehaviour
 
 		if(initialised == true)
 		{
+			if(currentCellState == CellButtonState.Downloading) { BookDownloadManager.Instance.OnBookDownloaded += OnBookDownloaded; }
 			if(ShopController.instance != null) { UpdateState(); }
 			updateCell = true;
 
@@ -992,6 +993,7 @@ public class BookCell : MonoBehaviour
 				needToApplyLoadedImage = true;
 
 				imageLoaded = true;
+				imageLoading = false;
 			}
 		}
 	}
@@ -1064,6 +1066,7 @@ public class BookCell : MonoBehaviour
 			else
 			{
 				if (Debug.isDebugBuild) { Debug.LogError (gameObject.name + " : _LoadThumbnailImageFromPath: STORED IMAGE DOES NOT EXIST: " + fullPathAndFilename); }
+				imageLoading = false;
 			}
 	
 			yield return null;
