@@ -160,8 +160,9 @@ public class ShopTests : AppTest
 	public void HomeBannerBackFromTheStoreGetsItsImagesAndMovesOneSlideAtATime()
 	{
 		// the start could not fetch the banner images, so the banner fetches them itself
-		using (var relay = new BannerImagesFailOnce(server))
+		using (var relay = new SmallPages(server, false))
 		{
+			relay.FailingOnce = "/images/banner_";
 			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
 			BootShop();
 			Command("click HambugerButton");
@@ -475,82 +476,6 @@ public class ShopTests : AppTest
 		return I2.Loc.LocalizationManager.ApplyRTLfix(text);
 	}
 
-	/// <summary>A relay in front of the back end stand-in that answers 503 the first time each banner
-	/// image is asked for, as a back end with a hiccup does.</summary>
-	sealed class BannerImagesFailOnce : IDisposable
-	{
-		readonly HttpListener listener = new HttpListener();
-		readonly HttpClient client = new HttpClient();
-		readonly HashSet<string> asked = new HashSet<string>();
-		readonly string target;
-		public readonly string Url;
-
-		public BannerImagesFailOnce(string target)
-		{
-			this.target = target;
-			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			Url = "http://127.0.0.1:" + port;
-			listener.Prefixes.Add(Url + "/");
-			listener.Start();
-			Task.Run(Serve);
-		}
-
-		async Task Serve()
-		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = await listener.GetContextAsync(); }
-				catch (Exception) { return; }
-				_ = Task.Run(() => Relay(context));
-			}
-		}
-
-		async Task Relay(HttpListenerContext context)
-		{
-			string path = context.Request.Url.AbsolutePath;
-			bool first;
-			lock (asked) first = asked.Add(path);
-			try
-			{
-				if (first && path.StartsWith("/images/banner_"))
-				{
-					context.Response.StatusCode = 503;
-				}
-				else
-				{
-					var request = new HttpRequestMessage(new HttpMethod(context.Request.HttpMethod), target + context.Request.RawUrl);
-					if (context.Request.HasEntityBody)
-					{
-						request.Content = new StreamContent(context.Request.InputStream);
-						request.Content.Headers.TryAddWithoutValidation("Content-Type", context.Request.ContentType);
-					}
-					using (HttpResponseMessage response = await client.SendAsync(request))
-					{
-						byte[] body = await response.Content.ReadAsByteArrayAsync();
-						context.Response.StatusCode = (int)response.StatusCode;
-						context.Response.ContentType = response.Content.Headers.ContentType?.ToString();
-						await context.Response.OutputStream.WriteAsync(body, 0, body.Length);
-					}
-				}
-			}
-			catch (Exception)
-			{
-				context.Response.StatusCode = 502;
-			}
-			context.Response.Close();
-		}
-
-		public void Dispose()
-		{
-			listener.Close();
-			client.Dispose();
-		}
-	}
-
 	/// <summary>A relay in front of the back end stand-in that asks it for pages of two, as a back end
 	/// with a small page size would answer, so the sample catalogue spans several pages.</summary>
 	sealed class SmallPages : IDisposable
@@ -562,10 +487,17 @@ public class ShopTests : AppTest
 		public readonly List<string> Pages = new List<string>();
 		/// <summary>Requests whose path holds it fail.</summary>
 		public volatile string Failing;
+		/// <summary>Requests whose path starts with it fail the first time each, as a back end with a hiccup does.</summary>
+		public volatile string FailingOnce;
+		readonly HashSet<string> asked = new HashSet<string>();
 
-		public SmallPages(string target)
+		readonly bool resize;
+
+		/// <summary>With resize false, the listings keep the app's own page size.</summary>
+		public SmallPages(string target, bool resize = true)
 		{
 			this.target = target;
+			this.resize = resize;
 			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -591,14 +523,16 @@ public class ShopTests : AppTest
 		{
 			string path = context.Request.RawUrl;
 			string listing = context.Request.Url.AbsolutePath;
-			if (listing == "/api/products" || listing == "/api/collections")
+			if (resize && (listing == "/api/products" || listing == "/api/collections"))
 			{
 				string query = Regex.Replace(context.Request.Url.Query.TrimStart('?'), @"(^|&)items=[^&]*", string.Empty).TrimStart('&');
 				path = listing + "?" + (query.Length > 0 ? query + "&" : string.Empty) + "items=2";
 				lock (Pages) Pages.Add(path);
 			}
-			string failing = Failing;
-			if (failing != null && path.Contains(failing))
+			string failing = Failing, failingOnce = FailingOnce;
+			bool first;
+			lock (asked) first = asked.Add(path);
+			if ((failing != null && path.Contains(failing)) || (first && failingOnce != null && path.StartsWith(failingOnce)))
 			{
 				context.Response.StatusCode = 503;
 				context.Response.Close();
