@@ -221,11 +221,7 @@ public class BookTests : AppTest
 	[Fact]
 	public void DownloadQueueTakesOneBookAtATimeAndARequestedBookGoesFirst()
 	{
-		Boot("Main");
-		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "sea_friends"), 30f, "the free books");
-		var finished = new List<string>();
-		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
-		BookShopData Book(string id) => AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == id);
+		List<string> finished = BootWithFreeBooks();
 
 		BookDownloadManager.Instance.DownloadBook(Book("fox_forest"));
 		BookDownloadManager.Instance.DownloadBook(Book("missing_pages"));
@@ -244,11 +240,8 @@ public class BookTests : AppTest
 	[Fact]
 	public void ADownloadWithNoAnswerTimesOutAsFailedAndCanBeAskedAgain()
 	{
-		Boot("Main");
-		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "fox_forest"), 30f, "the free books");
-		var finished = new List<string>();
-		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
-		BookShopData fox = AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == "fox_forest");
+		List<string> finished = BootWithFreeBooks();
+		BookShopData fox = Book("fox_forest");
 
 		// a server that takes the request and never answers; ten times the time makes the 20 s pass in 2
 		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
@@ -277,11 +270,7 @@ public class BookTests : AppTest
 	[Fact]
 	public void JustAfterAResumeAnEmptyAnswerIsTriedAgainAndBooksAskedForComeOneAtATime()
 	{
-		Boot("Main");
-		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "sea_friends"), 30f, "the free books");
-		var finished = new List<string>();
-		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
-		BookShopData Book(string id) => AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == id);
+		List<string> finished = BootWithFreeBooks();
 
 		// asked for while the resume waits and the shop fetches its menu
 		Command("pause");
@@ -309,6 +298,21 @@ public class BookTests : AppTest
 	}
 
 	// ---- helpers ----
+
+	/// <summary>Boots, waits for the free books and records how each download ends, as "status id".</summary>
+	List<string> BootWithFreeBooks()
+	{
+		Boot("Main");
+		Until(() => AmazonRDSManager.Instance.IsInitialised && AmazonRDSManager.Instance.bookDataFreeList.Exists(b => b.appStoreID == "sea_friends"), 30f, "the free books");
+		var finished = new List<string>();
+		BookDownloadManager.Instance.OnBookDownloaded += (status, url) => finished.Add(status + " " + Path.GetFileNameWithoutExtension(url));
+		return finished;
+	}
+
+	static BookShopData Book(string id)
+	{
+		return AmazonRDSManager.Instance.bookDataFreeList.Find(b => b.appStoreID == id);
+	}
 
 	void BootToMyBooks()
 	{
