@@ -128,10 +128,7 @@ public class BookTests : AppTest
 	[Fact]
 	public void FirstStartCopiesTheOldLibraryIntoProductsAndShowsIt()
 	{
-		string books = Path.Combine(AppContext.BaseDirectory, "ServerData", "books");
-		string old = Path.Combine(DataPath, "external", ".SolmeRix");
-		CopyFolder(Path.Combine(books, "lost_kite"), Path.Combine(old, "lost_kite", "content"));
-		CopyFolder(Path.Combine(books, "space_cats_mc"), Path.Combine(old, "comics", "space_cats_mc", "content"));
+		string old = OldLibrary();
 		Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", old);
 		try
 		{
@@ -176,10 +173,7 @@ public class BookTests : AppTest
 	[Fact]
 	public void FirstStartKeepsTheOldLibraryWhenABookFailsToCopy()
 	{
-		string books = Path.Combine(AppContext.BaseDirectory, "ServerData", "books");
-		string old = Path.Combine(DataPath, "external", ".SolmeRix");
-		CopyFolder(Path.Combine(books, "lost_kite"), Path.Combine(old, "lost_kite", "content"));
-		CopyFolder(Path.Combine(books, "space_cats_mc"), Path.Combine(old, "comics", "space_cats_mc", "content"));
+		string old = OldLibrary();
 		// a page that cannot be read
 		File.CreateSymbolicLink(Path.Combine(old, "lost_kite", "content", "page_9.png"), Path.Combine(DataPath, "gone.png"));
 		Environment.SetEnvironmentVariable("APP_INSTALL_FOLDER", old);
@@ -298,6 +292,16 @@ public class BookTests : AppTest
 	}
 
 	// ---- helpers ----
+
+	/// <summary>An old install folder holding a book and a comic; its path.</summary>
+	string OldLibrary()
+	{
+		string books = Path.Combine(AppContext.BaseDirectory, "ServerData", "books");
+		string old = Path.Combine(DataPath, "external", ".SolmeRix");
+		CopyFolder(Path.Combine(books, "lost_kite"), Path.Combine(old, "lost_kite", "content"));
+		CopyFolder(Path.Combine(books, "space_cats_mc"), Path.Combine(old, "comics", "space_cats_mc", "content"));
+		return old;
+	}
 
 	/// <summary>Boots, waits for the free books and records how each download ends, as "status id".</summary>
 	List<string> BootWithFreeBooks()
