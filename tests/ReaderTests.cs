@@ -145,6 +145,8 @@ public class ReaderTests : AppTest
 		Command("rotate");
 		Command("wait 0.5");
 		Assert.Equal("page_1.png | page_2.png", Pages(2));
+		// the neighbours load a moment after the turn of the screen
+		Until(() => ReaderController.Instance.NextPage.GetTexture(1)?.name == "page_4.png", 3f, "the next spread");
 		Drag(1500, 540, 500, 540);
 		Assert.Equal("page_3.png | page_4.png", Pages(2));
 		Drag(1500, 540, 500, 540);
