@@ -226,7 +226,7 @@ public class ProductScreen : AbstractShopScreen
         if (!isDownloaded)
             isDownloading = BookDownloadManager.Instance.IsDownloadingBook(bookToView);
 
-        if (BookDownloadManager.Instance != null && bookToView != null && isDownloading)
+        if (isDownloading)
 		{
             refreshingDownloadProgress = false;
             StartCoroutine("UpdateDownloadProgress");

@@ -272,13 +272,18 @@ public class ShopBanner : MonoBehaviour
             Debug.Log(gameObject.name + ": OnEnable");
         }
 
+        RestartLoading();
+    }
+
+    /// <summary>Starts the image loading again, or Start when it was stopped while it waited for the featured data.</summary>
+    private void RestartLoading()
+    {
         if (initialised)
         {
             StartCoroutine(_LoadFeaturedImages());
         }
         else if (rt != null)
         {
-            // Start was stopped while it waited for the featured data
             StartCoroutine(Start());
         }
     }
@@ -314,14 +319,7 @@ public class ShopBanner : MonoBehaviour
         if (!_isLoaded)
         {
             // Start or the image loading was stopped before the images were in
-            if (initialised)
-            {
-                StartCoroutine(_LoadFeaturedImages());
-            }
-            else if (rt != null)
-            {
-                StartCoroutine(Start());
-            }
+            RestartLoading();
         }
         else if (imgRTList != null && imgRTList.Count > 1)
         {
