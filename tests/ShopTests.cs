@@ -165,8 +165,7 @@ public class ShopTests : AppTest
 			relay.FailingOnce = "/images/banner_";
 			Environment.SetEnvironmentVariable("APP_SERVER", relay.Url);
 			BootShop();
-			Command("click HambugerButton");
-			Command("click DynamicButton(Clone)#1");
+			FromSideMenu(T("Menu/MenuHome"));
 			Until(() => UnityEngine.Object.FindObjectOfType<ShopBanner>()?.slideRT.childCount == 3, 10f, "the banner's slides");
 			BuyFromHomeAndComeBack();
 			Until(() => Regex.Matches(Command("screen"), @"ShopBanner/Slides/BannerImage\(Clone\)#\d: Image").Count == 3, 10f, "three banner images");
@@ -477,7 +476,8 @@ public class ShopTests : AppTest
 	}
 
 	/// <summary>A relay in front of the back end stand-in that asks it for pages of two, as a back end
-	/// with a small page size would answer, so the sample catalogue spans several pages.</summary>
+	/// with a small page size would answer, so the sample catalogue spans several pages; it can also
+	/// fail the requests a test names.</summary>
 	sealed class SmallPages : IDisposable
 	{
 		readonly HttpListener listener = new HttpListener();
@@ -530,9 +530,10 @@ public class ShopTests : AppTest
 				lock (Pages) Pages.Add(path);
 			}
 			string failing = Failing, failingOnce = FailingOnce;
-			bool first;
-			lock (asked) first = asked.Add(path);
-			if ((failing != null && path.Contains(failing)) || (first && failingOnce != null && path.StartsWith(failingOnce)))
+			bool failOnce = false;
+			if (failingOnce != null && path.StartsWith(failingOnce))
+				lock (asked) failOnce = asked.Add(path);
+			if ((failing != null && path.Contains(failing)) || failOnce)
 			{
 				context.Response.StatusCode = 503;
 				context.Response.Close();
