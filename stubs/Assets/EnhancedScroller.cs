@@ -1,7 +1,7 @@
 // Stand-in for EnhancedScroller (EnhancedUI's recycling list on a Unity ScrollRect), vertical only:
 // asks its delegate for the number of cells and their sizes, asks for views only for the cells that
 // are in view, recycles the views that scroll out, and jumps to a data index.
-// The delegate interface and the delegates are in the first commit (001_EnhancedUI/src/EnhancedUI/).
+// The delegate interface and the delegates are in the first commit (src/EnhancedUI/).
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,9 +1,9 @@
 // Stand-in for I2 Localization (Inter Illusion's localisation asset): the terms source, the current
 // language with its change event, term look-up, and the right-to-left fix for display.
-// The terms are read from Resources/I2Languages.tsv next to the app (shipped from
-// 001_EnhancedUI/Resources/): a header line "Term<TAB>English [en]<TAB>Arabic [ar]", then one term a line;
+// The terms are read from Resources/I2Languages.tsv next to the app (copied there
+// from the project's Resources/): a header line "Term<TAB>English [en]<TAB>Arabic [ar]", then one term a line;
 // "\n" in a text stands for a new line. The I2 fragments of the first commit (enums, interfaces) are in
-// 001_EnhancedUI/src/I2/Loc/.
+// src/I2/Loc/.
 using System;
 using System.Collections.Generic;
 using System.IO;
