@@ -60,11 +60,7 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 				Debug.Log("NativeMediaPlayer: IsPlayAudio()");
 
-			bool retVal = false;
-
-			retVal = AndroidNativeAudioPlayer_IsPlayingAudio();
-
-			return retVal;		
+			return AndroidNativeAudioPlayer_IsPlayingAudio();
 		}
 		public static void PlayAudio(string audioPathAndFilename)
 		{
@@ -85,11 +81,7 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 				Debug.Log("NativeMediaPlayer: IsRecordingAudio()");
 
-			bool retVal = false;
-
-			retVal = AndroidNativeAudioRecorder_IsRecording();
-
-			return retVal;		
+			return AndroidNativeAudioRecorder_IsRecording();
 		}
 		public static void StartRecordingAudio(string audioPathAndFilename)
 		{

@@ -59,11 +59,7 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 				Debug.Log("NativePermissions: HasMicrophonePermission()");
 
-			bool retVal = false;
-
-			retVal = AndroidNativeMedia_HasMicrophonePermission();
-
-			return retVal;		
+			return AndroidNativeMedia_HasMicrophonePermission();
 		}
 
 		public static string GetCountryCode()
@@ -71,9 +67,7 @@ namespace com.dradanor.nativeMedia
 			if (Debug.isDebugBuild && debugEnable == true)
 					Debug.Log("NativePermissions: GetCountryCode()");
 
-			string retVal = string.Empty;
-
-			retVal = AndroidNativeMedia_GetCountryCode();
+			string retVal = AndroidNativeMedia_GetCountryCode();
 
 			if (Debug.isDebugBuild && debugEnable == true)
 					Debug.Log("NativePermissions: GetCountryCode() countryCode: " + retVal );
