@@ -90,7 +90,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : OnInputSelected: ");
+			Debug.Log(gameObject.name + " : OnInputSelected: ");
 		}
 	}
 
@@ -98,7 +98,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : OnInputChanged: " + textInput);
+			Debug.Log(gameObject.name + " : OnInputChanged: " + textInput);
 		}
 		enableCaretDisplay = true;
 		ValidateTextInput(textInput, out validatedInput, out isRTL);
@@ -109,7 +109,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : OnInputEndEdit: " + textInput);
+			Debug.Log(gameObject.name + " : OnInputEndEdit: " + textInput);
 		}
 		inputField.onValueChanged.RemoveAllListeners();
 		enableCaretDisplay = false;
@@ -124,7 +124,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": ButtonSearch: ");
+			Debug.Log(gameObject.name + ": ButtonSearch: ");
 		}
 	}
 
@@ -132,7 +132,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: () userText: " + userText);
+			Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: () userText: " + userText);
 		}
 		bool flag = false;
 		if (!string.IsNullOrEmpty(userText))
@@ -161,14 +161,14 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			rtlCorrected = lastSearchWord.RemoveEndCarriageReturn();
 			if (Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: lastSearchWord: " + lastSearchWord);
+				Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: lastSearchWord: " + lastSearchWord);
 			}
 			if (isRTL)
 			{
 				rtlCorrected = rtlCorrected.Reverse();
 				if (Debug.isDebugBuild)
 				{
-					Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: rtlCorrected: " + rtlCorrected);
+					Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: rtlCorrected: " + rtlCorrected);
 				}
 			}
 			StartCoroutine(PollLoadData());
@@ -197,18 +197,18 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleEvent_RetrievedCollectionList: ");
+			Debug.Log(gameObject.name + " : HandleEvent_RetrievedCollectionList: ");
 		}
 		if (productsPageData != null)
 		{
 			if (debugEnable && Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + " : HandleEvent_RetrievedCollectionList: productsPageData: " + productsPageData);
+				Debug.Log(gameObject.name + " : HandleEvent_RetrievedCollectionList: productsPageData: " + productsPageData);
 			}
 		}
 		else if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleEvent_RetrievedCollectionList: NULL");
+			Debug.Log(gameObject.name + " : HandleEvent_RetrievedCollectionList: NULL");
 		}
 		AmazonRDSManager.Instance.GetProductsDataBySearch(rtlCorrected, 1, HandleEvent_RetrievedProductList, HandleEvent_RetrievedProductListError);
 	}
@@ -217,7 +217,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.LogWarning(base.gameObject.name + " : HandleEvent_RetrievedCollectionListError: ");
+			Debug.LogWarning(gameObject.name + " : HandleEvent_RetrievedCollectionListError: ");
 		}
 		AmazonRDSManager.Instance.GetProductsDataBySearch(rtlCorrected, 1, HandleEvent_RetrievedProductList, HandleEvent_RetrievedProductListError);
 	}
@@ -226,11 +226,11 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : RetrievedProductsData: ");
+			Debug.Log(gameObject.name + " : RetrievedProductsData: ");
 		}
 		if (productsPageData != null && debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : RetrievedProductsData: productsPageData: " + productsPageData);
+			Debug.Log(gameObject.name + " : RetrievedProductsData: productsPageData: " + productsPageData);
 		}
 		PopulateWithBookData();
 		int count = _data.Count;
@@ -257,7 +257,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.LogWarning(base.gameObject.name + " : HandleEvent_RetrievedProductListError: ");
+			Debug.LogWarning(gameObject.name + " : HandleEvent_RetrievedProductListError: ");
 		}
 		PopulateWithBookData();
 		InitialiseScroller();
@@ -270,7 +270,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": CallbackFromCancelledUserSearchInput: ");
+			Debug.Log(gameObject.name + ": CallbackFromCancelledUserSearchInput: ");
 		}
 		if (!string.IsNullOrEmpty(lastSearchWord))
 		{
@@ -323,7 +323,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": LoadData: ");
+			Debug.Log(gameObject.name + ": LoadData: ");
 		}
 		screenReadyCallback = completeCallback;
 		if (searchResultTitle != null)
@@ -350,13 +350,13 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleDeviceResolutionChange: " + newResolution);
+			Debug.Log(gameObject.name + " : HandleDeviceResolutionChange: " + newResolution);
 		}
 		if (timeBeforeNextRefresh < Time.time)
 		{
 			if (debugEnable && Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + " : OnRectTransformDimensionsChange: ");
+				Debug.Log(gameObject.name + " : OnRectTransformDimensionsChange: ");
 			}
 			forceRefresh = true;
 		}
@@ -366,13 +366,13 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleDeviceOrientationChange: " + newOrientation);
+			Debug.Log(gameObject.name + " : HandleDeviceOrientationChange: " + newOrientation);
 		}
 		if (timeBeforeNextRefresh < Time.time)
 		{
 			if (debugEnable && Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + " : OnRectTransformDimensionsChange: ");
+				Debug.Log(gameObject.name + " : OnRectTransformDimensionsChange: ");
 			}
 			forceRefresh = true;
 		}
@@ -606,12 +606,12 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			}
 			else
 			{
-				Debug.LogWarning(base.gameObject.name + " : OnProductTap: bookData NULL !!! ");
+				Debug.LogWarning(gameObject.name + " : OnProductTap: bookData NULL !!! ");
 			}
 		}
 		else
 		{
-			Debug.LogWarning(base.gameObject.name + " : OnProductTap: appStoreID NULL !!! ");
+			Debug.LogWarning(gameObject.name + " : OnProductTap: appStoreID NULL !!! ");
 		}
 	}
 
@@ -637,7 +637,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : GetNextPageOfData: " + dataQueryType);
+			Debug.Log(gameObject.name + " : GetNextPageOfData: " + dataQueryType);
 		}
 		if (!nextPageProcessing)
 		{
@@ -669,7 +669,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + " : NextProductsPageLoaded: _data.Count: " + _data.Count);
+			Debug.Log(gameObject.name + " : NextProductsPageLoaded: _data.Count: " + _data.Count);
 		}
 		int count = _data.Count;
 		int num = 0;
