@@ -134,12 +134,12 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 		{
 			Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: () userText: " + userText);
 		}
-		bool flag = false;
+		bool searchWordChanged = false;
 		if (!string.IsNullOrEmpty(userText))
 		{
 			if (!userText.Equals(lastSearchWord))
 			{
-				flag = true;
+				searchWordChanged = true;
 			}
 			textSearchWord.text = (lastSearchWord = userText);
 		}
@@ -147,7 +147,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 		{
 			textSearchWord.text = (inputField.text = (lastSearchWord = string.Empty));
 		}
-		if (flag)
+		if (searchWordChanged)
 		{
 			_data = new List<BookShopData>();
 			_collectionsData = new List<BookShopData>();
@@ -156,7 +156,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			AmazonRDSManager.Instance.ClearBookDataList(DataQueryType.searchWord);
 			InitialiseScroller();
 			nextPageProcessing = false;
-			flag = false;
+			searchWordChanged = false;
 			ShopController.instance.ShowBusyIndicator(true);
 			rtlCorrected = lastSearchWord.RemoveEndCarriageReturn();
 			if (Debug.isDebugBuild)
@@ -234,10 +234,9 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 		}
 		PopulateWithBookData();
 		int count = _data.Count;
-		string text = string.Empty;
 		if (searchResultTitle != null)
 		{
-			searchResultTitle.text = text;
+			searchResultTitle.text = string.Empty;
 		}
 		InitialiseScroller();
 		ShopController.instance.ShowBusyIndicator(false);
@@ -429,8 +428,8 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			initialising = true;
 			rt = GetComponent<RectTransform>();
 			rectWidth = rt.rect.width;
-			float value = rectWidth / cellWidth;
-			columnCount = Mathf.FloorToInt(value);
+			float numberAcross = rectWidth / cellWidth;
+			columnCount = Mathf.FloorToInt(numberAcross);
 			myScroller.ClearAll();
 			myScroller.ReloadData();
 			frameCountDelay = 0;
@@ -531,16 +530,16 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 
 	private void UpdateCaret(bool caretOn)
 	{
-		string text = ((!caretOn) ? " " : "|");
+		string caret = caretOn ? "|" : " ";
 		if (isRTL)
 		{
 			textSearchWord.alignment = TextAnchor.MiddleRight;
-			textSearchWord.text = text + validatedInput;
+			textSearchWord.text = caret + validatedInput;
 		}
 		else
 		{
 			textSearchWord.alignment = TextAnchor.MiddleLeft;
-			textSearchWord.text = validatedInput + text;
+			textSearchWord.text = validatedInput + caret;
 		}
 		SetFontSize(isRTL);
 	}
@@ -583,15 +582,15 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 
 	private bool ValidateTextInput(string textInput, out string validatedInput, out bool isRTL)
 	{
-		bool flag = false;
+		bool hasInput = false;
 		isRTL = LocalizationManager.IsRight2Left;
 		validatedInput = string.Empty;
 		if (!string.IsNullOrEmpty(textInput))
 		{
 			validatedInput = textInput.GetRTL(out isRTL, false);
-			flag = true;
+			hasInput = true;
 		}
-		return flag;
+		return hasInput;
 	}
 
 	private void OnProductTap(string appStoreID)
@@ -672,9 +671,8 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			Debug.Log(gameObject.name + " : NextProductsPageLoaded: _data.Count: " + _data.Count);
 		}
 		int count = _data.Count;
-		int num = 0;
-		num = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);
-		if (num > count)
+		int dataSizeCount = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);
+		if (dataSizeCount > count)
 		{
 			PopulateWithBookData();
 			if (_data.Count > 0)
