@@ -118,7 +118,7 @@ public class ProductSlideShow : MonoBehaviour
         }
         for (int index = 0; index < slideImageList.Count; index++)
         {
-            ProductSlide slide = slideImageList[index] as ProductSlide;
+            ProductSlide slide = slideImageList[index];
             if (slide != null)
             {
                 slide.CleanUp();
@@ -261,15 +261,15 @@ public class ProductSlideShow : MonoBehaviour
         
         if (layoutElement == null)
         {
-            layoutElement = GetComponent<LayoutElement>() as LayoutElement;
+            layoutElement = GetComponent<LayoutElement>();
         }
         if (rt == null)
         {
-            rt = GetComponent<RectTransform>() as RectTransform;
+            rt = GetComponent<RectTransform>();
         }
         if (imageBackground == null)
         {
-            imageBackground = GetComponent<Image>() as Image;
+            imageBackground = GetComponent<Image>();
         }
         if (imageBackground != null)
         {
@@ -300,7 +300,7 @@ public class ProductSlideShow : MonoBehaviour
             }
             else
             {
-                GameObject slideImgInstance = Instantiate(slidePrefab) as GameObject;
+                GameObject slideImgInstance = Instantiate(slidePrefab);
                 proSlide = slideImgInstance.GetComponent<ProductSlide>();
                 slideImageList.Add(proSlide);
             }
