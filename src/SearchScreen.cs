@@ -90,7 +90,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : OnInputSelected: ");
+			Debug.Log(gameObject.name + " : OnInputSelected: ");
 		}
 	}
 
@@ -98,7 +98,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : OnInputChanged: " + textInput);
+			Debug.Log(gameObject.name + " : OnInputChanged: " + textInput);
 		}
 		enableCaretDisplay = true;
 		ValidateTextInput(textInput, out validatedInput, out isRTL);
@@ -109,7 +109,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : OnInputEndEdit: " + textInput);
+			Debug.Log(gameObject.name + " : OnInputEndEdit: " + textInput);
 		}
 		inputField.onValueChanged.RemoveAllListeners();
 		enableCaretDisplay = false;
@@ -124,7 +124,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": ButtonSearch: ");
+			Debug.Log(gameObject.name + ": ButtonSearch: ");
 		}
 	}
 
@@ -132,14 +132,14 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: () userText: " + userText);
+			Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: () userText: " + userText);
 		}
-		bool flag = false;
+		bool searchWordChanged = false;
 		if (!string.IsNullOrEmpty(userText))
 		{
 			if (!userText.Equals(lastSearchWord))
 			{
-				flag = true;
+				searchWordChanged = true;
 			}
 			textSearchWord.text = (lastSearchWord = userText);
 		}
@@ -147,7 +147,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 		{
 			textSearchWord.text = (inputField.text = (lastSearchWord = string.Empty));
 		}
-		if (flag)
+		if (searchWordChanged)
 		{
 			_data = new List<BookShopData>();
 			_collectionsData = new List<BookShopData>();
@@ -156,19 +156,19 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			AmazonRDSManager.Instance.ClearBookDataList(DataQueryType.searchWord);
 			InitialiseScroller();
 			nextPageProcessing = false;
-			flag = false;
+			searchWordChanged = false;
 			ShopController.instance.ShowBusyIndicator(true);
 			rtlCorrected = lastSearchWord.RemoveEndCarriageReturn();
 			if (Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: lastSearchWord: " + lastSearchWord);
+				Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: lastSearchWord: " + lastSearchWord);
 			}
 			if (isRTL)
 			{
 				rtlCorrected = rtlCorrected.Reverse();
 				if (Debug.isDebugBuild)
 				{
-					Debug.Log(base.gameObject.name + ": CallbackFromUserSearchInput: rtlCorrected: " + rtlCorrected);
+					Debug.Log(gameObject.name + ": CallbackFromUserSearchInput: rtlCorrected: " + rtlCorrected);
 				}
 			}
 			StartCoroutine(PollLoadData());
@@ -197,18 +197,18 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleEvent_RetrievedCollectionList: ");
+			Debug.Log(gameObject.name + " : HandleEvent_RetrievedCollectionList: ");
 		}
 		if (productsPageData != null)
 		{
 			if (debugEnable && Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + " : HandleEvent_RetrievedCollectionList: productsPageData: " + productsPageData);
+				Debug.Log(gameObject.name + " : HandleEvent_RetrievedCollectionList: productsPageData: " + productsPageData);
 			}
 		}
 		else if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleEvent_RetrievedCollectionList: NULL");
+			Debug.Log(gameObject.name + " : HandleEvent_RetrievedCollectionList: NULL");
 		}
 		AmazonRDSManager.Instance.GetProductsDataBySearch(rtlCorrected, 1, HandleEvent_RetrievedProductList, HandleEvent_RetrievedProductListError);
 	}
@@ -217,7 +217,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.LogWarning(base.gameObject.name + " : HandleEvent_RetrievedCollectionListError: ");
+			Debug.LogWarning(gameObject.name + " : HandleEvent_RetrievedCollectionListError: ");
 		}
 		AmazonRDSManager.Instance.GetProductsDataBySearch(rtlCorrected, 1, HandleEvent_RetrievedProductList, HandleEvent_RetrievedProductListError);
 	}
@@ -226,18 +226,17 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : RetrievedProductsData: ");
+			Debug.Log(gameObject.name + " : RetrievedProductsData: ");
 		}
 		if (productsPageData != null && debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : RetrievedProductsData: productsPageData: " + productsPageData);
+			Debug.Log(gameObject.name + " : RetrievedProductsData: productsPageData: " + productsPageData);
 		}
 		PopulateWithBookData();
 		int count = _data.Count;
-		string text = string.Empty;
 		if (searchResultTitle != null)
 		{
-			searchResultTitle.text = text;
+			searchResultTitle.text = string.Empty;
 		}
 		InitialiseScroller();
 		ShopController.instance.ShowBusyIndicator(false);
@@ -257,7 +256,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.LogWarning(base.gameObject.name + " : HandleEvent_RetrievedProductListError: ");
+			Debug.LogWarning(gameObject.name + " : HandleEvent_RetrievedProductListError: ");
 		}
 		PopulateWithBookData();
 		InitialiseScroller();
@@ -270,7 +269,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": CallbackFromCancelledUserSearchInput: ");
+			Debug.Log(gameObject.name + ": CallbackFromCancelledUserSearchInput: ");
 		}
 		if (!string.IsNullOrEmpty(lastSearchWord))
 		{
@@ -323,7 +322,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": LoadData: ");
+			Debug.Log(gameObject.name + ": LoadData: ");
 		}
 		screenReadyCallback = completeCallback;
 		if (searchResultTitle != null)
@@ -350,13 +349,13 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleDeviceResolutionChange: " + newResolution);
+			Debug.Log(gameObject.name + " : HandleDeviceResolutionChange: " + newResolution);
 		}
 		if (timeBeforeNextRefresh < Time.time)
 		{
 			if (debugEnable && Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + " : OnRectTransformDimensionsChange: ");
+				Debug.Log(gameObject.name + " : OnRectTransformDimensionsChange: ");
 			}
 			forceRefresh = true;
 		}
@@ -366,13 +365,13 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : HandleDeviceOrientationChange: " + newOrientation);
+			Debug.Log(gameObject.name + " : HandleDeviceOrientationChange: " + newOrientation);
 		}
 		if (timeBeforeNextRefresh < Time.time)
 		{
 			if (debugEnable && Debug.isDebugBuild)
 			{
-				Debug.Log(base.gameObject.name + " : OnRectTransformDimensionsChange: ");
+				Debug.Log(gameObject.name + " : OnRectTransformDimensionsChange: ");
 			}
 			forceRefresh = true;
 		}
@@ -429,8 +428,8 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			initialising = true;
 			rt = GetComponent<RectTransform>();
 			rectWidth = rt.rect.width;
-			float value = rectWidth / cellWidth;
-			columnCount = Mathf.FloorToInt(value);
+			float numberAcross = rectWidth / cellWidth;
+			columnCount = Mathf.FloorToInt(numberAcross);
 			myScroller.ClearAll();
 			myScroller.ReloadData();
 			frameCountDelay = 0;
@@ -531,16 +530,16 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 
 	private void UpdateCaret(bool caretOn)
 	{
-		string text = ((!caretOn) ? " " : "|");
+		string caret = caretOn ? "|" : " ";
 		if (isRTL)
 		{
 			textSearchWord.alignment = TextAnchor.MiddleRight;
-			textSearchWord.text = text + validatedInput;
+			textSearchWord.text = caret + validatedInput;
 		}
 		else
 		{
 			textSearchWord.alignment = TextAnchor.MiddleLeft;
-			textSearchWord.text = validatedInput + text;
+			textSearchWord.text = validatedInput + caret;
 		}
 		SetFontSize(isRTL);
 	}
@@ -583,15 +582,15 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 
 	private bool ValidateTextInput(string textInput, out string validatedInput, out bool isRTL)
 	{
-		bool flag = false;
+		bool hasInput = false;
 		isRTL = LocalizationManager.IsRight2Left;
 		validatedInput = string.Empty;
 		if (!string.IsNullOrEmpty(textInput))
 		{
 			validatedInput = textInput.GetRTL(out isRTL, false);
-			flag = true;
+			hasInput = true;
 		}
-		return flag;
+		return hasInput;
 	}
 
 	private void OnProductTap(string appStoreID)
@@ -606,12 +605,12 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 			}
 			else
 			{
-				Debug.LogWarning(base.gameObject.name + " : OnProductTap: bookData NULL !!! ");
+				Debug.LogWarning(gameObject.name + " : OnProductTap: bookData NULL !!! ");
 			}
 		}
 		else
 		{
-			Debug.LogWarning(base.gameObject.name + " : OnProductTap: appStoreID NULL !!! ");
+			Debug.LogWarning(gameObject.name + " : OnProductTap: appStoreID NULL !!! ");
 		}
 	}
 
@@ -637,7 +636,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable && Debug.isDebugBuild)
 		{
-			Debug.Log(base.gameObject.name + " : GetNextPageOfData: " + dataQueryType);
+			Debug.Log(gameObject.name + " : GetNextPageOfData: " + dataQueryType);
 		}
 		if (!nextPageProcessing)
 		{
@@ -669,12 +668,11 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	{
 		if (debugEnable)
 		{
-			Debug.Log(base.gameObject.name + " : NextProductsPageLoaded: _data.Count: " + _data.Count);
+			Debug.Log(gameObject.name + " : NextProductsPageLoaded: _data.Count: " + _data.Count);
 		}
 		int count = _data.Count;
-		int num = 0;
-		num = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);
-		if (num > count)
+		int dataSizeCount = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);
+		if (dataSizeCount > count)
 		{
 			PopulateWithBookData();
 			if (_data.Count > 0)
