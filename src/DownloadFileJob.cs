@@ -104,16 +104,16 @@ public class DownloadFileJob : ThreadedJob
 
         string issuer = x509Certificate.Issuer;
         string subject = x509Certificate.Subject;
-        bool r = false;
+        bool isTrusted = false;
 
         if (issuer.Contains("Amazon") && subject.Contains("*.bookstore.example"))
         {
-            r = true;
+            isTrusted = true;
             if (sslPolicyErrors != System.Net.Security.SslPolicyErrors.None)
             {
-                for (int i1 = 0; i1 < x509Chain.ChainStatus.Length; i1++)
+                for (int i = 0; i < x509Chain.ChainStatus.Length; i++)
                 {
-                    if (x509Chain.ChainStatus[i1].Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.RevocationStatusUnknown)
+                    if (x509Chain.ChainStatus[i].Status != System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.RevocationStatusUnknown)
                     {
                         x509Chain.ChainPolicy.RevocationFlag = System.Security.Cryptography.X509Certificates.X509RevocationFlag.EntireChain;
                         x509Chain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.Online;
@@ -124,12 +124,12 @@ public class DownloadFileJob : ThreadedJob
                         bool chainIsValid = x509Chain.Build((System.Security.Cryptography.X509Certificates.X509Certificate2)x509Certificate);
                         if (!chainIsValid)
                         {
-                            r = false;
+                            isTrusted = false;
                         }
                     }
                 }
             }
         }
-        return r;
+        return isTrusted;
     }
 }
