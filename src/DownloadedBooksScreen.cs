@@ -27,7 +27,7 @@ public class DownloadedBooksScreen : AbstractShopScreen, EnhancedUI.EnhancedScro
 	
 	private Dictionary<int, SingleRowCellsView> refCellDataIndexToCellsViewRow;	
 
-	private float cellWidth = 400;
+	private float cellWidth = CELL_VIEW_WIDTH;
 
 	[SerializeField] private bool initialising = false;
 	[SerializeField] private bool initialisedOnFirstFrame = false;
@@ -375,7 +375,7 @@ public class DownloadedBooksScreen : AbstractShopScreen, EnhancedUI.EnhancedScro
 
 				float numOfColumnsAsFloat = rectWidth / cellWidth;
 
-				columnCount = (int)Mathf.FloorToInt(numOfColumnsAsFloat);
+				columnCount = Mathf.FloorToInt(numOfColumnsAsFloat);
 
 				if(resetToStartPosition == false)
 				{
