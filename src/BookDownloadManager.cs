@@ -1681,8 +1681,7 @@ public class BookDownloadManager : MonoBehaviour
         else
         {
             // Image exists in either a cache, move from temp to perm cache
-            bool isFileDone = false;
-            isFileDone = ImageCacheManager.Instance.MoveImageFromTempToPermanentCache(imageFilename, imageFilename);
+            bool isFileDone = ImageCacheManager.Instance.MoveImageFromTempToPermanentCache(imageFilename, imageFilename);
             // update cached path in BookDetails cached list
             if (downloadedBookEntity != null && isFileDone)
             {
