@@ -195,12 +195,12 @@ public class SoundHotspot : MonoBehaviour
 		hotspotData.PointList.Add (point);
 	}
 
-	public void AddPoint(Vector2 point, PageSide pageAType) {
+	public void AddPoint(Vector2 point, PageSide side) {
 		if (!_isDrawing) return;
 		hotspotData.PointList.Add (point);
 
 		// Add to drawingPoint List
-		Vector2 convertedPoint = transform.InverseTransformPoint (ReaderController.Instance.ConvertHotspotPoint (point, pageAType));
+		Vector2 convertedPoint = transform.InverseTransformPoint (ReaderController.Instance.ConvertHotspotPoint (point, side));
 		drawingPointsList.Add(convertedPoint);
 
 		Vector2[] convertedPoints = drawingPointsList.ToArray();
@@ -279,8 +279,7 @@ public class SoundHotspot : MonoBehaviour
 	#region Internals
 	private int PopulateMeshFromCollider()
 	{
-		int pointCount = 0;
-		pointCount = polyColl2D.GetTotalPointCount ();
+		int pointCount = polyColl2D.GetTotalPointCount ();
 
 		if (mesh == null) {
 			mesh = new Mesh();
@@ -327,8 +326,7 @@ public class SoundHotspot : MonoBehaviour
 		foreach (TriangleNet.Data.Vertex vertex in triangleNetMesh.Vertices) {
 			vertices [index] = new Vector3 ((float)vertex.X, (float)vertex.Y, 0);
 			normals [index] = new Vector3 (0, 0, -1);
-			Vector2 v2 = Vector2.one;
-			uv[index] = v2;
+			uv[index] = Vector2.one;
 			index++;
 		}
 		int[] triangles = new int[triangleNetMesh.Triangles.Count * 3];
