@@ -351,8 +351,7 @@ public class SoundManager : MonoBehaviour
 
 	private string FullSoundPath(string path)
 	{		
-		string x =  AppManager.instance.BooksDirectory + "/" + DataManager.Instance.GetBookData().BookFolder + "/content/" + path;
-		 return x;
+		return AppManager.instance.BooksDirectory + "/" + DataManager.Instance.GetBookData().BookFolder + "/content/" + path;
 	}
 
 	#endregion
