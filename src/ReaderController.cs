@@ -398,10 +398,7 @@ public class ReaderController : MonoBehaviour
 		RectTransformUtility.ScreenPointToLocalPointInRectangle(cRT, screenPos, myCanvas.worldCamera, out pos);
 		Vector2 bottomLeftAnchor = pos + new Vector2(cRT.rect.width * 0.5f, cRT.rect.height * 0.5f);
 
-		KeyValuePair<int, int> pageAndPanel = new KeyValuePair<int, int>(-1, -1);
-		pageAndPanel = CurrentPage.GetPanelIndexForPosition(bottomLeftAnchor, myCanvas);
-
-		return pageAndPanel;
+		return CurrentPage.GetPanelIndexForPosition(bottomLeftAnchor, myCanvas);
 	}
 
 	bool _updateRectTransformLater = false;
@@ -1012,8 +1009,7 @@ timeDelay = 3.0f;
 
 	void UpdatePageText()
 	{
-		string s = string.Empty;
-		pageText.text = s;
+		pageText.text = string.Empty;
 	}
 
 	string CalculatePageNumber(int pageNum)
@@ -1213,11 +1209,11 @@ timeDelay = 3.0f;
 
 	#region book properties
 
-	public int ClampPage(int num)
+	public int ClampPage(int pageIndex)
 	{
-		if (num > NumPages) { return num - NumPages - 1; }
-		if (num < 0) { return NumPages + num + 1; }
-		return num;
+		if (pageIndex > NumPages) { return pageIndex - NumPages - 1; }
+		if (pageIndex < 0) { return NumPages + pageIndex + 1; }
+		return pageIndex;
 	}
 
 	public int NumPages
