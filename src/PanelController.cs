@@ -312,7 +312,7 @@ public class PanelController : MonoBehaviour {
 				{
 					//Else if we are not landscape and it is a comic
 					
-					textureRatio = (float)(pageTex[ 0 ].width*0.5f)/(float)pageTex[ 0 ].height;
+					textureRatio = (pageTex[ 0 ].width*0.5f)/pageTex[ 0 ].height;
 				}else{
 
 					textureRatio = (float)pageTex[ 0 ].width/(float)pageTex[ 0 ].height;
@@ -493,7 +493,7 @@ public class PanelController : MonoBehaviour {
 				y = r.y + r.height*0.5f;
 				if( side == PageSide.Right )
 				{
-					x = r.x + (float)pageWidth*0.5f + pageMargin + r.width*0.5f;
+					x = r.x + pageWidth*0.5f + pageMargin + r.width*0.5f;
 				}else{
 					x = r.x + pageMargin + r.width*0.5f;
 				}
@@ -506,14 +506,14 @@ public class PanelController : MonoBehaviour {
 				x = r.x*2 + r.width + pageMargin;
 				if( pageData[0].side == PageSide.Right )
 				{
-					x -= (float)pageWidth;
+					x -= pageWidth;
 				}
 			}else{
 				y = r.y + pageMargin + r.height*0.5f;
 				x = r.x*2 + r.width;
 				if( pageData[0].side == PageSide.Right )
 				{
-					x -= (float)pageWidth;
+					x -= pageWidth;
 				}
 			}
 
@@ -1226,9 +1226,7 @@ public class PanelController : MonoBehaviour {
 		float dx = pageWidth*(r.x - x);
 		float dy = pageHeight*(1 - (r.y+ r.height));
 		
-		Rect newR = new Rect( dx, dy, width, height );
-
-		return newR;
+		return new Rect( dx, dy, width, height );
 	}
 
 	Sprite GetComicPanelSprite( int panelNum, PageSide side = PageSide.Left )
