@@ -198,8 +198,7 @@ namespace com.dradanor.utils
 
 		public static string GetCustomDeviceUUID()
 		{
-			string uuid = string.Empty;
-			uuid = SystemInfo.deviceUniqueIdentifier;
+			string uuid = SystemInfo.deviceUniqueIdentifier;
 
 			if (debugEnable)
 				Debug.Log("DeviceUtils: GetCustomDeviceUUID: " + uuid);
