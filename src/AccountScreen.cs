@@ -1360,8 +1360,8 @@ public class AccountScreen : AbstractShopScreen
                             }
 
                             // retrieve error message from standard list
-                            JSONArray emailArray = generalNode.AsArray;
-                            if (AmazonRDSManager.Instance.ParseErrorResponseJSON("general", emailArray))
+                            JSONArray generalArray = generalNode.AsArray;
+                            if (AmazonRDSManager.Instance.ParseErrorResponseJSON("general", generalArray))
                             {
                                 errorMessage = AmazonRDSManager.Instance.GetLastLocalisedGeneralErrorMsg();
                             }
