@@ -908,7 +908,7 @@ public class AccountScreen : AbstractShopScreen
             {
                 string requestedDataLowerCase = requestedData.ToLower();
                 if (requestedDataLowerCase.Contains("error") && requestedDataLowerCase.ToLower().Contains("code") &&
-                    requestedDataLowerCase.ToLower().Contains("103"))
+                    requestedDataLowerCase.ToLower().Contains(OnlineServiceAPI.strErrorCode_EmailAlreadyTaken))
                 {
                     registeredEmailAlreadyUsed = true;
                 }
@@ -1078,7 +1078,7 @@ public class AccountScreen : AbstractShopScreen
                             {
                                 Debug.Log(gameObject.name + ": PollPostLoginAccount: deviceNode: " + deviceNode.ToString());
                             }
-                            if (deviceNode.ToString().ToLower().Contains("108"))
+                            if (deviceNode.ToString().ToLower().Contains(OnlineServiceAPI.strErrorCode_MaxDevicesReached))
                             {
                                 lastButtonPressed = ButtonType.register;
                                 NativeDialogs.ShowDialogMessage(TranslationManager.GetTranslation("Text/TitleAccountError"),
@@ -1234,7 +1234,7 @@ public class AccountScreen : AbstractShopScreen
             {
                 string requestedDataLowerCase = requestedData.ToLower();
                 if (requestedDataLowerCase.Contains("error") && requestedDataLowerCase.ToLower().Contains("code") &&
-                    requestedDataLowerCase.ToLower().Contains("103"))
+                    requestedDataLowerCase.ToLower().Contains(OnlineServiceAPI.strErrorCode_EmailAlreadyTaken))
                 {
                     registeredEmailAlreadyUsed = true;
                 }
@@ -1386,7 +1386,7 @@ public class AccountScreen : AbstractShopScreen
                             {
                                 NativeDialogs.ShowMessage(TranslationManager.GetTranslation("Text/MsgEmailAddressTaken"));
                             }
-                            else if (returnedStatus.email.Contains("code") && returnedStatus.email.Contains("107"))
+                            else if (returnedStatus.email.Contains("code") && returnedStatus.email.Contains(OnlineServiceAPI.strErrorCode_NeedToResetPassword))
                             {
                                 // invite to reset account as password was probably changed via Rails website
                                 newPasswordRequired = true;
@@ -1407,7 +1407,7 @@ public class AccountScreen : AbstractShopScreen
                             {
                                 Debug.Log(gameObject.name + ": PollPostLoginAccount: deviceNode: " + deviceNode.ToString());
                             }
-                            if (deviceNode.ToString().ToLower().Contains("108"))
+                            if (deviceNode.ToString().ToLower().Contains(OnlineServiceAPI.strErrorCode_MaxDevicesReached))
                             {
                                 lastButtonPressed = ButtonType.login;
                                 NativeDialogs.ShowDialogMessage(TranslationManager.GetTranslation("Text/TitleAccountError"),
