@@ -434,7 +434,7 @@ public class CreateAccountScreen : MonoBehaviour
 			string obsfucatedPassword = string.Empty;
 			ValidateTextInput(userText, out obsfucatedPassword, out validInput);
 
-			if (userText.Length >= 3)
+			if (userText.Length >= OnlineServiceAPI.MIN_PASSWORD_LENGTH)
 			{
 				UserEntityManager.Instance.Password = userText;
 

@@ -430,7 +430,7 @@ public class LoginScreen : MonoBehaviour
             string validatedText = string.Empty;
             ValidateTextInput(userText, out validatedText, out isTextRTL);
 
-            if (userText.Length >= 3)
+            if (userText.Length >= OnlineServiceAPI.MIN_PASSWORD_LENGTH)
             {
                 UserEntityManager.Instance.Password = userText;
                 textPassword.text = validatedText;
