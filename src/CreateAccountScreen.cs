@@ -428,11 +428,11 @@ public class CreateAccountScreen : MonoBehaviour
 			Debug.Log(gameObject.name + ": CallbackFromPasswordInput: () userText length: " + (userText == null ? 0 : userText.Length));
 		}
 
-		bool validInput = false;
+		bool isTextRTL = false;
 		if (!string.IsNullOrEmpty(userText))
 		{
 			string obsfucatedPassword = string.Empty;
-			ValidateTextInput(userText, out obsfucatedPassword, out validInput);
+			ValidateTextInput(userText, out obsfucatedPassword, out isTextRTL);
 
 			if (userText.Length >= OnlineServiceAPI.MIN_PASSWORD_LENGTH)
 			{
@@ -456,7 +456,7 @@ public class CreateAccountScreen : MonoBehaviour
 		else
 		{
 			string obsfucatedPassword = string.Empty;
-			ValidateTextInput(UserEntityManager.Instance.Password, out obsfucatedPassword, out validInput);
+			ValidateTextInput(UserEntityManager.Instance.Password, out obsfucatedPassword, out isTextRTL);
 
 			inputPassword.text = UserEntityManager.Instance.Password;
 
