@@ -80,30 +80,30 @@ public class SingleRowCellsView : BaseCellView
 		{
 			Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: rectWidth: " + rectWidth + " ,cellWidth: " + cellWidth);
 		}
-		float num = rectWidth / cellWidth;
+		float cellsAcross = rectWidth / cellWidth;
 		numberOfColumnsFloat = columnCount;
 		numberOfColumns = columnCount;
-		float num2 = (num - numberOfColumnsFloat) * cellWidth / numberOfColumnsFloat;
-		grid.cellSize = new Vector2(cellWidth + num2, cellHeight);
+		float extraCellWidth = (cellsAcross - numberOfColumnsFloat) * cellWidth / numberOfColumnsFloat;
+		grid.cellSize = new Vector2(cellWidth + extraCellWidth, cellHeight);
 		grid.childAlignment = ((!LocalizationManager.IsRight2Left) ? TextAnchor.UpperLeft : TextAnchor.UpperRight);
 		if (!enforceMaxRows)
 		{
-			maxNumberOfRows = Mathf.CeilToInt((float)cells.Length / numberOfColumnsFloat);
+			maxNumberOfRows = Mathf.CeilToInt(cells.Length / numberOfColumnsFloat);
 		}
 		if (layoutEl != null)
 		{
-			layoutEl.minHeight = (cellHeight + grid.spacing.y) * (float)maxNumberOfRows;
+			layoutEl.minHeight = (cellHeight + grid.spacing.y) * maxNumberOfRows;
 		}
 		bookDataIndex = startingIndex;
 		for (int i = 0; i < cells.Length; i++)
 		{
-			int num3 = bookDataIndex + i;
-			if (i < numberOfColumns && num3 < bookShopDataList.Count)
+			int dataIndex = bookDataIndex + i;
+			if (i < numberOfColumns && dataIndex < bookShopDataList.Count)
 			{
 				cells[i].gameObject.SetActive(true);
-				cells[i].SetImageWidth(cellWidth + num2 - 50f);
+				cells[i].SetImageWidth(cellWidth + extraCellWidth - 50f);
 				cells[i].ResetZ();
-				PopulateCellUsingStoredProduct(cells[i], bookShopDataList[num3]);
+				PopulateCellUsingStoredProduct(cells[i], bookShopDataList[dataIndex]);
 			}
 			else
 			{
@@ -131,30 +131,30 @@ public class SingleRowCellsView : BaseCellView
 		{
 			Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: this.bookShopDataList.Count: " + this.bookShopDataList.Count);
 		}
-		float num = rectWidth / cellWidth;
+		float cellsAcross = rectWidth / cellWidth;
 		numberOfColumnsFloat = columnCount;
 		numberOfColumns = columnCount;
-		float num2 = (num - numberOfColumnsFloat) * cellWidth / numberOfColumnsFloat;
-		grid.cellSize = new Vector2(cellWidth + num2, cellHeight);
+		float extraCellWidth = (cellsAcross - numberOfColumnsFloat) * cellWidth / numberOfColumnsFloat;
+		grid.cellSize = new Vector2(cellWidth + extraCellWidth, cellHeight);
 		grid.childAlignment = ((!LocalizationManager.IsRight2Left) ? TextAnchor.UpperLeft : TextAnchor.UpperRight);
 		if (!enforceMaxRows)
 		{
-			maxNumberOfRows = Mathf.CeilToInt((float)cells.Length / numberOfColumnsFloat);
+			maxNumberOfRows = Mathf.CeilToInt(cells.Length / numberOfColumnsFloat);
 		}
 		if (layoutEl != null)
 		{
-			layoutEl.minHeight = (cellHeight + grid.spacing.y) * (float)maxNumberOfRows;
+			layoutEl.minHeight = (cellHeight + grid.spacing.y) * maxNumberOfRows;
 		}
 		bookDataIndex = startingIndex;
 		for (int i = 0; i < cells.Length; i++)
 		{
-			int num3 = bookDataIndex + i;
-			if (i < numberOfColumns && num3 < bookShopDataList.Count && !bookShopDataList[num3].title.Equals("[BUTTON_SHOW ]"))
+			int dataIndex = bookDataIndex + i;
+			if (i < numberOfColumns && dataIndex < bookShopDataList.Count && !bookShopDataList[dataIndex].title.Equals(MainShopScreen.INTERNAL_BUTTON_MARKER))
 			{
 				cells[i].gameObject.SetActive(true);
-				cells[i].SetImageWidth(cellWidth + num2 - 20f);
+				cells[i].SetImageWidth(cellWidth + extraCellWidth - 20f);
 				cells[i].ResetZ();
-				PopulateCell(cells[i], bookShopDataList[num3]);
+				PopulateCell(cells[i], bookShopDataList[dataIndex]);
 			}
 			else
 			{
@@ -227,8 +227,8 @@ public class SingleRowCellsView : BaseCellView
 		cell.SetAppStoreID(bookData.appStoreID);
 		cell.SetTitle(bookData.title);
 		string thumbnailPathAndFilename = string.Empty;
-		bool bookThumbnailPathAndFilename = BookDownloadManager.Instance.GetBookThumbnailPathAndFilename(bookData.appStoreID, out thumbnailPathAndFilename);
-		if (bookThumbnailPathAndFilename)
+		bool thumbnailFound = BookDownloadManager.Instance.GetBookThumbnailPathAndFilename(bookData.appStoreID, out thumbnailPathAndFilename);
+		if (thumbnailFound)
 		{
 			cell.LoadThumbnailFromPath(thumbnailPathAndFilename);
 		}
