@@ -66,6 +66,6 @@ public class ButtonShowMeMoreCellView : BaseCellView
 		{
 			layout = GetComponent<LayoutElement>();
 		}
-		SetLayoutMinHeight(300);
+		SetLayoutMinHeight(BUTTON_HEIGHT_LONG);
 	}
 }

@@ -250,7 +250,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 		}
 		else if(buttonShowMeMoreIndex > 0 && dataIndex == buttonShowMeMoreIndex)
 		{			
-			cellHeight = 300f;
+			cellHeight = ButtonShowMeMoreCellView.BUTTON_HEIGHT_LONG;
 			
 			if(Debug.isDebugBuild)
 			{
