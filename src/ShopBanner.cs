@@ -728,7 +728,7 @@ public class ShopBanner : MonoBehaviour
             heightRatio = layoutElement.minHeight / maxImageHeight;
 
             //Calculate the slide positions for the tween
-            rightOfCentrePos = Mathf.RoundToInt((float)maxImageWidth * heightRatio) + (bannerSpacingOffset * heightRatio);
+            rightOfCentrePos = Mathf.RoundToInt(maxImageWidth * heightRatio) + (bannerSpacingOffset * heightRatio);
 			leftOfCentrePos = -rightOfCentrePos;
 			twiceRightOfCentrePos = rightOfCentrePos * 2;
 		}
