@@ -28,7 +28,7 @@ public class AutoGridLayout : GridLayoutGroup
 			{
 				columnCount	= 1;
 			}
-			rowCount		= ( int ) Mathf.CeilToInt( transform.childCount / columnCount );
+			rowCount		= Mathf.CeilToInt( transform.childCount / columnCount );
 		}
 		else
 		{
@@ -39,7 +39,7 @@ public class AutoGridLayout : GridLayoutGroup
 			{
 				rowCount	= 1;
 			}
-			columnCount		= ( int ) Mathf.CeilToInt( transform.childCount / rowCount );
+			columnCount		= Mathf.CeilToInt( transform.childCount / rowCount );
 		}
 
 		float cellHeight	= ( rectTransform.rect.height - ( ( rowCount - 1 ) * spacing.y ) - ( padding.top + padding.bottom ) ) / rowCount;
