@@ -555,15 +555,15 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 				maxVisibleWholeRows = 0;
 				for(int i = 0 ; i < myScroller._activeCellViews.Count - 1 ; i++)
 				{
-					SingleRowCellsView cName = (SingleRowCellsView)myScroller._activeCellViews[i];
+					SingleRowCellsView cell = (SingleRowCellsView)myScroller._activeCellViews[i];
 					
-					if(cName != null)
+					if(cell != null)
 					{
 						if(i == 0)
 						{
-							if(cName.topOutsideOfView && !cName.bottomOutsideOfView) 
+							if(cell.topOutsideOfView && !cell.bottomOutsideOfView) 
 							{
-								if(cName.centreOutsideOfView)
+								if(cell.centreOutsideOfView)
 								{
 									lastCellOffset = 0f;
 									offSetIndex = 1;
@@ -574,7 +574,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 									offSetIndex = 0;
 								}
 							}
-							else if(cName.topOutsideOfView && cName.bottomOutsideOfView) 
+							else if(cell.topOutsideOfView && cell.bottomOutsideOfView) 
 							{
 								lastCellOffset = 0f;
 								offSetIndex = 1;
@@ -585,7 +585,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 							}
 						}
 						
-						if(!cName.topOutsideOfView && !cName.bottomOutsideOfView) 
+						if(!cell.topOutsideOfView && !cell.bottomOutsideOfView) 
 						{
 							maxVisibleWholeRows += 1;
 						}
@@ -897,9 +897,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	private void NextProductsPageLoaded(ProductsPageData productsPageData)
 	{
 		int previousCount = _data.Count - 2;	//remove the banner and button stubbs
-		int newCount = 0;
-
-        newCount = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);
+		int newCount = AmazonRDSManager.Instance.GetSizeOfDataList(currentDataQueryType);
 
 		if(newCount > previousCount)
 		{
