@@ -195,19 +195,19 @@ public class BookShopData : IEquatable<BookShopData>, IComparable<BookShopData>
 		else
 		{
 			// both downloaded or both not downloaded so now compare against appstore id and deleted states
-			bool thisIdNull = !string.IsNullOrEmpty( appStoreID );
-			bool compareIdNull = !string.IsNullOrEmpty( compareBookShopData.appStoreID );
+			bool thisHasID = !string.IsNullOrEmpty( appStoreID );
+			bool compareHasID = !string.IsNullOrEmpty( compareBookShopData.appStoreID );
 
 			// we both have null app store IDs so do nothing 
-			if ( !thisIdNull && !compareIdNull )
+			if ( !thisHasID && !compareHasID )
 				return 0;
 
 			// the one we are comparing to has a null appStore, but this one doesnt, so sort this one first
-			if ( !compareIdNull )
+			if ( !compareHasID )
 				return -1;
 
 			// this one has a null appStore, so sort it after
-			if ( !thisIdNull )
+			if ( !thisHasID )
 				return 1;
 
 			// some quick and dirty sorting
