@@ -613,8 +613,7 @@ public class AmazonRDSManager : MonoBehaviour {
 		if(UnityEngine.Debug.isDebugBuild){
 			Debug.Log(name + " : GetProductsData: " + dataQueryType.ToString() + " , " + pageNumber.ToString() + " , " + maxBookItems.ToString() + " , " + searchString);
 		}
-        string escapedString = searchString;
-        escapedString = WWW.EscapeURL(searchString);
+        string escapedString = WWW.EscapeURL(searchString);
         lastSearchParameter = (string.IsNullOrEmpty(searchString)) ? string.Empty : "&search=" + escapedString;
 
 		string theType = string.Empty;
