@@ -934,16 +934,16 @@ public class AmazonRDSManager : MonoBehaviour {
 		do{
 			if(ServerUtils.IsConnectedToInternet() && !gettingJSONData && productRequestList != null && productRequestList.Count > 0){
 				int productID = productRequestList[0].productID;
-				string url = productRequestList[0].appStoreID;
-				bool isCollection = productRequestList[0].isCollection || (!string.IsNullOrEmpty(url) && url.ToLower().Contains("_collection_"));
+				string appStoreID = productRequestList[0].appStoreID;
+				bool isCollection = productRequestList[0].isCollection || (!string.IsNullOrEmpty(appStoreID) && appStoreID.ToLower().Contains("_collection_"));
 				string parentCollectionAppStoreID = productRequestList[0].parentCollectionAppStoreID;
 				Action<BookShopData> callBackOnComplete = productRequestList[0].callBackOnComplete;
 				productRequestList.RemoveAt(0);
-				if(!string.IsNullOrEmpty(url)){
+				if(!string.IsNullOrEmpty(appStoreID)){
 					if(isCollection){
-						GetCollectionByAppStoreID(url, callBackOnComplete);
+						GetCollectionByAppStoreID(appStoreID, callBackOnComplete);
 					} else {
-						GetProductByAppStoreID(url, callBackOnComplete);
+						GetProductByAppStoreID(appStoreID, callBackOnComplete);
 					}
 				} else if(productID > 0){
 					if(isCollection){
