@@ -73,12 +73,12 @@ public class SingleRowCellsView : BaseCellView
 	{
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": SingleRowCellsView: SetData: ");
+			Debug.Log(gameObject.name + ": SingleRowCellsView: SetData: ");
 		}
 		this.bookShopDataList = bookShopDataList;
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: rectWidth: " + rectWidth + " ,cellWidth: " + cellWidth);
+			Debug.Log(gameObject.name + " SingleRowCellsLayout: SetData: rectWidth: " + rectWidth + " ,cellWidth: " + cellWidth);
 		}
 		float cellsAcross = rectWidth / cellWidth;
 		numberOfColumnsFloat = columnCount;
@@ -109,7 +109,7 @@ public class SingleRowCellsView : BaseCellView
 			{
 				if (Debug.isDebugBuild && debugEnable)
 				{
-					Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: A - SetActive( false )");
+					Debug.Log(gameObject.name + " SingleRowCellsLayout: SetData: A - SetActive( false )");
 				}
 				cells[i].CleanUp();
 			}
@@ -120,16 +120,16 @@ public class SingleRowCellsView : BaseCellView
 	{
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": SingleRowCellsView: SetData: ");
+			Debug.Log(gameObject.name + ": SingleRowCellsView: SetData: ");
 		}
 		this.bookShopDataList = bookShopDataList;
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: rectWidth: " + rectWidth + " ,cellWidth: " + cellWidth);
+			Debug.Log(gameObject.name + " SingleRowCellsLayout: SetData: rectWidth: " + rectWidth + " ,cellWidth: " + cellWidth);
 		}
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: this.bookShopDataList.Count: " + this.bookShopDataList.Count);
+			Debug.Log(gameObject.name + " SingleRowCellsLayout: SetData: this.bookShopDataList.Count: " + this.bookShopDataList.Count);
 		}
 		float cellsAcross = rectWidth / cellWidth;
 		numberOfColumnsFloat = columnCount;
@@ -160,7 +160,7 @@ public class SingleRowCellsView : BaseCellView
 			{
 				if (Debug.isDebugBuild && debugEnable)
 				{
-					Debug.Log(base.gameObject.name + " SingleRowCellsLayout: SetData: A - SetActive( false )");
+					Debug.Log(gameObject.name + " SingleRowCellsLayout: SetData: A - SetActive( false )");
 				}
 				cells[i].CleanUp();
 			}
@@ -180,7 +180,7 @@ public class SingleRowCellsView : BaseCellView
 	{
 		if (cells == null || cells.Length == 0)
 		{
-			cells = base.gameObject.GetComponentsInChildren<BookCell>(true);
+			cells = gameObject.GetComponentsInChildren<BookCell>(true);
 		}
 		Setup();
 	}
@@ -239,7 +239,7 @@ public class SingleRowCellsView : BaseCellView
 		cell.UpdateState();
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": PopulateCellUsingStoredProduct: " + bookData.appStoreID + " , " + thumbnailPathAndFilename);
+			Debug.Log(gameObject.name + ": PopulateCellUsingStoredProduct: " + bookData.appStoreID + " , " + thumbnailPathAndFilename);
 		}
 	}
 
@@ -247,7 +247,7 @@ public class SingleRowCellsView : BaseCellView
 	{
 		if (Debug.isDebugBuild && debugEnable)
 		{
-			Debug.Log(base.gameObject.name + ": PopulateCell: " + bookData.appStoreID + " , " + bookData.imageThumbnailURL);
+			Debug.Log(gameObject.name + ": PopulateCell: " + bookData.appStoreID + " , " + bookData.imageThumbnailURL);
 		}
 		cell.SetData(bookData);
 		cell.SetAppStoreID(bookData.appStoreID);
