@@ -31,7 +31,7 @@ public class CategoryResultsScreen : AbstractShopScreen, IEnhancedScrollerDelega
     Dictionary<int, SingleRowCellsView> refCellDataIndexToCellsViewRow;
 
     // This is the width of one of our cell views.
-    float cellWidth = 400f;
+    float cellWidth = CELL_VIEW_WIDTH;
 
     // Flag that we're in the middle of initialising the scroller.
     [SerializeField] bool initialising = false;

@@ -27,7 +27,7 @@ public class MainShopScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	
 	[SerializeField] private int buttonShowMeMoreIndex = -1;
 	
-	float cellWidth = 400f;
+	float cellWidth = CELL_VIEW_WIDTH;
 	
 	[SerializeField] private List<BookShopData> _collectionsData;
 	[SerializeField] private List<BookShopData> _productsData;		//collection of all items from all pages

@@ -52,7 +52,7 @@ public class SearchScreen : AbstractShopScreen, IEnhancedScrollerDelegate
 	[SerializeField]
 	private float rectWidth;
 
-	private float cellWidth = 400f;
+	private float cellWidth = CELL_VIEW_WIDTH;
 
 	private const int DEFAULT_RTL_FONT_SIZE = 72;
 
